@@ -1,0 +1,469 @@
+using FuelConfigurator.ActionTest;
+using FuelConfigurator.DirectFlowTest;
+using FuelConfigurator.Communication;
+using FuelConfigurator.Device;
+using FuelConfigurator.Device.FlowmapObjects;
+using FuelConfigurator.Login;
+using FuelConfigurator.RfidDrp;
+using FuelConfigurator.Serial;
+using FuelConfigurator.Utils;
+using FuelConfigurator.Utils.Extensions;
+using Fenvato.LLS_CRC;
+using Fenvato.MathUtils;
+using Fenvato.PopUpWindows;
+using Fenvato.Updater;
+using System;
+using System.Collections.Frozen;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO.Compression;
+using System.IO.Ports;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization;
+using System.Windows.Forms.DataVisualization.Charting;
+
+namespace FuelConfigurator
+{
+    public partial class MainForm : Form
+    {
+        private void UpdateData(byte[] buffer)
+        {
+            if (Disposing || IsDisposed)
+                return;
+
+            byte dev_address = buffer[1];
+            byte cmd_code = buffer[2];
+            if (commandHandlers.TryGetValue(cmd_code, out var commandHandler) &&
+                f2DevicesManager.FindByAddress(dev_address, out var device) != -1)
+            {
+                commandHandler(device);
+            }
+            else
+            {
+                Logging.Logger.Log($"MainForm.UpdateData -> {cmd_code:X2} from {dev_address:X2} ignored");
+            }
+        }
+        private void FillCommandHandlersDict()
+        {
+            var commandHandlersDict = new Dictionary<byte, Action<F2Device>>
+            {
+                [1] = Process_CMD_GET_MIN_REQUIRED,
+                [2] = Process_CMD_GET_TOTAL,
+                [3] = Process_CMD_GET_FROMSTART,
+                [6] = Process_CMD_SINGLEPARAM,
+                [8] = Process_CMD_GET_UL,
+                [9] = Process_CMD_GET_IMP_TIME,
+                [73] = Process_CMD_GET_CAM2_IMP_TIME,
+                [7] = Process_CMD_GET_WORKTIME_MS,
+                [5] = Process_CMD_GET_UNSAVED,
+                [14] = Process_CMD_READ_ROTATIONS,
+                [78] = Process_CMD_CAM2_READ_ROTATIONS,
+                [12] = (_) => { },
+                [13] = Process_CMD_MINUTEMARK_END,
+                [4] = Process_CMD_TEST_FLOWMAP,
+
+                [16] = Process_CMD_READ_SERIAL,
+                [17] = Process_CMD_READ_FLOWMAP1,
+                [18] = Process_CMD_READ_FLOWMAP2,
+                [19] = Process_CMD_READ_FLOWMAP3,
+                [20] = Process_CMD_READ_LIMIT_SETTINGS,
+                [21] = Process_CMD_READ_FW_VERSION,
+                [26] = Process_CMD_READ_CAN_PARAMS,
+                [30] = Process_CMD_GET_UNIQUE_ID,
+
+                [29] = Process_CMD_GET_DRP_OPTIONS,
+                [32] = Process_CMD_WRITE_SAVE,
+                [37] = Process_CMD_WRITE_SAVE,
+                [36] = Process_CMD_WRITE_SAVE,
+                [33] = Process_CMD_WRITE_SAVE,
+                [34] = Process_CMD_WRITE_SAVE,
+                [35] = Process_CMD_WRITE_SAVE,
+                [42] = Process_CMD_WRITE_SAVE,
+                [38] = Process_CMD_WRITE_SAVE,
+                [64] = Process_CMD_DCAM_WORK_MODE,
+                [65] = Process_CMD_DOUBLE_FROMSTART,
+                [66] = Process_CMD_DOUBLE_FLOWRATES,
+                [45] = Process_CMD_SET_DRP_OPTIONS,
+            };
+            commandHandlers = commandHandlersDict.ToFrozenDictionary();
+        }
+        /// <summary>Received: CMD_set_drp_options</summary>
+        private void Process_CMD_SET_DRP_OPTIONS(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                bRsSettingsWrite.BackColor = Color.Gainsboro;
+            }));
+        }
+        /// <summary>Received: CMD_write_flowmap3 <br/>
+        ///                     CMD_write_flowmap2 <br/>
+        ///                     CMD_write_flowmap1 <br/>
+        ///                     CMD_write_limit_settings </summary>
+        //  Send:     null
+        private void Process_CMD_WRITE_SAVE(F2Device device)
+        {
+            if (f2DevicesManager.SelectedDevice?.Address != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateSaveAllButtonState(device);
+            }));
+        }
+        /// <summary>Received: CMD_read_fw_version</summary>
+        //  Send:     null
+        private void Process_CMD_READ_FW_VERSION(F2Device device)
+        {
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                f2DevicesManager.ResetDeviceBinding(device);
+                if (f2DevicesManager.SelectedDevice?.Equals(device) ?? false)
+                    UpdateTitleText();
+            }));
+        }
+        /// <summary>Received: CMD_read_limit_settings</summary>
+        //  Send:     null
+        private void Process_CMD_READ_LIMIT_SETTINGS(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                writeLimitSettingsToForm(device);
+            }));
+        }
+        /// <summary>Received: CMD_read_flowmap1</summary>
+        //  Send:     null
+        private void Process_CMD_READ_FLOWMAP1(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                writeCalibrationPart1ToForm(device);
+            }));
+        }
+        /// <summary>Received: CMD_read_flowmap2</summary>
+        //  Send:     null
+        private void Process_CMD_READ_FLOWMAP2(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                writeCalibrationPart2ToForm(device);
+            }));
+        }
+        /// <summary>Received: CMD_read_flowmap3</summary>
+        //  Send:     null
+        private void Process_CMD_READ_FLOWMAP3(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                writeCalibrationPart3ToForm(device);
+            }));
+        }
+        /// <summary>Received: CMD_read_serial</summary>
+        //  Send:     null
+        private void Process_CMD_READ_SERIAL(F2Device device)
+        {
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                f2DevicesManager.ResetDeviceBinding(device);
+                if (f2DevicesManager.SelectedAddress != device.Address)
+                    return;
+
+                UpdateTitleText();
+                UpdateSettingsPage(device);
+            }));
+        }
+        /// <summary>Received: CMD_dcam_work_mode</summary>
+        //  Send:     null
+        private void Process_CMD_DCAM_WORK_MODE(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateDoublePage(device);
+            }));
+        }
+        /// <summary>Received: CMD_testFlowmap</summary>
+        //  Send:     null
+        private void Process_CMD_TEST_FLOWMAP(F2Device device)
+        {
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                chartForm ??= new();
+                chartForm.SetXLog(true);
+                if (!chartForm.Visible)
+                    chartForm.Show();
+
+                float tmp1 = 3.6f * (device.pulseVolume_ul / 1000) * device.minute_ms / 60f;
+                chartForm.AddXY(tmp1 / (f2CommunicationsHandler.test_uint_values[0] * 3),
+                    f2CommunicationsHandler.test_uint_values[1] * 3);
+            }));
+        }
+        /// <summary>Received: CMD_minuteMark_end</summary>
+        //  Send:     null
+        private void Process_CMD_MINUTEMARK_END(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                NumberFormatter.SetFormat(tbCalibratedMinute, device.minute_ms);
+                if (tbCalibratedMinute.Text == "60 000")
+                    bCalibrateInternalTimer.BackColor = BUTTON_GREEN_HIGHLIGHT_COLOR;
+                else
+                    bCalibrateInternalTimer.BackColor = Color.Gainsboro;
+
+                UpdateSaveAllButtonState(device);
+            }));
+        }
+        /// <summary>Received: CMD_read_rotations</summary>
+        //  Send:     null
+        private void Process_CMD_READ_ROTATIONS(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelDebugRotations(device);
+            }));
+        }
+        /// <summary>Received: CMD_cam2_read_rotations</summary>
+        //  Send:     null
+        private void Process_CMD_CAM2_READ_ROTATIONS(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelDebugCam2Rotations(device);
+            }));
+        }
+        /// <summary>Received: CMD_get_unsaved</summary>
+        //  Send:     null
+        private void Process_CMD_GET_UNSAVED(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelDebugFuelUnsaved(device);
+            }));
+        }
+        /// <summary>Received: CMD_get_worktime_ms</summary>
+        //  Send:     null
+        private void Process_CMD_GET_WORKTIME_MS(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelDebugWorktimeMs(device);
+            }));
+        }
+        /// <summary>Received: CMD_get_imp_time</summary>
+        //  Send:     null
+        private void Process_CMD_GET_IMP_TIME(F2Device device)
+        {
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {     
+                f2DevicesManager.ResetDeviceBinding(device);
+
+                if (F2Device.UseAssumedFlowrate)
+                    AddFlowOnChart(device, FlowChartType.AssumedForward);
+
+                if (tabControl1.SelectedTab.Equals(tabPageConnection))
+                    SearchForAssumedPanels(device.SerialNumber, (float)device.cam1_AssumedFlowrate);
+
+                double cam1_flow_l_5ms_integrated = device.MappedAssumedFlowrate * (timerAutoUpdate.Interval / 3600_000.0);
+                device.integratedVolumeFromStart += cam1_flow_l_5ms_integrated;
+                
+                if (f2DevicesManager.SelectedAddress != device.Address)
+                    return;
+
+                UpdateCheckLabelDebugImpTimes(device);
+            }));
+        }
+        private void SearchForAssumedPanels(string serialNumber, float value)
+        {
+            if (!ChartPanelVisible)
+                return;
+
+            var controls = FindCustomControlsFor(serialNumber);
+            foreach (var control in controls)
+            {
+                control.Value = value;
+            }
+        }
+        /// <summary>Received: CMD_get_cam2_imp_time</summary>
+        //  Send:     null
+        private void Process_CMD_GET_CAM2_IMP_TIME(F2Device device)
+        {
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                f2DevicesManager.ResetDeviceBinding(device);
+
+                if (F2Device.UseAssumedFlowrate)
+                    AddFlowOnChart(device, FlowChartType.AssumedBackward);
+
+                if (f2DevicesManager.SelectedAddress != device.Address)
+                    return;
+
+                UpdateCheckLabelCam2DebugImpTimes(device);
+            }));
+        }
+        /// <summary>Received: CMD_get_ul</summary>
+        //  Send:     null
+        private void Process_CMD_GET_UL(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelDebugFuelUl(device);
+            }));
+        }
+        /// <summary>Received: CMD_get_fromstart</summary>
+        //  Send:     null
+        private void Process_CMD_GET_FROMSTART(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelFromStart(device);
+            }));
+        }
+        /// <summary>Received: CMD_get_total</summary>
+        //  Send:     null
+        private void Process_CMD_GET_TOTAL(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelTotal(device);
+            }));
+        }
+        /// <summary>Received: CMD_get_min_required</summary>
+        //  Send:     null
+        private void Process_CMD_GET_MIN_REQUIRED(F2Device device)
+        {
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                if (loginManager.AllowCalibration && device.last_hall_states != device.hall_states)
+                {
+                    device.last_hall_states = device.hall_states;
+                    device.timeSinceLastVolUpdate.Restart();
+                }
+
+                f2DevicesManager.ResetDeviceBinding(device);
+
+                if (!F2Device.UseAssumedFlowrate)
+                    AddFlowOnChart(device, FlowChartType.CalibratedTotal);
+
+                PlaySoundIfNeeded(device);
+
+                if (f2DevicesManager.SelectedAddress != device.Address)
+                    return;
+
+                UpdateCheckLabelTotal(device);
+                UpdateCheckLabelFromStart(device);
+                UpdateCheckLabelHallStates(device);
+                UpdateCheckLabelCalibratedFlow(device);
+            }));
+        }
+
+        /// <summary>Received: CMD_double_flowrates</summary>
+        private void Process_CMD_DOUBLE_FLOWRATES(F2Device device)
+        {
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                if (!F2Device.UseAssumedFlowrate && device.IsDoubleCamDevice)
+                {
+                    AddFlowOnChart(device, FlowChartType.CalibratedForward);
+                    AddFlowOnChart(device, FlowChartType.CalibratedBackward);
+                }
+            }));
+        }
+        /// <summary>Received: CMD_double_fromstart</summary>
+        private void Process_CMD_DOUBLE_FROMSTART(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateChecedDoubleFoward(device);
+            }));
+        }
+
+        private void Process_CMD_READ_CAN_PARAMS(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCanRsPage(device);
+            }));
+        }
+
+        private void Process_CMD_GET_DRP_OPTIONS(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateDrpOptions(device);
+            }));
+        }
+
+        private void Process_CMD_GET_UNIQUE_ID(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateUniqueID(device);
+            }));
+        }
+
+        private void Process_CMD_SINGLEPARAM(F2Device device)
+        {
+            if (f2DevicesManager.SelectedAddress != device.Address)
+                return;
+
+            SafeBeginInvoke(new MethodInvoker(() =>
+            {
+                UpdateCheckLabelBlockRfidDrpTest(device);
+            }));
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Fenvato.SerialPortHandler
+{
+
+   public enum MessagePriority
+   {
+      Low,
+      Normal,
+      High,
+      Realtime
+   }
+}
