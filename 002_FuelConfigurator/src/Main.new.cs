@@ -9,10 +9,8 @@ using FuelConfigurator.RemoteDB;
 using Fenvato.LLS_CRC;
 using Fenvato.MathUtils;
 using Fenvato.PopUpWindows;
-using Fenvato.PopUpWindows.FileIOBox;
 using Fenvato.PopUpWindows.InputBox;
 using Fenvato.SerialPortHandler;
-using Fenvato.Updater;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -94,7 +92,7 @@ namespace FuelConfigurator
             } while (listInputBoxData.IntValue == 0);
 
 
-            int iFlowRange = listInputBoxData.IntValue;
+            int iFlowRange = (int)listInputBoxData.IntValue;
 
 
             // обрабатуємо результати
@@ -110,7 +108,7 @@ namespace FuelConfigurator
 
                     int dataPartNumber = Flowmap.GetPartFromRow(iFlowRange);
 
-                    if (!Flowmap.Validate(device, showErrorMessages: false))
+                    if (!Flowmap.Validate(device, showUnusualValueWarning: false))
                     {
                         f2CommunicationsHandler.GetFlowMap(device, dataPartNumber);
                         continue;
@@ -195,7 +193,7 @@ namespace FuelConfigurator
         {
             Log("== [bRemoteDB_login]");
 
-            if (loginManager.CurrentAccessLevel == DeviceAccessLevel.Client)
+            if (loginManager.CurrentAccessLevel == LocalLoginManager.AccessLevel.Client)
             {
                 Log("Access error");
                 MessageBoxPresets.ShowError("Поточний режим доступу 'Клієнт' не дозволяє авторизацію", MessageBoxButtons.OK);
@@ -340,7 +338,7 @@ namespace FuelConfigurator
 
             f2CommunicationsHandler.SetAltDrpOptions(device);
 
-            if (loginManager.CurrentAccessLevel == DeviceAccessLevel.Client)
+            if (loginManager.CurrentAccessLevel == LocalLoginManager.AccessLevel.Client)
             {
                 // чекаем коли серійний порт закінчить підготовку команди яка стоїть в черзі
                 await serialPortHandler.WaitForEmptyQueues();
@@ -444,7 +442,7 @@ namespace FuelConfigurator
 
             if (inputDeviceAddress.IntValue <= 0 || inputDeviceAddress.IntValue > 255) { return; }
 
-            F2Device device = f2DevicesManager.Create(inputDeviceAddress.IntValue);
+            F2Device device = f2DevicesManager.Create((int)inputDeviceAddress.IntValue);
             device.SerialNumber = inputDeviceSNString.StringValue;
             device.FirmwareString = inputFirmwareString.StringValue;
 

@@ -312,7 +312,7 @@ namespace FuelConfigurator
                 }
             } while(true);
 
-            int target_flowrate_row = flowrateInputData.IntValue;
+            int target_flowrate_row = (int)flowrateInputData.IntValue;
             int target_flowrate_part = Device.Flowmap.GetPartFromRow(target_flowrate_row);
 
             var applyToDevicesData = f2DevicesManager.Devices.Select(device =>
@@ -507,7 +507,7 @@ namespace FuelConfigurator
                         Handle1camDevice(targetVolumeFromStart, device, target_flowrate_row);
                     }
 
-                    if (!FuelConfigurator.Device.Flowmap.Validate(device, throwException: false))
+                    if (!FuelConfigurator.Device.Flowmap.Validate(device, showUnusualValueWarning: false))
                     {
                         this.f2CommunicationsHandler.GetFlowMap(device, target_flowrate_part); // restore flowmap
                         continue;

@@ -1,8 +1,6 @@
-using FuelConfigurator.CommonClasses;
 using FuelConfigurator.Device;
 using FuelConfigurator.Logging;
 using Fenvato.SerialPortHandler;
-using Fenvato.Updater;
 using System;
 using System.Windows.Forms;
 
@@ -32,7 +30,7 @@ namespace FuelConfigurator
                 {
                     return;
                 }
-                f2CommunicationsHandler.TestPulse(f2DevicesManager.SelectedDevice, MessagePriority.AutomaticLevel);
+                f2CommunicationsHandler.TestPulse(f2DevicesManager.SelectedDevice, MessagePriority.High);
             }
         }
 

@@ -28,7 +28,7 @@ namespace FuelConfigurator
             StopAutoUpdate();
 
             await serialPortHandler.WaitForEmptyQueues();
-            serialPortHandler.MinMessagePriority = Fenvato.SerialPortHandler.MessagePriority.AutomaticLevel;
+            serialPortHandler.MinMessagePriority = Fenvato.SerialPortHandler.MessagePriority.High;
 
             string[] UnsavedSerials = f2DevicesManager.Devices.Where(x => x.HasUnsavedChanges).Select(x => x.SerialNumber).ToArray();
             var Groups = f2DevicesManager.Devices.Where(x => x.ChartGroup > 0).Select(x => (x.SerialNumber, x.ChartGroup, x.IsShownInChart)).ToArray();
@@ -45,7 +45,7 @@ namespace FuelConfigurator
             f2DevicesManager.DevicesAdded += F2DevicesManager_DevicesAdded;
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
-            f2CommunicationsHandler.GetSerialNumber(0, Fenvato.SerialPortHandler.MessagePriority.AutomaticLevel);
+            f2CommunicationsHandler.GetSerialNumber(0, Fenvato.SerialPortHandler.MessagePriority.High);
 
             int[] addressesToScan = new int[end];
             for (int i = min_address; i <= max_address; i++)
@@ -73,7 +73,7 @@ namespace FuelConfigurator
                     segmanetPprogressWindow[colorCell] = Color.CornflowerBlue;
                     segmanetPprogressWindow.SetLabel($"Сканування - адреса {asked_address}  (спроба {scanTry}/{10})");
 
-                    f2CommunicationsHandler.GetSerialNumber(asked_address, Fenvato.SerialPortHandler.MessagePriority.AutomaticLevel);
+                    f2CommunicationsHandler.GetSerialNumber(asked_address, Fenvato.SerialPortHandler.MessagePriority.High);
                     await Task.Delay(41);
 
                     if (segmanetPprogressWindow[colorCell] == Color.CornflowerBlue)
@@ -106,7 +106,7 @@ namespace FuelConfigurator
                 addressesToScan = adressesWithSerialError.ToArray();
             }
 
-            serialPortHandler.MinMessagePriority = Fenvato.SerialPortHandler.MessagePriority.Lowest;
+            serialPortHandler.MinMessagePriority = Fenvato.SerialPortHandler.MessagePriority.Low;
 
             Logger.Log($"====== RS-485 scanned ====== ");
 

@@ -1,10 +1,8 @@
 using FuelConfigurator.Device;
 using FuelConfigurator.Logging;
-using Fenvato.PopUpWindows.ExpandableMessageBox;
 using Fenvato.PopUpWindows.InputBox;
 using Fenvato.PopUpWindows.ProgressWindow;
 using Fenvato.SerialPortHandler;
-using Fenvato.Updater;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -20,7 +18,6 @@ using System.Windows.Forms;
 
 using Fenvato.PopUpWindows;
 using Fenvato.MathUtils;
-using FuelConfigurator.Main;
 using Rectangle = System.Drawing.Rectangle;
 using CheckBox = System.Windows.Forms.CheckBox;
 using Size = System.Drawing.Size;
@@ -278,7 +275,7 @@ namespace FuelConfigurator
                 readCalibrationFromForm(tbFlowCalibration51, tbFlowCalibration52, tbFlowCalibration53, device, 5);
                 readCalibrationFromForm(tbFlowCalibration61, tbFlowCalibration62, tbFlowCalibration63, device, 6);
 
-                if (!Flowmap.Validate(device, shouldLog: true))
+                if (!Flowmap.Validate(device, showUnusualValueWarning: true))
                 {
                     return;
                 }
@@ -423,7 +420,7 @@ namespace FuelConfigurator
                 tabControl1.SelectedTab = tabPageConnection;
                 await Task.Delay(50);
             }
-            await Scan485(attempts: 1, startTimeout_ms: 40);
+            await Scan485(1, 40);
         }
 
         private async void btRebootDevice_Click(object sender, EventArgs e)
@@ -596,7 +593,7 @@ namespace FuelConfigurator
                 DialogResult result;
                 do
                 {
-                    result = InputBox.Show(new[] { fileName, alsoSaveAsImageData }, message);
+                    result = InputBox.Show(new InputBoxData[] { fileName, alsoSaveAsImageData }, message);
                     if (result != DialogResult.OK)
                     {
                         return;

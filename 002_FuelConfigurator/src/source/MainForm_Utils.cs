@@ -128,7 +128,7 @@ public partial class MainForm
             tbSerialNumber.Text = "...";
             f2CommunicationsHandler.SetSerialNumber(device, newSerial);
 
-            f2CommunicationsHandler.GetSerialNumber(device, SerialPortHandler.MessagePriority.Медленный);
+            f2CommunicationsHandler.GetSerialNumber(device, Fenvato.SerialPortHandler.MessagePriority.Low);
             await serialPortHandler.WaitForEmptyQueues();
 
             if (device.SerialNumber == newSerial)
@@ -242,7 +242,7 @@ public partial class MainForm
         UpdateCanRsPage(device);
         f2CommunicationsHandler.SetCanParams(device);
 
-        if (loginManager.CurrentAccessLevel == LoginManager.КодыДоступа.БАЗОВЫЙ)
+        if (loginManager.CurrentAccessLevel == Login.LocalLoginManager.AccessLevel.Client)
         {
             await serialPortHandler.WaitForEmptyQueues();
             Logging.Logger.Log("Saving...");

@@ -6,7 +6,7 @@ using Fenvato.MathUtils;
 
 namespace FuelConfigurator
 {
-	public static class CalibrationTableHandler
+	public static class NumberFormatter
 	{
 		internal static readonly NumberFormatInfo nfi_int;
 		internal static readonly NumberFormatInfo nfi_float1;
@@ -14,7 +14,7 @@ namespace FuelConfigurator
 		internal static readonly NumberFormatInfo nfi_float3;
 
 
-		static CalibrationTableHandler()
+		static NumberFormatter()
 		{
 			nfi_float1 = (NumberFormatInfo)CultureInfo.InvariantCulture.NumberFormat.Clone();
 			nfi_float1.NumberDecimalDigits = 1;
@@ -57,7 +57,7 @@ namespace FuelConfigurator
 		/// <param name="index">row * 3</param>
 		public static void readCalibrationDataFrom(TextBox left, TextBox low, TextBox high, uint[] flowmap, int index, float one_unit_time, ushort sensorCount, ToolTip toolTip)
 		{
-			float table_flowRate = float.Parse(CalibrationTableHandler.TrimCut(left.Text));
+			float table_flowRate = float.Parse(NumberFormatter.TrimCut(left.Text));
 			if (table_flowRate < 0.001)
 			{
 				throw new ArgumentNullException(left.Text, "Too small flowrate value");
@@ -69,18 +69,18 @@ namespace FuelConfigurator
 			float delta_per_rotation_L = one_unit_time / table_flowRate;
 			flowmap[index] = (uint)Math.Round(delta_per_rotation_L / sensorCount);
 
-			float table_lowPoint = float.Parse(CalibrationTableHandler.TrimCut(low.Text));
+			float table_lowPoint = float.Parse(NumberFormatter.TrimCut(low.Text));
 			flowmap[index + 1] = (uint)Math.Round(table_lowPoint / sensorCount);
 
-			float table_highPoint = float.Parse(CalibrationTableHandler.TrimCut(high.Text));
+			float table_highPoint = float.Parse(NumberFormatter.TrimCut(high.Text));
 			flowmap[index + 2] = (uint)Math.Round(table_highPoint / sensorCount);
 
 			// round and format elements
-			CalibrationTableHandler.textBox_float_format(left);
+			NumberFormatter.textBox_float_format(left);
 			toolTip.SetToolTip(left, flowmap[index].ToString("n", nfi_int));
-			CalibrationTableHandler.textBox_int_format(low);
+			NumberFormatter.textBox_int_format(low);
 			toolTip.SetToolTip(low, flowmap[index + 1].ToString("n", nfi_int));
-			CalibrationTableHandler.textBox_int_format(high);
+			NumberFormatter.textBox_int_format(high);
 			toolTip.SetToolTip(high, flowmap[index + 2].ToString("n", nfi_int));
 		}
 
@@ -92,17 +92,17 @@ namespace FuelConfigurator
 		public static void writeCalibrationDataTo(TextBox left, TextBox low, TextBox high, uint[] flowmap, int index, float oneUnit_time, ushort sensorCount, ToolTip toolTip)
 		{
 			// write low point
-			CalibrationTableHandler.SetFormat(low, flowmap[index + 1] * sensorCount);
+			NumberFormatter.SetFormat(low, flowmap[index + 1] * sensorCount);
 			toolTip.SetToolTip(low, flowmap[index + 1].ToString("n", nfi_int));
 
 			// write high point
-			CalibrationTableHandler.SetFormat(high, flowmap[index + 2] * sensorCount);
+			NumberFormatter.SetFormat(high, flowmap[index + 2] * sensorCount);
 			toolTip.SetToolTip(high, flowmap[index + 2].ToString("n", nfi_int));
 
 			// write flowrate
 			float table_flowRate = (float)Math.Round(oneUnit_time / (flowmap[index] * sensorCount), 2);
 
-			CalibrationTableHandler.SetFormat(left, table_flowRate);
+			NumberFormatter.SetFormat(left, table_flowRate);
 			toolTip.SetToolTip(left, flowmap[index].ToString("n", nfi_int));
 		}
 		#endregion
@@ -112,10 +112,10 @@ namespace FuelConfigurator
 
 		public static void textBox_ushort_format(TextBox textbox)
 		{
-			if (ushort.TryParse(CalibrationTableHandler.TrimCut(textbox.Text), out ushort result))
+			if (ushort.TryParse(NumberFormatter.TrimCut(textbox.Text), out ushort result))
 			{
 				textbox.BackColor = System.Drawing.SystemColors.Window;
-				CalibrationTableHandler.SetFormat(textbox, result);
+				NumberFormatter.SetFormat(textbox, result);
 			}
 			else
 			{
@@ -126,10 +126,10 @@ namespace FuelConfigurator
 
 		public static void textBox_int_format(TextBox textbox)
 		{
-			if (int.TryParse(CalibrationTableHandler.TrimCut(textbox.Text), out int result))
+			if (int.TryParse(NumberFormatter.TrimCut(textbox.Text), out int result))
 			{
 				textbox.BackColor = System.Drawing.SystemColors.Window;
-				CalibrationTableHandler.SetFormat(textbox, result);
+				NumberFormatter.SetFormat(textbox, result);
 			}
 			else
 			{
@@ -140,7 +140,7 @@ namespace FuelConfigurator
 
 		public static void textBox_float_format(TextBox textbox)
 		{
-			if (float.TryParse(CalibrationTableHandler.TrimCut(textbox.Text), out float result))
+			if (float.TryParse(NumberFormatter.TrimCut(textbox.Text), out float result))
 			{
 				textbox.BackColor = System.Drawing.SystemColors.Window;
 				SetFormat(textbox, result);
@@ -149,6 +149,22 @@ namespace FuelConfigurator
 			{
 				textbox.BackColor = System.Drawing.Color.LightPink;
 			}
+		}
+
+
+		public static void textBox_int_check(TextBox textbox)
+		{
+			textbox.BackColor = int.TryParse(NumberFormatter.TrimCut(textbox.Text), out _)
+				? System.Drawing.SystemColors.Window
+				: System.Drawing.Color.LightPink;
+		}
+
+
+		public static void textBox_float_check(TextBox textbox)
+		{
+			textbox.BackColor = float.TryParse(NumberFormatter.TrimCut(textbox.Text), out _)
+				? System.Drawing.SystemColors.Window
+				: System.Drawing.Color.LightPink;
 		}
 
 		#endregion

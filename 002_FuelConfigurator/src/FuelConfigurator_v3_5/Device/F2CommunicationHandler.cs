@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using FuelConfigurator.Internal;
+using Fenvato.MathUtils;
 using Fenvato.LLS_CRC;
 using Fenvato.PopUpWindows;
 using Fenvato.PopUpWindows.ProgressWindow;
@@ -105,7 +105,7 @@ namespace FuelConfigurator.Device {
             }
         }
 
-        void Send(byte[] buffer, MessagePriority priority = MessagePriority.NORMAL) {
+        void Send(byte[] buffer, MessagePriority priority = MessagePriority.Normal) {
             var header = buffer[0];
             if (header != REQUEST_HEADER && header != ALT_REQUEST_HEADER) {
                 Logging.Logger.Log($"Cmd {buffer[2]} to addr {buffer[1]} ignored - wrong request header");
@@ -158,14 +158,14 @@ namespace FuelConfigurator.Device {
             Send(buffer);
         }
 
-        public void TestPulse(F2Device device, MessagePriority priority = MessagePriority.ASAP) {
+        public void TestPulse(F2Device device, MessagePriority priority = MessagePriority.High) {
             var buffer = GenerateByteBuffer(0x04, device, CMD_TEST_PULSE);
             Send(buffer, priority);
         }
 
         public void Reboot(F2Device device) {
             var buffer = GenerateByteBuffer(0x04, device, CMD_REBOOT);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
 
         public void GetDcamWorkMode(F2Device device) {
@@ -227,7 +227,7 @@ namespace FuelConfigurator.Device {
 
         public void GetSingleParamRFID(F2Device device) {
             var buffer = GenerateByteBuffer(0x04, device, CMD_SINGLEPARAM);
-            Send(buffer, MessagePriority.NOW);
+            Send(buffer, MessagePriority.Low);
         }
 
         public void GetDoubleVolumeCorrection(F2Device device) {
@@ -245,7 +245,7 @@ namespace FuelConfigurator.Device {
             var buffer = GenerateByteBuffer(16, device, CMD_DOUBLE_SET_VOLUMECORRECTION);
             device.volumeCorrection.WriteToBytesArray(buffer, 3);
 
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
 
         public void GetDebugCam2WorktimeMs(F2Device device) {
@@ -278,11 +278,11 @@ namespace FuelConfigurator.Device {
             Send(buffer);
         }
 
-        public void GetSerialNumber(int addr, MessagePriority priority = MessagePriority.NORMAL) {
+        public void GetSerialNumber(int addr, MessagePriority priority = MessagePriority.Normal) {
             var buffer = GenerateByteBuffer(0x04, new F2Device(addr), CMD_READ_SERIAL);
             Send(buffer, priority);
         }
-        public void GetSerialNumber(F2Device device, MessagePriority priority = MessagePriority.NORMAL) {
+        public void GetSerialNumber(F2Device device, MessagePriority priority = MessagePriority.Normal) {
             GetSerialNumber(device.Address, priority);
         }
 
@@ -337,11 +337,11 @@ namespace FuelConfigurator.Device {
         }
         public void SwitchToRealtimeCam1(F2Device device) {
             var buffer = GenerateByteBuffer(0x04, device, CMD_SWITCH_TO_REALTIME);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
         public void SwitchToRealtimeCam2(F2Device device) {
             var buffer = GenerateByteBuffer(0x04, device, CMD_CAM2_SWITCH_TO_REALTIME);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
 
         public void GetFirmwareVersion(F2Device device) {
@@ -351,7 +351,7 @@ namespace FuelConfigurator.Device {
 
         public void ResetFromStartCounters(F2Device device) {
             var buffer = GenerateByteBuffer(0x04, device, CMD_RESET_FROMSTART);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
         public void ResetTotalCounters(F2Device device) {
             var buffer = GenerateByteBuffer(0x04, device, CMD_SAVE_RESET_ALL);
@@ -394,17 +394,17 @@ namespace FuelConfigurator.Device {
         void _sendFlowmapPart1(F2Device device) {
             var buffer = GenerateByteBuffer(0x1C, device, CMD_WRITE_FLOWMAP1);
             device.flowmap.WriteToBytesArray(buffer, 3, 1);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
         void _sendFlowmapPart2(F2Device device) {
             var buffer = GenerateByteBuffer(0x1C, device, CMD_WRITE_FLOWMAP2);
             device.flowmap.WriteToBytesArray(buffer, 3, 2);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
         void _sendFlowmapPart3(F2Device device) {
             var buffer = GenerateByteBuffer(0x1C, device, CMD_WRITE_FLOWMAP3);
             device.flowmap.WriteToBytesArray(buffer, 3, 3);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
 
         public void SetLimitSettings(F2Device device) {
@@ -412,7 +412,7 @@ namespace FuelConfigurator.Device {
             BitConverter.GetBytes(device.max_time_inactive_ms).CopyTo(buffer, 3);
             BitConverter.GetBytes(device.thresholdFlow).CopyTo(buffer, 7);
             BitConverter.GetBytes(device.pulseVolume_ul).CopyTo(buffer, 11);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
 
         public void SetAddressDirectionFlowmap(F2Device device, int new_address, sbyte direction, byte useFlowmap) {
@@ -422,7 +422,7 @@ namespace FuelConfigurator.Device {
             buffer[3] = (byte)(new_address & 15);
             buffer[3] += (byte)(useFlowmap << 4);
             buffer[4] = (byte)direction;
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
         public void SetAddressDirectionFlowmap(F2Device device) {
             SetAddressDirectionFlowmap(device, device.Address, device.cam1_direction, device.FlowmapUsed);
@@ -433,7 +433,7 @@ namespace FuelConfigurator.Device {
                     $"Address must be between 1 and {CMD_RESET_FROMSTART} (inclusive)\n(current={new_address})");
             var buffer = GenerateByteBuffer(0x05, device, CMD_WRITE_ADDRESS_V2);
             buffer[3] = (byte)new_address;
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
         public void SetFlagsV2(F2Device device, sbyte direction = 0, byte flowmapToUse = byte.MaxValue) {
             var buffer = GenerateByteBuffer(0x06, device, CMD_WRITE_FLAGS_V2);
@@ -443,7 +443,7 @@ namespace FuelConfigurator.Device {
                 flowmapToUse = device.FlowmapUsed;
             buffer[3] = (byte)(flowmapToUse << 4);
             buffer[4] = (byte)direction;
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
         public void SetFlagsV2(F2Device device, sbyte direction1 = 0, sbyte direction2 = 0) {
             var buffer = GenerateByteBuffer(0x06, device, CMD_WRITE_FLAGS_V2);
@@ -453,7 +453,7 @@ namespace FuelConfigurator.Device {
                 direction2 = device.cam2_direction;
             buffer[3] = unchecked((byte)direction2);
             buffer[4] = unchecked((byte)direction1);
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
 
         public void ClearMultyMessageBytes() {
@@ -561,7 +561,7 @@ namespace FuelConfigurator.Device {
 
             if (!(device.IsDisabledByFirmware) && device.IsLongTimeSinceLastUpdate) {
                 Logging.Logger.Log($"Rediscovered device on address {device.Address}");
-                GetSerialNumber(device, MessagePriority.NOW);
+                GetSerialNumber(device, MessagePriority.Low);
             }
             device.timeSinceLastUpdate.Restart();
 
@@ -582,12 +582,12 @@ namespace FuelConfigurator.Device {
                         
                         var prevFlowrate = device.Flowrate;
 
-                        device.VolumeTotal = Utils.ByteConverter.GetUInt32(buffer, 3) / 100.0;
-                        device.VolumeFromStart = Utils.ByteConverter.GetUInt32(buffer, 7) / 100.0;
-                        device.Worktime_total = Utils.ByteConverter.GetUInt24(buffer, 11);
-                        device.Worktime_fromstart = Utils.ByteConverter.GetUInt24(buffer, 14);
-                        device.hall_states = buffer.Length != 23 ? 0 : Utils.ByteConverter.GetUInt8(buffer, 21);
-                        device.Flowrate = Utils.ByteConverter.GetSInt32(buffer, 17) / 1000.0;
+                        device.VolumeTotal = ByteReader.GetUInt32(buffer, 3) / 100.0;
+                        device.VolumeFromStart = ByteReader.GetUInt32(buffer, 7) / 100.0;
+                        device.Worktime_total = ByteReader.GetUInt24(buffer, 11);
+                        device.Worktime_fromstart = ByteReader.GetUInt24(buffer, 14);
+                        device.hall_states = buffer.Length != 23 ? 0 : ByteReader.GetUInt8(buffer, 21);
+                        device.Flowrate = ByteReader.GetSInt32(buffer, 17) / 1000.0;
 
                         // if flowrate dropped to 0 - request some data to process
                         if (Math.Abs(prevFlowrate) > 0.001 && Math.Abs(device.Flowrate) < 0.001) {
@@ -598,21 +598,21 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_GET_TOTAL: // DRP:  [HEADER][ADDR][0x02][u32 highLoad][u32 lowLoad][u24 highLoad][u24 lowLoad][u24 underError]
                     if (buffer.Length == 21) {
-                        device.total_fuel_highLoad = Utils.ByteConverter.GetUInt32(buffer, 3) / 100.0;
-                        device.total_fuel_lowLoad = Utils.ByteConverter.GetUInt32(buffer, 7) / 100.0;
-                        device.worktime_minutes_highLoad = Utils.ByteConverter.GetUInt24(buffer, 11);
-                        device.worktime_minutes_lowLoad = Utils.ByteConverter.GetUInt24(buffer, 14);
-                        device.worktime_minutes_underError = Utils.ByteConverter.GetUInt24(buffer, 17);
+                        device.total_fuel_highLoad = ByteReader.GetUInt32(buffer, 3) / 100.0;
+                        device.total_fuel_lowLoad = ByteReader.GetUInt32(buffer, 7) / 100.0;
+                        device.worktime_minutes_highLoad = ByteReader.GetUInt24(buffer, 11);
+                        device.worktime_minutes_lowLoad = ByteReader.GetUInt24(buffer, 14);
+                        device.worktime_minutes_underError = ByteReader.GetUInt24(buffer, 17);
                         return true;
                     }
                     break;
                 case CMD_GET_FROMSTART: // [HEADER][ADDR][0x03][u32 highLoad][u32 lowLoad][u24 highLoad][u24 lowLoad][u24 underError]
                     if (buffer.Length == 21) {
-                        device.fromStart_fuel_highLoad = Utils.ByteConverter.GetUInt32(buffer, 3) / 100.0;
-                        device.fromStart_fuel_lowLoad = Utils.ByteConverter.GetUInt32(buffer, 7) / 100.0;
-                        device.worktime_minutes_fromstart_highLoad = Utils.ByteConverter.GetUInt24(buffer, 11);
-                        device.worktime_minutes_fromstart_lowLoad = Utils.ByteConverter.GetUInt24(buffer, 14);
-                        device.worktime_minutes_fromstart_underError = Utils.ByteConverter.GetUInt24(buffer, 17);
+                        device.fromStart_fuel_highLoad = ByteReader.GetUInt32(buffer, 3) / 100.0;
+                        device.fromStart_fuel_lowLoad = ByteReader.GetUInt32(buffer, 7) / 100.0;
+                        device.worktime_minutes_fromstart_highLoad = ByteReader.GetUInt24(buffer, 11);
+                        device.worktime_minutes_fromstart_lowLoad = ByteReader.GetUInt24(buffer, 14);
+                        device.worktime_minutes_fromstart_underError = ByteReader.GetUInt24(buffer, 17);
                         return true;
                     }
                     break;
@@ -624,16 +624,16 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_GET_UNSAVED:// DRP:  [HEADER][ADDR][0x05][u32 volume_lowLoad][u32 volume_highLoad][u32 volume_limit]
                     if (buffer.Length == 16) {
-                        device.unsaved_fuel_lowLoad = Utils.ByteConverter.GetUInt32(buffer, 3);
-                        device.unsaved_fuel_highLoad = Utils.ByteConverter.GetUInt32(buffer, 7);
-                        device.unsaved_fuel_limit = Utils.ByteConverter.GetUInt32(buffer, 11);
+                        device.unsaved_fuel_lowLoad = ByteReader.GetUInt32(buffer, 3);
+                        device.unsaved_fuel_highLoad = ByteReader.GetUInt32(buffer, 7);
+                        device.unsaved_fuel_limit = ByteReader.GetUInt32(buffer, 11);
                         return true;
                     }
                     break;
                 case CMD_SINGLEPARAM:   // RFID response:  [HEADER][ADDR][0x06][u32 value]  OR  DRP response: [HEADER][ADDR][0x06][u16 value]
                     if (buffer.Length == 9) {
                         if (buffer[0] == RESPONCE_HEADER)
-                            device.singleParamRfid = Utils.ByteConverter.GetUInt32(buffer, 3);
+                            device.singleParamRfid = ByteReader.GetUInt32(buffer, 3);
                         else if (buffer[0] == ALT_RESPONCE_HEADER) {
                             if (buffer[1] == device.Address)
                                 device.singleParamDrp = buffer[4] | (uint)buffer[5] << 8 | (uint)buffer[3] << 16;
@@ -645,39 +645,39 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_GETWORKTIME_MS:    // [HEADER][ADDR][0x07][u32 worktime_ms][u32 rotation_time][u32 high_load_time][u32 low_load_time]
                     if (buffer.Length == 20) {
-                        device.cam1_rotation3_ms = Utils.ByteConverter.GetUInt32(buffer, 3);
-                        device.cam1_worktime_ms_underError = Utils.ByteConverter.GetUInt32(buffer, 7);
-                        device.cam1_worktime_ms_highLoad = Utils.ByteConverter.GetUInt32(buffer, 11);
-                        device.cam1_worktime_ms_lowLoad = Utils.ByteConverter.GetUInt32(buffer, 15);
+                        device.cam1_rotation3_ms = ByteReader.GetUInt32(buffer, 3);
+                        device.cam1_worktime_ms_underError = ByteReader.GetUInt32(buffer, 7);
+                        device.cam1_worktime_ms_highLoad = ByteReader.GetUInt32(buffer, 11);
+                        device.cam1_worktime_ms_lowLoad = ByteReader.GetUInt32(buffer, 15);
                         return true;
                     }
                     break;
                 case CMD_GET_CAM2_WORKTIME_MS:  // [HEADER][ADDR][0x47][u32 worktime_ms][u32 rotation_time][u32 high_load_time][u32 low_load_time]
                     if (buffer.Length == 20) {
-                        device.cam2_rotation3_ms = Utils.ByteConverter.GetUInt32(buffer, 3);
-                        device.cam2_worktime_ms_underError = Utils.ByteConverter.GetUInt32(buffer, 7);
-                        device.cam2_worktime_ms_highLoad = Utils.ByteConverter.GetUInt32(buffer, 11);
-                        device.cam2_worktime_ms_lowLoad = Utils.ByteConverter.GetUInt32(buffer, 15);
+                        device.cam2_rotation3_ms = ByteReader.GetUInt32(buffer, 3);
+                        device.cam2_worktime_ms_underError = ByteReader.GetUInt32(buffer, 7);
+                        device.cam2_worktime_ms_highLoad = ByteReader.GetUInt32(buffer, 11);
+                        device.cam2_worktime_ms_lowLoad = ByteReader.GetUInt32(buffer, 15);
                         return true;
                     }
                     break;
                 case CMD_GET_UL:    // [HEADER][ADDR][0x08][u32 fwd][u32 back]
                     if (buffer.Length == 16 || buffer.Length == 20) {
-                        device.fwd_fuel_uL = Utils.ByteConverter.GetUInt32(buffer, 3);
-                        device.back_fuel_uL = Utils.ByteConverter.GetUInt32(buffer, 7);
-                        device.cam1_delta_ul = Utils.ByteConverter.GetUInt32(buffer, 11);
-                        device.cam2_delta_ul = (uint)(buffer.Length == 20 ? Utils.ByteConverter.GetUInt32(buffer, 15) : 0);
+                        device.fwd_fuel_uL = ByteReader.GetUInt32(buffer, 3);
+                        device.back_fuel_uL = ByteReader.GetUInt32(buffer, 7);
+                        device.cam1_delta_ul = ByteReader.GetUInt32(buffer, 11);
+                        device.cam2_delta_ul = (uint)(buffer.Length == 20 ? ByteReader.GetUInt32(buffer, 15) : 0);
                         return true;
                     }
                     break;
                 case CMD_GET_IMP_TIME:  // [HEADER][ADDR][0x09][u32 cam1][u32 cam2][u32 cam3]
                     if (buffer.Length == 16 || buffer.Length == 20) {
-                        var imp_time_0 = Utils.ByteConverter.GetUInt32(buffer, 3);
-                        var imp_time_1 = Utils.ByteConverter.GetUInt32(buffer, 7);
-                        var imp_time_2 = Utils.ByteConverter.GetUInt32(buffer, 11);
+                        var imp_time_0 = ByteReader.GetUInt32(buffer, 3);
+                        var imp_time_1 = ByteReader.GetUInt32(buffer, 7);
+                        var imp_time_2 = ByteReader.GetUInt32(buffer, 11);
                         int imp_time;
                         if (buffer.Length == 20)
-                            imp_time = Utils.ByteConverter.GetSInt32(buffer, 15);
+                            imp_time = ByteReader.GetSInt32(buffer, 15);
                         else if (device.sensorCount == 3)
                             imp_time = (int)((imp_time_0 + imp_time_1 + imp_time_2) / 3);
                         else
@@ -698,12 +698,12 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_GET_CAM2_IMP_TIME: // [HEADER][ADDR][0x49][u32 cam1][u32 cam2][u32 cam3]
                     if (buffer.Length == 16 || buffer.Length == 20) {
-                        var imp_time_0 = Utils.ByteConverter.GetUInt32(buffer, 3);
-                        var imp_time_1 = Utils.ByteConverter.GetUInt32(buffer, 7);
-                        var imp_time_2 = Utils.ByteConverter.GetUInt32(buffer, 11);
+                        var imp_time_0 = ByteReader.GetUInt32(buffer, 3);
+                        var imp_time_1 = ByteReader.GetUInt32(buffer, 7);
+                        var imp_time_2 = ByteReader.GetUInt32(buffer, 11);
                         int imp_time;
                         if (buffer.Length == 20)
-                            imp_time = Utils.ByteConverter.GetSInt32(buffer, 15);
+                            imp_time = ByteReader.GetSInt32(buffer, 15);
                         else if (device.sensorCount == 3)
                             imp_time = (int)((imp_time_0 + imp_time_1 + imp_time_2) / 3);
                         else
@@ -729,7 +729,7 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_MINUTEMARK_END:    // [HEADER][ADDR][0x0D][u32 ticks]
                     if (buffer.Length == 8) {
-                        var minute_ms = Utils.ByteConverter.GetUInt32(buffer, 3);
+                        var minute_ms = ByteReader.GetUInt32(buffer, 3);
                         if (device.minute_ms != minute_ms) {
                             device.minute_ms = minute_ms;
                             device.HasUnsavedChanges = true;
@@ -739,13 +739,13 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_READ_ROTATIONS:    // [HEADER][ADDR][0x0E][s32 rotations]
                     if (buffer.Length == 8) {
-                        device.cam1_rotations = Utils.ByteConverter.GetSInt32(buffer, 3);
+                        device.cam1_rotations = ByteReader.GetSInt32(buffer, 3);
                         return true;
                     }
                     break;
                 case CMD_CAM2_READ_ROTATIONS:   // [HEADER][ADDR][0x4E][s32 rotations]
                     if (buffer.Length == 8) {
-                        device.cam2_rotations = Utils.ByteConverter.GetSInt32(buffer, 3);
+                        device.cam2_rotations = ByteReader.GetSInt32(buffer, 3);
                         return true;
                     }
                     break;
@@ -837,10 +837,10 @@ namespace FuelConfigurator.Device {
                 case CMD_READ_LIMIT_SETTINGS:   // [HEADER][ADDR][0x14][u32 max_time_passes][u32 worktime_threshold][u32 pulseVolume_ul][u32 minute_ms]
                     if (buffer.Length == 20) {
                         device.HasLimitSettingsData = true;
-                        device.max_time_inactive_ms = Utils.ByteConverter.GetUInt32(buffer, 3);
-                        device.thresholdFlow = Utils.ByteConverter.GetUInt32(buffer, 7);
-                        device.pulseVolume_ul = Utils.ByteConverter.GetUInt32(buffer, 11);
-                        device.minute_ms = Utils.ByteConverter.GetUInt32(buffer, 15);
+                        device.max_time_inactive_ms = ByteReader.GetUInt32(buffer, 3);
+                        device.thresholdFlow = ByteReader.GetUInt32(buffer, 7);
+                        device.pulseVolume_ul = ByteReader.GetUInt32(buffer, 11);
+                        device.minute_ms = ByteReader.GetUInt32(buffer, 15);
                         return true;
                     }
                     break;
@@ -866,7 +866,7 @@ namespace FuelConfigurator.Device {
                 case CMD_READ_CAN_PARAMS:
                     if (buffer.Length == 8 || buffer.Length == 9) {
                         device.HasCamParamsData = true;
-                        device.can_timeout_ms = Utils.ByteConverter.GetUInt32(buffer, 3);
+                        device.can_timeout_ms = ByteReader.GetUInt32(buffer, 3);
                         return true;
                     }
                     break;
@@ -992,15 +992,15 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_DOUBLE_FROMSTART:  // [HEADER][ADDR][0x41][s32 cam1_forward][s32 cam2_forward]
                     if (buffer.Length == 12) {
-                        device.cam1_fromstart_forward = Utils.ByteConverter.GetSInt32(buffer, 3);
-                        device.cam2_fromstart_forward = Utils.ByteConverter.GetSInt32(buffer, 7);
+                        device.cam1_fromstart_forward = ByteReader.GetSInt32(buffer, 3);
+                        device.cam2_fromstart_forward = ByteReader.GetSInt32(buffer, 7);
                         return true;
                     }
                     break;
                 case CMD_DOUBLE_FLOWRATES:  // [HEADER][ADDR][0x42][s32 flowrate1][s32 flowrate2]
                     if (buffer.Length == 12) {
-                        device.cam1_calibratedFlowrate = Utils.ByteConverter.GetSInt32(buffer, 3) / 1000.0;
-                        device.cam2_calibratedFlowrate = Utils.ByteConverter.GetSInt32(buffer, 7) / 1000.0;
+                        device.cam1_calibratedFlowrate = ByteReader.GetSInt32(buffer, 3) / 1000.0;
+                        device.cam2_calibratedFlowrate = ByteReader.GetSInt32(buffer, 7) / 1000.0;
                         return true;
                     }
                     break;
@@ -1013,7 +1013,7 @@ namespace FuelConfigurator.Device {
             Logging.Logger.Log($"F2Handler: time calibration for {device} starting...");
             var calibrateFormCountdown = new ProgressWindow("Таймер", "0,00 / 30 s - Підготовка...");
 
-            _serialPortHandler.MinMessagePriority = MessagePriority.CALIBRATION;
+            _serialPortHandler.MinMessagePriority = MessagePriority.Realtime;
             if (calibration_start_confirmed)
                 calibration_start_confirmed = false;
 
@@ -1025,7 +1025,7 @@ namespace FuelConfigurator.Device {
             var time = new Stopwatch();
             await _serialPortHandler.WaitForEmptyQueues();
             time.Start();
-            _serialPortHandler.Send(bStart, MessagePriority.CALIBRATION);
+            _serialPortHandler.Send(bStart, MessagePriority.Realtime);
 
             while (true) {
                 await Task.Delay(10);
@@ -1035,7 +1035,7 @@ namespace FuelConfigurator.Device {
                 calibrateFormCountdown.Value = elapsed_time / 30000f;
 
                 if (!calibration_start_confirmed && elapsed_time > 1000) {
-                    _serialPortHandler.Send(bEnd, MessagePriority.CALIBRATION);
+                    _serialPortHandler.Send(bEnd, MessagePriority.Realtime);
                     break;
                 }
 
@@ -1052,7 +1052,7 @@ namespace FuelConfigurator.Device {
                     }
                 }
 
-                _serialPortHandler.Send(bEnd, MessagePriority.CALIBRATION);
+                _serialPortHandler.Send(bEnd, MessagePriority.Realtime);
                 calibrateFormCountdown.SetLabel("Калібровку завершено");
                 time.Stop();
                 Logging.Logger.Log("F2Handler: Time calibration done");
@@ -1069,7 +1069,7 @@ namespace FuelConfigurator.Device {
                 calibrateFormCountdown.Close();
             }
 
-            _serialPortHandler.MinMessagePriority = MessagePriority.NOW;
+            _serialPortHandler.MinMessagePriority = MessagePriority.Low;
         }
 
         public void Dispose() {
@@ -1086,7 +1086,7 @@ namespace FuelConfigurator.Device {
             BitConverter.GetBytes(Fenvato.MathUtils.MathUtils.Round(totalFuel_ml / 10.0f, MidpointRounding.AwayFromZero)).CopyTo(buffer, 3);
             BitConverter.GetBytes(totalTime_min).CopyTo(buffer, 7);
 
-            Send(buffer, MessagePriority.ASAP);
+            Send(buffer, MessagePriority.High);
         }
     }
 }

@@ -19,7 +19,6 @@ using Fenvato.SerialPortHandler;
 using Timer = System.Windows.Forms.Timer;
 using FuelConfigurator.Controls;
 using FuelConfigurator.Logging;
-using Fenvato.Updater;
 
 namespace FuelConfigurator
 {
@@ -63,7 +62,7 @@ namespace FuelConfigurator
         return;
       }
 
-      serialPortHandler.MinMessagePriority = MessagePriority.Medium;
+      serialPortHandler.MinMessagePriority = MessagePriority.Normal;
       await serialPortHandler.WaitForEmptyQueues();
 
       using (var form = new DirectFlowForm())
@@ -222,7 +221,7 @@ namespace FuelConfigurator
       }
 
       var inputBoxData = new TextInputBoxData(name: "Ім'я примітки:", foundSerial ?? "");
-      var promptDialogResult = InputBox.Show(inputBoxData);
+      var promptDialogResult = InputBox.Show(new InputBoxData[] { inputBoxData });
       if (promptDialogResult != DialogResult.OK)
       {
         return null;

@@ -14,7 +14,7 @@ public partial class MainForm
     {
         Logging.Logger.LogMethod(nameof(btAuthoriseLocal_Click));
 
-        if (loginManager.CurrentAccessLevel > LoginManager.КодыДоступа.БАЗОВЫЙ)
+        if (loginManager.CurrentAccessLevel > Login.LocalLoginManager.AccessLevel.Client)
         {
             if (MessageBoxPresets.ShowWarning("Ви вже авторизовані. Бажаєте видалити|змінити авторизацію?", MessageBoxButtons.OKCancel) != DialogResult.OK)
             {

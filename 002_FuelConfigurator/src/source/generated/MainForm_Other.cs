@@ -124,7 +124,7 @@ public partial class MainForm
         {
             if (serialPortHandler.IsReady)
             {
-                await serialPortHandler.WaitForEmptyQueues();
+                System.Threading.Tasks.Task.Run(serialPortHandler.WaitForEmptyQueues).Wait();
             }
         }
 

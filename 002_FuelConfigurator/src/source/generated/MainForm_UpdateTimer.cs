@@ -226,7 +226,7 @@ public partial class MainForm
             return false;
         }
 
-        f2CommunicationsHandler.GetSerialNumber(randomAddress, SerialPortHandler.MessagePriority.Медленный);
+        f2CommunicationsHandler.GetSerialNumber(randomAddress, Fenvato.SerialPortHandler.MessagePriority.Low);
 
         return true;
     }
@@ -245,7 +245,7 @@ public partial class MainForm
             tries++;
         } while (f2DevicesManager.FindByAddress(randomAddress, out _) > -1 && tries < 12);
 
-        f2CommunicationsHandler.GetSerialNumber(randomAddress, SerialPortHandler.MessagePriority.Медленный);
+        f2CommunicationsHandler.GetSerialNumber(randomAddress, Fenvato.SerialPortHandler.MessagePriority.Low);
     }
 
     private async Task<bool> AskOneDeviceWihErrors()

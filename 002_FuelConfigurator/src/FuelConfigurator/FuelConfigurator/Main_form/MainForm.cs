@@ -1,17 +1,10 @@
-using FuelConfigurator.ActionTest;
 using FuelConfigurator.DirectFlowTest;
-using FuelConfigurator.Communication;
 using FuelConfigurator.Device;
-using FuelConfigurator.Device.FlowmapObjects;
 using FuelConfigurator.Login;
-using FuelConfigurator.RfidDrp;
-using FuelConfigurator.Serial;
 using FuelConfigurator.Utils;
-using FuelConfigurator.Utils.Extensions;
 using Fenvato.LLS_CRC;
 using Fenvato.MathUtils;
 using Fenvato.PopUpWindows;
-using Fenvato.Updater;
 using System;
 using System.Collections.Frozen;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using CompactJson;
 using FuelConfigurator.Logging;
-using FuelConfigurator.PluginTypes;
 using FuelConfigurator.Utils;
 using System;
 using System.IO;
@@ -28,6 +27,8 @@ namespace FuelConfigurator.LocalDB
     }
     public bool IsVersionDiffers => StoredVersion != Program.AssemblyVersionString;
     public int WebPort { get; set; } = 15040;
+    // address of the remote database server, e.g. "http://127.0.0.1:8085"; empty = not set
+    public string RemoteDbAddress { get; set; } = string.Empty;
 
     private static string GetDefaultSettingsFile() => Path.Combine("UserData", DEFAULT_FILE_NAME);
     private static LocalSettings GenerateEmpty() => new LocalSettings()

@@ -1,4 +1,5 @@
 using FuelConfigurator.Device;
+using Fenvato.PopUpWindows;
 using Fenvato.PopUpWindows.InputBox;
 using System;
 using System.Collections.Generic;

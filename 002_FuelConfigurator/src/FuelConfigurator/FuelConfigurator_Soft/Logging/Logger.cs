@@ -1,4 +1,3 @@
-using FuelConfigurator.PluginTypes;
 using FuelConfigurator.Utils;
 using System;
 using System.Collections.Generic;
