@@ -1,0 +1,11 @@
+namespace Fenvato.PopUpWindows.CharInputBox
+{
+    /// <summary>
+    /// Kind of the single char that CharInputBoxInternal accepts
+    /// </summary>
+    public enum ExpectedCharType
+    {
+        Number,
+        Letter
+    }
+}

@@ -1,0 +1,52 @@
+#!/usr/bin/env bash
+# Installs what is missing (Debian packages), builds the whole solution and runs all tests.
+# Usage: bash build-and-test.sh        (as root, or with sudo at hand, when packages are missing)
+# Ends with the line "N passed, N failed"; exits non-zero when the build or any test fails.
+set -uo pipefail
+cd "$(dirname "$0")"
+
+# --- 1. Debian packages: Mono runs the net48 programs, Xvfb shows their windows, socat makes ptys
+PACKAGES="mono-complete xvfb xauth socat python3"
+missing=""
+for p in $PACKAGES; do
+    dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+    echo "Installing:$missing"
+    SUDO=""; [ "$(id -u)" -ne 0 ] && SUDO="sudo"
+    $SUDO apt-get update -q && DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y -q $missing </dev/null || { echo "apt-get failed"; exit 1; }
+fi
+command -v dotnet >/dev/null || { echo "The .NET SDK (dotnet) is needed to build: it is not installed"; exit 1; }
+
+# --- 2. Build everything (net48 through Microsoft.NETFramework.ReferenceAssemblies)
+export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+if ! dotnet build FuelConfigurator.slnx -nologo -clp:ErrorsOnly; then
+    echo "BUILD FAILED"
+    echo "0 passed, 0 failed"
+    exit 1
+fi
+
+# --- 3. Tests: xunit console runner (net472) under Mono, in a virtual X display
+PKGS="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')"
+XUNIT="${PKGS%/}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
+RESULTS=TestResults/results.xml
+mkdir -p TestResults && rm -f "$RESULTS"
+xvfb-run -a -s "-screen 0 1280x800x24" \
+    mono "$XUNIT" tests/FuelConfigurator.Tests/bin/Debug/net48/FuelConfigurator.Tests.dll -noshadow -xml "$RESULTS" </dev/null
+runner_rc=$?
+
+python3 - "$RESULTS" "$runner_rc" <<'PY'
+import sys, xml.etree.ElementTree as ET
+path, rc = sys.argv[1], int(sys.argv[2])
+try:
+    assemblies = ET.parse(path).getroot().findall("assembly")
+except Exception as e:
+    print(f"no test results ({e})")
+    print("0 passed, 0 failed")
+    sys.exit(1)
+passed = sum(int(a.get("passed", 0)) for a in assemblies)
+failed = sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for a in assemblies)
+skipped = sum(int(a.get("skipped", 0)) for a in assemblies)
+print(f"{passed} passed, {failed} failed" + (f", {skipped} skipped" if skipped else ""))
+sys.exit(1 if failed or passed == 0 or rc != 0 else 0)
+PY
