@@ -90,7 +90,7 @@ CHAMBER_UL = 10000.0              # physical volume of one rotation, uL
 REALTIME_SECONDS = 30.0
 MINUTE_MARK_SPAN_MS = 30000.0     # MinuteCalibration sends END 30 s after START; a minute is twice that
 UNSAVED_LIMIT_ML = 1000
-REBOOT_SECONDS = 1.5
+REBOOT_SECONDS = 1.0              # btRebootDevice asks the serial again after 20 x 60 ms of progress
 
 
 def lls_crc(data):
@@ -496,8 +496,8 @@ class Device:
             return None
         if cmd == 16:
             s = cfg["serial"].encode("ascii", "replace")[:15]
-            body = s + b"\x00" if len(s) < 15 else s
-            return resp(bytes([len(s) + 1]), body)
+            # L = length + 1, no terminator: LogAnalyzer expects L + 4 bytes, and 15 chars must fit the handler's 20
+            return resp(bytes([len(s) + 1]), s)
         if cmd in (17, 18, 19):
             part = cmd - 17
             data = b"".join(s32(v) for v in cfg["flowmap"][part * 6:part * 6 + 6])

@@ -233,6 +233,10 @@ namespace FuelConfigurator
                 // покажем результат
                 if (result)
                 {
+                    loginManager.SetStoredData(REMOTE_DB_DATA_STORAGE_ID, remoteDBHandler.ProduceDataString());
+                    loginManager.CreateAuthFile();
+                    SafeBeginInvoke(UpdateRemoteDbPage);
+
                     string accessLevelTrueName = loginManager.CurrentAccessLevel.GetTrueName();
                     string message = $"Авторизація успішна, рівень доступу: {accessLevelTrueName}";
 
@@ -277,6 +281,10 @@ namespace FuelConfigurator
             Log("== [button13_Click]");
 
             if (!CheckDeviceReadySerialReady()) { return; }
+            TextBox[] coeffBoxes = { tbDoubleCalibration12, tbDoubleCalibration22, tbDoubleCalibration32, tbDoubleCalibration42, tbDoubleCalibration52, tbDoubleCalibration62 };
+            for (int row = 1; row <= VolumeCorrection.CORRECTION_ROWS; row++)
+                if (float.TryParse(NumberFormatter.TrimCut(coeffBoxes[row - 1].Text), out float coeff))
+                    f2DevicesManager.SelectedDevice.volumeCorrection.SetCoeffInRow(row, coeff);
             f2CommunicationsHandler.SetDoubleVolumeCorrection(f2DevicesManager.SelectedDevice);
         }
 

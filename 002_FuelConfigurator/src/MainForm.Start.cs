@@ -197,7 +197,8 @@ namespace FuelConfigurator
             foreach (CustomControl1 panel in CartPanels.Where(x => x.Text != ""))
             {
                 F2Device device = f2DevicesManager.Devices.FirstOrDefault(x => panel.Text == getPanelTextFor(x).TrimStart());
-                if (device == null || !device.HasFlowmapData)
+                // no flow read yet (right after the scan): no closest row to scale around
+                if (device == null || !device.HasFlowmapData || device.cam1_AssumedFlowrate == 0)
                     continue;
 
                 int iRow = device.flowmap.FindClosestFlowIndex(device.cam1_AssumedFlowrate);

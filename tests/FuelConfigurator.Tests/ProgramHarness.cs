@@ -41,6 +41,13 @@ namespace FuelConfigurator.Tests
             {
                 try
                 {
+                    // Mono posts every await's continuation through one static control, made on the thread that first
+                    // used the WinForms sync context: point it at this UI thread (the one of an earlier app is gone)
+                    _ = WindowsFormsSynchronizationContext.AutoInstall;
+                    var invoker = new Control();
+                    invoker.CreateControl();
+                    typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic)
+                        .SetValue(null, invoker);
                     Form = new MainForm();
                     Form.Shown += (_, _) => ready.Set();
                     Application.Run(Form);
@@ -114,9 +121,10 @@ namespace FuelConfigurator.Tests
             var dialog = WaitDialog(timeoutMs);
             Post(() => answer(dialog));
         }
-        /// <summary>Text of a dialog: its title and all its labels.</summary>
+        /// <summary>Text of a dialog: its title and all its labels (Mono's message box draws its text itself).</summary>
         public string TextOf(Form dialog)
-            => Do(() => dialog.Text + "\n" + string.Join("\n", Ui.All(dialog).Select(c => c.Text)));
+            => Do(() => dialog.Text + "\n" + string.Join("\n", Ui.All(dialog).Select(c => c.Text)) + "\n"
+                + dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(dialog));
 
         public static void WaitFor(Func<bool> condition, int timeoutMs = 10000, string what = "condition")
         {
@@ -129,7 +137,16 @@ namespace FuelConfigurator.Tests
             }
         }
 
-        public string Log => Do(() => string.Join("\n", Logging.Logger.GetLogStrings()));
+        /// <summary>The program's log; the serial thread may add lines while it is read, so a failed read is retried.</summary>
+        public string Log
+        {
+            get
+            {
+                for (int i = 0; ; i++)
+                    try { return string.Join("\n", Logging.Logger.GetLogStrings().ToArray()); }
+                    catch (InvalidOperationException) when (i < 20) { Thread.Sleep(10); }
+            }
+        }
 
         public void Close()
         {

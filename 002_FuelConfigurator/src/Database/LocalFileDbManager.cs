@@ -86,7 +86,7 @@ namespace FuelConfigurator.Database
             catch (Exception ex)
             {
                 Logger.LogException(ex, "DatabaseManager: opening the file");
-                MessageBoxPresets.ShowError(ex.Message, MessageBoxButtons.OK);
+                MessageBoxPresets.ShowError($"Не вдалося відкрити файл бази {Path.GetFullPath(filePath)}:\n{ex.Message}", MessageBoxButtons.OK);
             }
         }
 

@@ -410,6 +410,7 @@ namespace FuelConfigurator
             this.dgvMeters.MultiSelect = false;
             this.dgvMeters.RowHeadersVisible = false;
             this.dgvMeters.RowTemplate.Height = 26;
+            this.dgvMeters.RowTemplate.ReadOnly = true;   // cells toggled by dgvMeters_CellClick only (Mono's check box cell toggles after CellClick)
             this.dgvMeters.SelectionMode = System.Windows.Forms.DataGridViewSelectionMode.FullRowSelect;
             this.dgvMeters.Location = new System.Drawing.Point(6, 52);
             this.dgvMeters.Name = "dgvMeters";

@@ -25,6 +25,7 @@ namespace FuelConfigurator
             UpdateTitleText();
 
             tabControl1.Enabled = false;
+            btScan485.Enabled = false; // OnTabSwitch: "scan in progress"
             StopAutoUpdate();
 
             await serialPortHandler.WaitForEmptyQueues();
@@ -357,6 +358,7 @@ namespace FuelConfigurator
             tabControl1.Enabled = true;
 
             btTestPulse.Enabled = btChangeAddress.Enabled = f2DevicesManager.Count > 0;
+            btScan485.Enabled = serialPortHandler.IsReady;
         }
 
         private void RecalcChartControlsScale()

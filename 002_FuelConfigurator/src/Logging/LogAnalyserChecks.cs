@@ -12,7 +12,9 @@ namespace FuelConfigurator.Logging
         public static bool CheckIfSerialPortsFound(string[] log, StringBuilder stringBuilder)
         {
             int i = LogAnalyserUtils.FindLastLineWith("=== Serial ports refresh", log);
-            LogAnalyserUtils.TryFindNumder(log[i], "HH:mm:ss.fff ".Length, out int j);
+            int j = 0;
+            if (i >= 0) // no refresh line (the log was cleared): as if no port was found
+                LogAnalyserUtils.TryFindNumder(log[i], "HH:mm:ss.fff ".Length, out j);
             if (j == 0)
             {
                 stringBuilder.AppendLine("На даний момент програмою не виявлено жодного COM-порта. Будь ласка, натисніть кнопку \"Оновити список COM\" зліва.");

@@ -29,6 +29,8 @@ namespace FuelConfigurator.Login
         private readonly Dictionary<int, string> storedData = new Dictionary<int, string>();
 
         public AccessLevel CurrentAccessLevel { get; private set; } = AccessLevel.Client;
+        // when the session passed the check: the auth file keeps it, so rewriting the file never extends a session
+        private DateTime sessionCreated = DateTime.Now;
 
         public bool AllowConfigTabs => CurrentAccessLevel >= AccessLevel.Support;
         public bool AllowCalibration => CurrentAccessLevel >= AccessLevel.Production;
@@ -57,6 +59,7 @@ namespace FuelConfigurator.Login
             }
 
             CurrentAccessLevel = level;
+            sessionCreated = DateTime.Now;
             Logger.Log($"LoginManager: access level {level}");
             return true;
         }
@@ -70,7 +73,7 @@ namespace FuelConfigurator.Login
             AuthFileDto dto = new AuthFileDto()
             {
                 AccessLevel = CurrentAccessLevel,
-                Created = DateTime.Now,
+                Created = sessionCreated,
                 StoredData = new Dictionary<int, string>(storedData),
             };
 
@@ -124,6 +127,7 @@ namespace FuelConfigurator.Login
             }
 
             CurrentAccessLevel = dto.AccessLevel;
+            sessionCreated = dto.Created;
             if (dto.StoredData != null)
             {
                 foreach (KeyValuePair<int, string> pair in dto.StoredData)

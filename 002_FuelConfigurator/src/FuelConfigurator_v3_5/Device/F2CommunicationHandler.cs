@@ -760,6 +760,7 @@ namespace FuelConfigurator.Device {
                     if (buffer.Length == 4) {
                         device.HasUnsavedChanges = true;
                         device.HasDcamVolumeCorrectionData = false;
+                        GetDoubleVolumeCorrection(device);
                         return true;
                     }
                     break;

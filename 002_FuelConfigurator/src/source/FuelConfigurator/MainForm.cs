@@ -353,26 +353,28 @@ namespace FuelConfigurator
 
     private void MainForm_KeyDown(object sender, KeyEventArgs e)
     {
-      if (e.KeyValue == 16)
+      // the key alone, as KeyValue is on .NET (Mono's KeyValue carries the modifier bits too)
+      int keyValue = (int)e.KeyCode;
+      if (keyValue == 16)
       {
         OnShiftPressed();
         return;
       }
 
-      if (e.KeyValue == 18)
+      if (keyValue == 18)
       {
         _alt_pressed = true;
         Debug.WriteLine("Alt pressed");
         return;
       }
 
-      if (e.KeyValue >= 112 && e.KeyValue <= 123)
+      if (keyValue >= 112 && keyValue <= 123)
       {
-        CheckHotkeys_Fn(e.KeyValue);
+        CheckHotkeys_Fn(keyValue);
         return;
       }
 
-      CheckHotkeys_Ctrl(e.KeyData, e.KeyValue);
+      CheckHotkeys_Ctrl(e.KeyData, keyValue);
     }
 
     private void CheckHotkeys_Fn(int keyValue)
@@ -393,6 +395,7 @@ namespace FuelConfigurator
         return;
       }
 
+      dgvMeters.ClearSelection();
       dgvMeters.Rows[index].Selected = true;
     }
 

@@ -78,6 +78,7 @@ namespace FuelConfigurator
                 [64] = Process_CMD_DCAM_WORK_MODE,
                 [65] = Process_CMD_DOUBLE_FROMSTART,
                 [66] = Process_CMD_DOUBLE_FLOWRATES,
+                [67] = Process_CMD_DCAM_WORK_MODE,  // UpdateDoublePage shows the volume correction too
                 [45] = Process_CMD_SET_DRP_OPTIONS,
             };
             commandHandlers = commandHandlersDict.ToFrozenDictionary();
