@@ -29,24 +29,38 @@ fi
 # --- 3. Tests: xunit console runner (net472) under Mono, in a virtual X display
 PKGS="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')"
 XUNIT="${PKGS%/}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-RESULTS=TestResults/results.xml
-mkdir -p TestResults && rm -f "$RESULTS"
-xvfb-run -a -s "-screen 0 1280x800x24" \
-    mono "$XUNIT" tests/FuelConfigurator.Tests/bin/Debug/net48/FuelConfigurator.Tests.dll -noshadow -xml "$RESULTS" </dev/null
-runner_rc=$?
+# Each test class runs in a mono process of its own, with its own HOME (Mono keeps the file dialogs' last
+# folder there) and TMPDIR (the tests' working folders), so that a class that hangs can't take the others along.
+mkdir -p TestResults && rm -f TestResults/*.xml
+runner_rc=0
+for class in $(grep -ho "public class [A-Za-z0-9]*Tests\b" tests/FuelConfigurator.Tests/*.cs | awk '{print $3}' | sort); do
+    scratch=$(mktemp -d)
+    mkdir -p "$scratch/home" "$scratch/tmp"
+    HOME="$scratch/home" TMPDIR="$scratch/tmp" timeout 900 xvfb-run -a -s "-screen 0 1280x800x24" \
+        mono "$XUNIT" tests/FuelConfigurator.Tests/bin/Debug/net48/FuelConfigurator.Tests.dll -noshadow \
+        -class "FuelConfigurator.Tests.$class" -xml "TestResults/$class.xml" </dev/null 2>&1 | grep -v "GLib-WARNING\|^$\|^ALSA lib"
+    rc=${PIPESTATUS[0]}
+    [ $rc -ne 0 ] && runner_rc=$rc && echo "$class: runner exit code $rc"
+    [ -f "TestResults/$class.xml" ] || echo "$class: no results (hung or crashed)"
+    rm -rf "$scratch"
+done
 
-python3 - "$RESULTS" "$runner_rc" <<'PY'
+python3 - "$runner_rc" TestResults/*.xml <<'PY'
 import sys, xml.etree.ElementTree as ET
-path, rc = sys.argv[1], int(sys.argv[2])
-try:
-    assemblies = ET.parse(path).getroot().findall("assembly")
-except Exception as e:
-    print(f"no test results ({e})")
-    print("0 passed, 0 failed")
-    sys.exit(1)
-passed = sum(int(a.get("passed", 0)) for a in assemblies)
-failed = sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for a in assemblies)
-skipped = sum(int(a.get("skipped", 0)) for a in assemblies)
+rc, paths = int(sys.argv[1]), sys.argv[2:]
+passed = failed = skipped = 0
+for path in paths:
+    try:
+        assemblies = ET.parse(path).getroot().findall("assembly")
+    except Exception as e:
+        print(f"no test results in {path} ({e})")
+        failed += 1
+        continue
+    passed += sum(int(a.get("passed", 0)) for a in assemblies)
+    failed += sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for a in assemblies)
+    skipped += sum(int(a.get("skipped", 0)) for a in assemblies)
+if rc != 0 and failed == 0:
+    failed = 1  # a class ended without its results (hang or crash)
 print(f"{passed} passed, {failed} failed" + (f", {skipped} skipped" if skipped else ""))
 sys.exit(1 if failed or passed == 0 or rc != 0 else 0)
 PY

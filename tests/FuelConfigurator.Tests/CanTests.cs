@@ -24,11 +24,6 @@ namespace FuelConfigurator.Tests
             var app = new FcApp(level);
             app.Do(() =>
             {
-                // Mono's WindowsFormsSynchronizationContext posts through ONE static control made on the first UI thread
-                // of the process: an earlier FcApp's (ended) thread would get this app's await continuations
-                var post = new Control();
-                post.CreateControl();
-                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, post);
                 var list = app.Get<ComboBox>("cmbComList");
                 list.Items.Clear();
                 list.Items.Add(standIn.Port);

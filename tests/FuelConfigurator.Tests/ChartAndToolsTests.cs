@@ -85,6 +85,7 @@ namespace FuelConfigurator.Tests
             app.ClickAndWait("button8");
             app.Post(() => app.Get<ContextMenuStrip>("contextMenuStrip").Items[item].PerformClick());
             var dialog = app.WaitDialog();
+            FcApp.WaitFor(() => app.Do(() => Ui.All(dialog).OfType<ComboBox>().Any(c => c.Text.StartsWith("F2_Chart"))), 5000, "file name box");
             app.Post(() =>
             {
                 Ui.Find<ComboBox>(dialog, c => c.Text.StartsWith("F2_Chart")).Text = path;

@@ -151,21 +151,19 @@ namespace FuelConfigurator.Tests
         [Fact]
         public void B1_Remote_login_keeps_the_user_or_shows_the_servers_errors_and_the_rest_is_not_ready()
         {
-            // the other buttons are not ready; no server address set (the default): the login fails saying so
-            // (the login's box comes from a worker thread: under the harness, a box on the UI thread after it may keep
-            // the closed form's thread from ending, so the login goes last)
+            // no server address set (the default): the login fails saying so; the other buttons are not ready
             using (var app = new FcApp(Support))
             {
                 app.Do(() => app.Get<TabControl>("tabControl1").SelectedTab = app.Get<TabPage>("tabPageRemoteDB"));
+                app.Click("bRemoteDB_login");
+                Answer(app, d => { Boxes(d)[0].Text = "op@m2m.ua"; Boxes(d)[1].Text = "secret1"; Ui.Click(d, "OK"); });
+                Assert.Contains("RemoteDbAddress", Ok(app));
+                Assert.False(app.Get<RemoteDB.RemoteDBHandler>("remoteDBHandler").HasApiKey);
                 foreach (var (button, what) in new[] { ("bRemoteDB_createNew", "створення"), ("bRemoteDB_search", "пошуку"), ("bRemoteDB_uploadLoccal", "вивантаження") })
                 {
                     app.Click(button);
                     Assert.Contains($"Функціонал {what}", Ok(app));
                 }
-                app.Click("bRemoteDB_login");
-                Answer(app, d => { Boxes(d)[0].Text = "op@m2m.ua"; Boxes(d)[1].Text = "secret1"; Ui.Click(d, "OK"); });
-                Assert.Contains("RemoteDbAddress", Ok(app));
-                Assert.False(app.Get<RemoteDB.RemoteDBHandler>("remoteDBHandler").HasApiKey);
             }
 
             int port;

@@ -148,10 +148,16 @@ namespace FuelConfigurator.Tests
             }
         }
 
+        /// <summary>Closes the dialogs still open (a failed test may leave one), then the main window.</summary>
         public void Close()
         {
             if (Form != null && !Form.IsDisposed)
-                Post(() => Form.Close());
+                Post(() =>
+                {
+                    foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f != Form && f.Modal).Reverse().ToArray())
+                        dialog.Close();
+                    Form.BeginInvoke((Action)Form.Close);
+                });
             if (!_ui.Join(TimeSpan.FromSeconds(20)))
                 throw new TimeoutException("MainForm did not close");
         }
@@ -159,10 +165,15 @@ namespace FuelConfigurator.Tests
         public void Dispose()
         {
             try { if (_ui.IsAlive) Close(); }
+            catch (TimeoutException e)
+            {
+                Console.WriteLine(e.Message); // not thrown here: it would hide the test's own failure (C1 and X1 test closing)
+            }
             finally
             {
+                // the folder stays (build-and-test.sh gives each class its own TMPDIR): Mono's file dialogs keep
+                // the last folder and fail in one that is gone
                 Environment.CurrentDirectory = _oldDir;
-                try { Directory.Delete(Dir, true); } catch (IOException) { }
             }
         }
     }
