@@ -22,16 +22,9 @@ namespace FuelConfigurator.Tests
         private static FcApp Start(StandIn standIn, int devices, int address, LocalLoginManager.AccessLevel level = LocalLoginManager.AccessLevel.Support)
         {
             var app = new FcApp(level);
-            app.Do(() =>
-            {
-                var list = app.Get<ComboBox>("cmbComList");
-                list.Items.Clear();
-                list.Items.Add(standIn.Port);
-                list.SelectedIndex = 0;
-            });
             try
             {
-                app.Click("btComConnect");
+                app.Connect(standIn);
                 FcApp.WaitFor(() => app.Do(() => app.Get<Label>("labelAvailableDevices").Text == $"Доступні пристрої: {devices}"
                         && app.Get<Button>("btTestPulse").Enabled && app.Get<Timer>("timerAutoUpdate").Enabled), 60000, "scan");
                 Select(app, address);

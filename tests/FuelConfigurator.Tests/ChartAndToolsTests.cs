@@ -29,14 +29,7 @@ namespace FuelConfigurator.Tests
         /// <summary>Connects to the stand-in and waits for the scan and the first flows on the chart.</summary>
         private static void Connect(FcApp app, StandIn standIn, int devices)
         {
-            app.Do(() =>
-            {
-                var list = Ctl<ComboBox>(app, "cmbComList");
-                list.Items.Clear();
-                list.Items.Add(standIn.Port);
-                list.SelectedIndex = 0;
-            });
-            app.Click("btComConnect");
+            app.Connect(standIn);
             FcApp.WaitFor(() => app.Do(() => Ctl<Label>(app, "labelAvailableDevices").Text == $"Доступні пристрої: {devices}"
                 && app.Get<System.Windows.Forms.Timer>("timerAutoUpdate").Enabled), 60000,
                 "scan, " + app.Do(() => Ctl<Label>(app, "labelAvailableDevices").Text));

@@ -43,14 +43,7 @@ namespace FuelConfigurator.Tests
         /// <summary>Picks the stand-in's port, clicks Connect and waits for the scan (1..40) to end.</summary>
         private static void Connect(FcApp app, StandIn standIn, int expectedDevices)
         {
-            app.Do(() =>
-            {
-                var list = app.Get<ComboBox>("cmbComList");
-                list.Items.Clear();
-                list.Items.Add(standIn.Port);
-                list.SelectedIndex = 0;
-            });
-            app.Click("btComConnect");
+            app.Connect(standIn);
             WaitScan(app, expectedDevices);
         }
 
@@ -402,14 +395,7 @@ namespace FuelConfigurator.Tests
         {
             using var app = NewApp();
             using var standIn = new StandIn(RS, "4:CAN_1.5.9:RS0000301");
-            app.Do(() =>
-            {
-                var list = app.Get<ComboBox>("cmbComList");
-                list.Items.Clear();
-                list.Items.Add(standIn.Port);
-                list.SelectedIndex = 0;
-            });
-            app.Click("btComConnect");
+            app.Connect(standIn);
             Assert.Contains("однаковим серійним номером (RS0000301)", AnswerDialog(app, "OK"));
             WaitScan(app, 2);
             Assert.Equal("RS0000301", Manager(app).FindByAddress(3).SerialNumber);

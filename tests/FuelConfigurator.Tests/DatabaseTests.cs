@@ -21,14 +21,7 @@ namespace FuelConfigurator.Tests
 
         private static void Connect(FcApp app, StandIn standIn)
         {
-            app.Do(() =>
-            {
-                var list = app.Get<ComboBox>("cmbComList");
-                list.Items.Clear();
-                list.Items.Add(standIn.Port);
-                list.SelectedIndex = 0;
-            });
-            app.Click("btComConnect");
+            app.Connect(standIn);
             FcApp.WaitFor(() => app.Do(() => app.Get<Label>("labelAvailableDevices").Text == "Доступні пристрої: 1"
                 && app.Get<System.Windows.Forms.Timer>("timerAutoUpdate").Enabled), 60000, "scan");
         }

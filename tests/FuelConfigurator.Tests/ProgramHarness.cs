@@ -91,6 +91,21 @@ namespace FuelConfigurator.Tests
         /// <summary>Clicks and waits until the handler has returned (for handlers that open no dialog).</summary>
         public void ClickAndWait(string controlName) => Do(() => Get<Button>(controlName).PerformClick());
 
+        /// <summary>Picks the stand-in's port in the COM list (once the start has filled it, or that fill would replace
+        /// the port) and presses Connect, which scans; does not wait for the scan.</summary>
+        public void Connect(StandIn standIn)
+        {
+            WaitFor(() => Do(() => Get<ComboBox>("cmbComList").Items.Count > 0 && Get<Button>("btComRefresh").Enabled), 10000, "COM list");
+            Do(() =>
+            {
+                var list = Get<ComboBox>("cmbComList");
+                list.Items.Clear();
+                list.Items.Add(standIn.Port);
+                list.SelectedIndex = 0;
+            });
+            Click("btComConnect");
+        }
+
         /// <summary>Holds Shift for Control.ModifierKeys (Mono's X11 keyboard state) while a runs.</summary>
         public void WithShift(Action a)
         {

@@ -50,16 +50,7 @@ namespace FuelConfigurator.Tests
 
         private static void Connect(FcApp app, StandIn standIn, int devices)
         {
-            // the COM list is filled at start: wait for it, or it replaces the port put in
-            FcApp.WaitFor(() => app.Do(() => app.Get<ComboBox>("cmbComList").Items.Count > 0 && app.Get<Button>("btComRefresh").Enabled), 10000, "COM list");
-            app.Do(() =>
-            {
-                var list = app.Get<ComboBox>("cmbComList");
-                list.Items.Clear();
-                list.Items.Add(standIn.Port);
-                list.SelectedIndex = 0;
-            });
-            app.Click("btComConnect");
+            app.Connect(standIn);
             WaitScan(app, devices);
         }
 
