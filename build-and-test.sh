@@ -29,25 +29,40 @@ fi
 # --- 3. Tests: xunit console runner (net472) under Mono, in a virtual X display
 PKGS="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')"
 XUNIT="${PKGS%/}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-# Each test class runs in a mono process of its own, with its own HOME (Mono keeps the file dialogs' last
-# folder there) and TMPDIR (the tests' working folders), so that a class that hangs can't take the others along.
+# Each test runs in a mono process of its own, with its own HOME (Mono keeps the file dialogs' last folder
+# there) and TMPDIR (the tests' working folders): Mono's WinForms does not take several UI threads one after
+# another in a process well, and a test that hangs or crashes can't take the others along.
 mkdir -p TestResults && rm -f TestResults/*.xml
 runner_rc=0
-for class in $(grep -ho "public class [A-Za-z0-9]*Tests\b" tests/FuelConfigurator.Tests/*.cs | awk '{print $3}' | sort); do
+TESTS=$(python3 - <<'PY'
+import glob, re
+for path in sorted(glob.glob("tests/FuelConfigurator.Tests/*.cs")):
+    cls, pending = None, False
+    for line in open(path, encoding="utf-8"):
+        m = re.search(r"public class (\w+Tests)\b", line)
+        if m: cls = m.group(1)
+        if re.search(r"\[(Fact|Theory)\b", line): pending = True
+        m = re.search(r"public (?:async Task|void) (\w+)\s*\(", line)
+        if pending and m and cls:
+            print(f"{cls}.{m.group(1)}"); pending = False
+PY
+)
+for test in $TESTS; do
     scratch=$(mktemp -d)
     mkdir -p "$scratch/home" "$scratch/tmp"
-    HOME="$scratch/home" TMPDIR="$scratch/tmp" timeout 900 xvfb-run -a -s "-screen 0 1280x800x24" \
+    HOME="$scratch/home" TMPDIR="$scratch/tmp" MONO_DEBUG=no-gdb-backtrace timeout 300 xvfb-run -a -s "-screen 0 1280x800x24" \
         mono "$XUNIT" tests/FuelConfigurator.Tests/bin/Debug/net48/FuelConfigurator.Tests.dll -noshadow \
-        -class "FuelConfigurator.Tests.$class" -xml "TestResults/$class.xml" </dev/null 2>&1 | grep -v "GLib-WARNING\|^$\|^ALSA lib"
+        -method "FuelConfigurator.Tests.$test" -xml "TestResults/$test.xml" </dev/null 2>&1 \
+        | grep -v "GLib-WARNING\|^$\|^ALSA lib\|xUnit.net Console\|Discover\|Starting:\|Finished:"
     rc=${PIPESTATUS[0]}
-    [ $rc -ne 0 ] && runner_rc=$rc && echo "$class: runner exit code $rc"
-    [ -f "TestResults/$class.xml" ] || echo "$class: no results (hung or crashed)"
+    [ $rc -ne 0 ] && runner_rc=$rc && echo "$test: runner exit code $rc"
+    [ -f "TestResults/$test.xml" ] || { echo "$test: no results (hung or crashed)"; missing=$((${missing:-0} + 1)); }
     rm -rf "$scratch"
 done
 
-python3 - "$runner_rc" TestResults/*.xml <<'PY'
+python3 - "$runner_rc" "${missing:-0}" TestResults/*.xml <<'PY'
 import sys, xml.etree.ElementTree as ET
-rc, paths = int(sys.argv[1]), sys.argv[2:]
+rc, missing, paths = int(sys.argv[1]), int(sys.argv[2]), sys.argv[3:]
 passed = failed = skipped = 0
 for path in paths:
     try:
@@ -59,8 +74,7 @@ for path in paths:
     passed += sum(int(a.get("passed", 0)) for a in assemblies)
     failed += sum(int(a.get("failed", 0)) + int(a.get("errors", 0)) for a in assemblies)
     skipped += sum(int(a.get("skipped", 0)) for a in assemblies)
-if rc != 0 and failed == 0:
-    failed = 1  # a class ended without its results (hang or crash)
+failed += missing  # a test ended without its results (hang or crash)
 print(f"{passed} passed, {failed} failed" + (f", {skipped} skipped" if skipped else ""))
 sys.exit(1 if failed or passed == 0 or rc != 0 else 0)
 PY
