@@ -25,8 +25,7 @@ namespace FuelConfigurator.Tests
             try
             {
                 app.Connect(standIn);
-                FcApp.WaitFor(() => app.Do(() => app.Get<Label>("labelAvailableDevices").Text == $"Доступні пристрої: {devices}"
-                        && app.Get<Button>("btTestPulse").Enabled && app.Get<Timer>("timerAutoUpdate").Enabled), 60000, "scan");
+                app.WaitScan(devices);
                 Select(app, address);
                 return app;
             }

@@ -106,6 +106,17 @@ namespace FuelConfigurator.Tests
             Click("btComConnect");
         }
 
+        /// <summary>Waits for the end of a scan that found devices; the firmware warnings it shows are answered.</summary>
+        public void WaitScan(int devices)
+            => WaitFor(() =>
+            {
+                var box = Do(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f.GetType().Name.Contains("MessageBox")));
+                if (box != null)
+                    Do(() => Ui.Click(box, "OK"));
+                return Do(() => Get<Label>("labelAvailableDevices").Text.StartsWith($"Доступні пристрої: {devices}")
+                    && Get<Button>("btScan485").Enabled && Get<System.Windows.Forms.Timer>("timerAutoUpdate").Enabled);
+            }, 60000, "scan");
+
         /// <summary>Holds Shift for Control.ModifierKeys (Mono's X11 keyboard state) while a runs.</summary>
         public void WithShift(Action a)
         {

@@ -51,25 +51,14 @@ namespace FuelConfigurator.Tests
         private static void Connect(FcApp app, StandIn standIn, int devices)
         {
             app.Connect(standIn);
-            WaitScan(app, devices);
+            app.WaitScan(devices);
         }
-
-        /// <summary>Waits for the end of a scan; the firmware warnings it shows are answered.</summary>
-        private static void WaitScan(FcApp app, int devices)
-            => FcApp.WaitFor(() =>
-            {
-                var box = app.Do(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible && f.GetType().Name.Contains("MessageBox")));
-                if (box != null)
-                    app.Do(() => Ui.Click(box, "OK"));
-                return app.Do(() => app.Get<Label>("labelAvailableDevices").Text.StartsWith($"Доступні пристрої: {devices}")
-                    && app.Get<Button>("btScan485").Enabled && app.Get<Timer>("timerAutoUpdate").Enabled);
-            }, 60000, "scan");
 
         /// <summary>A scan that the program starts by itself: waits for its start, then for its end.</summary>
         private static void Rescan(FcApp app, int devices)
         {
             FcApp.WaitFor(() => !app.Do(() => app.Get<Button>("btScan485").Enabled), 10000, "rescan started");
-            WaitScan(app, devices);
+            app.WaitScan(devices);
         }
 
         private static void Select(FcApp app, int address)
@@ -184,7 +173,7 @@ namespace FuelConfigurator.Tests
             FcApp.WaitFor(() => !app.Do(() => blocked.Visible), 5000, "tab message closed");
             Assert.Contains("cancelled - scan in progress", app.Log);
             app.Do(() => Ui.Click(warning, "OK"));
-            WaitScan(app, 2);
+            app.WaitScan(2);
             Select(app, 3);
             Assert.True(Tab(app, "tabPageSettings"));
         }
