@@ -34,6 +34,7 @@ XUNIT="${PKGS%/}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 # another in a process well, and a test that hangs or crashes can't take the others along.
 mkdir -p TestResults && rm -f TestResults/*.xml
 runner_rc=0
+unfinished=0
 TESTS=$(python3 - <<'PY'
 import glob, re
 for path in sorted(glob.glob("tests/FuelConfigurator.Tests/*.cs")):
@@ -56,11 +57,11 @@ for test in $TESTS; do
         | grep -v "GLib-WARNING\|^$\|^ALSA lib\|xUnit.net Console\|Discover\|Starting:\|Finished:"
     rc=${PIPESTATUS[0]}
     [ $rc -ne 0 ] && runner_rc=$rc && echo "$test: runner exit code $rc"
-    [ -f "TestResults/$test.xml" ] || { echo "$test: no results (hung or crashed)"; missing=$((${missing:-0} + 1)); }
+    [ -f "TestResults/$test.xml" ] || { echo "$test: no results (hung or crashed)"; unfinished=$((unfinished + 1)); }
     rm -rf "$scratch"
 done
 
-python3 - "$runner_rc" "${missing:-0}" TestResults/*.xml <<'PY'
+python3 - "$runner_rc" "$unfinished" TestResults/*.xml <<'PY'
 import sys, xml.etree.ElementTree as ET
 rc, missing, paths = int(sys.argv[1]), int(sys.argv[2]), sys.argv[3:]
 passed = failed = skipped = 0
