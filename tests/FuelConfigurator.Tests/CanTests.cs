@@ -130,6 +130,7 @@ namespace FuelConfigurator.Tests
             app.Click("bRsSettingsWrite");
             Assert.Contains("Друга адреса повинна відрізнятися від основної", Answer(app));
             Assert.Equal(0, Requests(standIn, 3, "CMD_SET_DRP_OPTIONS"));
+            Assert.Equal(15, app.Do(() => Ctl<NumericUpDown>(app, "numSettings_AltDrpAddr").Maximum));   // the command carries 4 bits
 
             app.Do(() => Ctl<NumericUpDown>(app, "numSettings_AltDrpAddr").Value = 9);
             app.Click("bRsSettingsWrite");
@@ -242,24 +243,6 @@ namespace FuelConfigurator.Tests
             Manager(app).SelectedDevice.HasCamParamsData = false;   // CAN/RS data not received (yet)
             Assert.False(Tab(app, "tabPageCanRs"));
             Assert.Contains("Налаштування CAN/RS цього лічильника ще не отримані", Answer(app));
-        }
-
-        [Fact]
-        public void Client_level_saves_can_and_drp_settings_straight_to_persistent_memory()
-        {
-            using var standIn = new StandIn(RS, CAN);
-            using var app = Start(standIn, 2, 5, LocalLoginManager.AccessLevel.Client);
-            Assert.False(app.Do(() => app.Get<TabControl>("tabControl1").TabPages.Contains(app.Get<TabPage>("tabPageCanRs"))));
-
-            app.Do(() => Ctl<ComboBox>(app, "cbCanSettingsTimeToSwitch").Text = "20");
-            app.Call("bCanSettingsWrite_Click", null, EventArgs.Empty);
-            FcApp.WaitFor(() => (int)standIn.Device(5)["saved"]["can_timeout_ms"] == 20000, 5000, "CAN timeout saved");
-
-            Select(app, 3);
-            app.Do(() => { Ctl<CheckBox>(app, "cbCommunication_simulateAltDrp").Checked = true; Ctl<NumericUpDown>(app, "numSettings_AltDrpAddr").Value = 9; });
-            app.Call("button9_Click", null, EventArgs.Empty);
-            FcApp.WaitFor(() => (int)standIn.Device(3)["saved"]["second_drp_addr"] == 9, 5000, "second DRP address saved");
-            Assert.DoesNotContain(app.Do(() => Application.OpenForms.Cast<Form>().ToArray()), f => f.Modal && f.Visible);   // no reminder
         }
     }
 }

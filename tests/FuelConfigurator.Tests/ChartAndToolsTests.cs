@@ -317,7 +317,7 @@ namespace FuelConfigurator.Tests
             Key(app, Keys.ShiftKey | Keys.Shift);
             Assert.Equal("Стерти об'єм обраних\nвід запуску", app.Do(() => Ctl<Button>(app, "btDevicesClearFromStart").Text));
             Assert.Equal(Color.LightBlue, app.Do(() => Ctl<Button>(app, "btScan485").BackColor));
-            Key(app, Keys.ShiftKey, up: true);
+            Key(app, Keys.ShiftKey | Keys.Shift, up: true);
             Assert.Equal("Стерти об'єм\nвід запуску", app.Do(() => Ctl<Button>(app, "btDevicesClearFromStart").Text));
 
             Key(app, Keys.F2);

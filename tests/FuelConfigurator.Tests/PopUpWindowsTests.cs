@@ -154,5 +154,14 @@ namespace FuelConfigurator.Tests
             window.Close();
             Assert.True(window.IsDisposed);
         });
+
+        [Fact]
+        public void U1_HudForm_stands_where_it_is_given() => RunSta(() =>
+        {
+            var hud = new HudForm(100, 100, 400, 120, 200);
+            Application.DoEvents();
+            Assert.Equal(new Point(100, 100), hud.UnderlineForm.Location);
+            hud.Close();
+        });
     }
 }

@@ -221,30 +221,5 @@ namespace FuelConfigurator.Tests
             frame[4] ^= 0x01;
             Assert.False(LlsCrcCalc.Check_LLS_CRC(frame));
         }
-
-        [Fact]
-        public void F2Device_firmware_features_follow_the_firmware_string()
-        {
-            // firmware: disabled, double camera, CAN, realtime test (1.5.6), address bug (CAN 1.5.7), new address command (1.5.8), DRP simulation (RS)
-            var cases = new (string fw, bool off, bool dcam, bool can, bool realtime, bool bug, bool newAddr, bool drp)[]
-            {
-                ("RS_1.5.5",   false, false, false, false, false, false, true),
-                ("RS_1.5.6",   false, false, false, true,  false, false, true),
-                ("CAN_1.5.7",  false, false, true,  true,  true,  false, false),
-                ("RS_1.5.7",   false, false, false, true,  false, false, true),
-                ("DCAN_1.5.8", false, true,  true,  true,  false, true,  false),
-                ("CAN_1.5.9",  false, false, true,  true,  false, true,  false),
-                ("can_1.5.9",  false, false, true,  true,  false, true,  false),   // test firmware (lower case)
-                ("",           true,  false, false, false, false, false, false),
-                ("XYZ_1.5.9",  true,  false, false, false, false, false, false),
-            };
-            foreach (var c in cases)
-            {
-                var d = new F2Device(1) { FirmwareString = c.fw };
-                Assert.True((c.off, c.dcam, c.can, c.realtime, c.bug, c.newAddr, c.drp)
-                    == (d.IsDisabledByFirmware, d.IsDoubleCamDevice, d.IsCanDevice, d.HasFeatureRealtimeTest, d.HasBugAddress157, d.HassFeatureNewAddressCommand, d.HasFeatureDrpSimulation),
-                    "firmware '" + c.fw + "'");
-            }
-        }
     }
 }

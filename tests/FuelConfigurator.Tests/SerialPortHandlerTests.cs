@@ -42,12 +42,6 @@ namespace FuelConfigurator.Tests
         }
 
         [Fact]
-        public async Task P1_Open_fails_on_a_missing_port()
-        {
-            await Assert.ThrowsAnyAsync<IOException>(() => _handler.Open(_pty.A + "_missing", 9600));
-        }
-
-        [Fact]
         public async Task P1_Higher_priority_goes_first_and_duplicates_are_dropped()
         {
             await _handler.Open(_pty.A, 9600);

@@ -297,6 +297,7 @@ namespace FuelConfigurator.Tests
             Click(app, "btLimitSettingsApply");
             Assert.Contains("кратний 10 мл", Answer(app));
             Assert.Equal(10000, (int)Config(standIn, 3, "pulse_volume_ul"));
+            Assert.Equal(10000u, Selected(app).pulseVolume_ul);
 
             Set(app, "tbLimitSettingsInactiveTime", "25000");
             Set(app, "tbThresholdFlow", "6.0");
@@ -365,6 +366,10 @@ namespace FuelConfigurator.Tests
             FcApp.WaitFor(() => !(bool)standIn.Device(3)["unsaved_changes"], 5000, "saved");
             Assert.Equal(30000, (int)standIn.Device(3)["saved"]["max_time_inactive_ms"]);
             FcApp.WaitFor(() => !Green(app, "btWriteToPersistentMemory"), 3000, "button back");
+
+            app.Do(() => app.Get<RadioButton>("rbFlowDirectionReverse").Checked = true);   // a general-settings write (flags V2)
+            ClickAndWait(app, "bGeneralSettingsWrite");
+            FcApp.WaitFor(() => Green(app, "btWriteToPersistentMemory"), 5000, "unsaved flags");
         }
 
         [Fact]

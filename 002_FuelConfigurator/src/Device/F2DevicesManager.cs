@@ -34,7 +34,7 @@ namespace FuelConfigurator.Device
         /// its context menu shows the recent serial numbers</param>
         public F2DevicesManager(DataGridView dataGridView)
         {
-            this.dataGridView = dataGridView ?? throw new ArgumentNullException(nameof(dataGridView));
+            this.dataGridView = dataGridView;
             this.dataGridView.AutoGenerateColumns = true;
             this.dataGridView.ColumnAdded += (_, e) =>
             {
@@ -256,7 +256,7 @@ namespace FuelConfigurator.Device
 
         public F2DeviceWrapper(F2Device device)
         {
-            this.device = device ?? throw new ArgumentNullException(nameof(device));
+            this.device = device;
         }
 
         public F2Device GetUnderlyingDevice() => device;

@@ -1472,7 +1472,7 @@ namespace FuelConfigurator
 
             // numSettings_AltDrpAddr
             this.numSettings_AltDrpAddr.Enabled = false;
-            this.numSettings_AltDrpAddr.Maximum = new decimal(new int[] { 255, 0, 0, 0 });
+            this.numSettings_AltDrpAddr.Maximum = new decimal(new int[] { 15, 0, 0, 0 });
             this.numSettings_AltDrpAddr.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
             this.numSettings_AltDrpAddr.Location = new System.Drawing.Point(260, 81);
             this.numSettings_AltDrpAddr.Name = "numSettings_AltDrpAddr";

@@ -27,10 +27,6 @@ namespace Fenvato.LLS_CRC
 		/// </summary>
 		public static void Add_LLS_CRC(byte[] buffer)
 		{
-			if (buffer == null || buffer.Length < 2)
-			{
-				return;
-			}
 			buffer[buffer.Length - 1] = Calc(buffer, buffer.Length - 1);
 		}
 
@@ -48,11 +44,6 @@ namespace Fenvato.LLS_CRC
 		/// <param name="crc">CRC calculated for the buffer</param>
 		public static bool Check_LLS_CRC(byte[] buffer, out byte crc)
 		{
-			if (buffer == null || buffer.Length < 2)
-			{
-				crc = 0;
-				return false;
-			}
 			crc = Calc(buffer, buffer.Length - 1);
 			return crc == buffer[buffer.Length - 1];
 		}

@@ -11,7 +11,7 @@ namespace Fenvato.PopUpWindows
 
         public HudForm(Point location, Size size, int refreshPeriod)
         {
-            _form = new HudFormInternal(refreshPeriod) { Location = location, Size = size };
+            _form = new HudFormInternal(refreshPeriod) { StartPosition = FormStartPosition.Manual, Location = location, Size = size };
             _form.Show();
         }
 

@@ -859,13 +859,13 @@ namespace FuelConfigurator
 
     private void MainForm_KeyUp(object sender, KeyEventArgs e)
     {
-      if (e.KeyValue == 16)
+      if ((int)e.KeyCode == 16)
       {
         OnShiftReleased();
         return;
       }
 
-      if (e.KeyValue == 18)
+      if ((int)e.KeyCode == 18)
       {
         if (_alt_pressed)
         {

@@ -25,7 +25,6 @@ namespace Fenvato.PopUpWindows
         private bool Fits(char c) => _expected switch
         {
             ExpectedCharType.Number => char.IsDigit(c),
-            ExpectedCharType.Letter => char.IsLetter(c),
             _ => false
         };
 

@@ -5,7 +5,6 @@ namespace Fenvato.PopUpWindows.CharInputBox
     /// </summary>
     public enum ExpectedCharType
     {
-        Number,
-        Letter
+        Number
     }
 }

@@ -11,6 +11,7 @@ namespace Fenvato.PopUpWindows.OverlayForm
         {
             _form = new OverlayFormInternal(refreshPeriod)
             {
+                StartPosition = FormStartPosition.Manual,
                 Location = location,
                 Size = size,
             };

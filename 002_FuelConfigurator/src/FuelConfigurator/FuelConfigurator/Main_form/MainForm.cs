@@ -75,6 +75,7 @@ namespace FuelConfigurator
                 [35] = Process_CMD_WRITE_SAVE,
                 [42] = Process_CMD_WRITE_SAVE,
                 [38] = Process_CMD_WRITE_SAVE,
+                [47] = Process_CMD_WRITE_SAVE,
                 [64] = Process_CMD_DCAM_WORK_MODE,
                 [65] = Process_CMD_DOUBLE_FROMSTART,
                 [66] = Process_CMD_DOUBLE_FLOWRATES,
