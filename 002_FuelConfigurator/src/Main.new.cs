@@ -654,6 +654,7 @@ namespace FuelConfigurator
         private void ApplyDeviceToPanel(F2Device device, float targetFlow, CustomControl1 control)
         {
             control.Text = getPanelTextFor(device).TrimStart();
+            unscaledCartPanels.Remove(control);
 
             float deviated = MathUtils.Sqrt((float)device.cam1_AssumedFlowrate + 4) / 11;
             control.Minimum = targetFlow - deviated;

@@ -159,6 +159,9 @@ namespace FuelConfigurator
             customControl15, customControl16, customControl17, customControl18
         };
 
+        /// <summary>Панелі, заповнені скануванням, шкала яких ще не встановлена (потік лічильника ще не відомий)</summary>
+        private readonly HashSet<CustomControl1> unscaledCartPanels = new HashSet<CustomControl1>();
+
         /// <summary>Після сканування: панелі з лічильниками, яких вже немає, звільняються,
         /// вільні панелі отримують ще не показані лічильники (по порядку)</summary>
         private void cart_set_devices()
@@ -187,14 +190,16 @@ namespace FuelConfigurator
                         break;
 
                     freePanel.Text = panelText;
+                    unscaledCartPanels.Add(freePanel);
                 }
             }));
         }
 
-        /// <summary>Шкала кожної зайнятої панелі - навколо найближчого рядка калібровки до поточного потоку</summary>
+        /// <summary>Шкала кожної заповненої скануванням панелі - навколо найближчого рядка калібровки до потоку,
+        /// щойно він відомий</summary>
         private void writeCartData()
         {
-            foreach (CustomControl1 panel in CartPanels.Where(x => x.Text != ""))
+            foreach (CustomControl1 panel in unscaledCartPanels.Where(x => x.Text != "").ToArray())
             {
                 F2Device device = f2DevicesManager.Devices.FirstOrDefault(x => panel.Text == getPanelTextFor(x).TrimStart());
                 // no flow read yet (right after the scan): no closest row to scale around

@@ -288,6 +288,7 @@ namespace FuelConfigurator
                 if (F2Device.UseAssumedFlowrate)
                     AddFlowOnChart(device, FlowChartType.AssumedForward);
 
+                writeCartData();
                 if (tabControl1.SelectedTab.Equals(tabPageConnection))
                     SearchForAssumedPanels(device.SerialNumber, (float)device.cam1_AssumedFlowrate);
 
