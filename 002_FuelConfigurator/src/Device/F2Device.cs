@@ -48,23 +48,21 @@ namespace FuelConfigurator.Device
             get => _firmwareString;
             set
             {
-                _firmwareString = value;
                 _firmwareType = string.Empty;
                 _firmwareVersion = null;
 
-                if (string.IsNullOrEmpty(value))
-                    return;
-
-                Match match = firmwareRegex.Match(value);
-                if (!match.Success)
-                    return;
-
-                _firmwareType = match.Groups[1].Value;
-                _firmwareVersion = new Version(
-                    int.Parse(match.Groups[2].Value),
-                    int.Parse(match.Groups[3].Value),
-                    match.Groups[4].Success ? int.Parse(match.Groups[4].Value) : 0,
-                    match.Groups[5].Success ? int.Parse(match.Groups[5].Value) : 0);
+                // the string is set last: the scan takes a received firmware (HasFirmwareVersion) as parsed
+                Match match = firmwareRegex.Match(value ?? string.Empty);
+                if (match.Success)
+                {
+                    _firmwareType = match.Groups[1].Value;
+                    _firmwareVersion = new Version(
+                        int.Parse(match.Groups[2].Value),
+                        int.Parse(match.Groups[3].Value),
+                        match.Groups[4].Success ? int.Parse(match.Groups[4].Value) : 0,
+                        match.Groups[5].Success ? int.Parse(match.Groups[5].Value) : 0);
+                }
+                _firmwareString = value;
             }
         }
 
