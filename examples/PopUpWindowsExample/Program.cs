@@ -95,7 +95,8 @@ namespace PopUpWindowsExample
         private static async void ShowHud()
         {
             var hud = new HudForm(100, 100, 400, 120, 200);
-            hud.Paint += (_, e) => e.Graphics.DrawString($"HUD {DateTime.Now:HH:mm:ss}", new Font(FontFamily.GenericSansSerif, 24), Brushes.DarkRed, 10, 10);
+            using var font = new Font(FontFamily.GenericSansSerif, 24);
+            hud.Paint += (_, e) => e.Graphics.DrawString($"HUD {DateTime.Now:HH:mm:ss}", font, Brushes.DarkRed, 10, 10);
             await Task.Delay(3000);
             hud.Close();
             Show("HUD closed");

@@ -72,6 +72,9 @@ namespace FuelConfigurator.Tests
             });
 
             Assert.Equal("default", InputBox.Show("Prompt", "default"));
+
+            OnDialog(form => Click(form, "Cancel")); // a list without variants still builds the dialog
+            Assert.Equal(DialogResult.Cancel, InputBox.Show(new InputBoxData[] { new ListInputBoxData("List", new string[0]) }));
         });
 
         [Fact]

@@ -91,7 +91,7 @@ namespace Fenvato.PopUpWindows
                             tb.Items.AddRange(li.Variants);
                             controlsThatReactToEnter.Add(tb);
                             int ind = Array.IndexOf(li.Variants, li.StringValue);
-                            if (ind == -1)
+                            if (ind == -1 && li.Variants.Length > 0)
                                 ind = 0;
                             tb.SelectedIndex = ind;
                             labelHasAutoY = false;
@@ -177,6 +177,8 @@ namespace Fenvato.PopUpWindows
             {
                 components.Dispose();
             }
+            if (disposing)
+                _font.Dispose();
             base.Dispose(disposing);
         }
 

@@ -18,9 +18,10 @@ namespace Fenvato.PopUpWindows
             form.Show();
             form.Scroll();
             form.Hide();
-            form.ShowDialog();
+            var res = form.ShowDialog();
             LastDialogText = form.textBoxMain.Text;
-            return form.DialogResult;
+            form.Dispose();
+            return res;
         }
 
         public static void Show(string data, string title = "Text data") => show_normal(new TextBoxFormInternal(data, title, false, false));

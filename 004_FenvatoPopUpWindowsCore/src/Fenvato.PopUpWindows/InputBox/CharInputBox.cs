@@ -9,7 +9,7 @@ public static class CharInputBox
     {
         if (defaultValue > 9 || defaultValue < 0) 
             throw new ArgumentException($"Default value {defaultValue} cannot be represented by one char");
-        CharInputBoxInternal window = new(PopUpWindows.CharInputBox.ExpectedCharType.Number) { Text = windowTitle};
+        using CharInputBoxInternal window = new(PopUpWindows.CharInputBox.ExpectedCharType.Number) { Text = windowTitle};
         DialogResult res = window.ShowDialog();
         if (res is DialogResult.OK)
         {

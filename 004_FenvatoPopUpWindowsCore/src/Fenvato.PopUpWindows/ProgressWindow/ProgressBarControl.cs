@@ -24,8 +24,8 @@ namespace Fenvato.PopUpWindows.ProgressWindow
             ForegroundBrush = new SolidBrush(ForeColor);
             BackgroundBrush = new SolidBrush(BackColor);
 
-            ForeColorChanged += (_, _) => ForegroundBrush = new SolidBrush(ForeColor);
-            BackColorChanged += (_, _) => BackgroundBrush = new SolidBrush(BackColor);
+            ForeColorChanged += (_, _) => { ForegroundBrush.Dispose(); ForegroundBrush = new SolidBrush(ForeColor); };
+            BackColorChanged += (_, _) => { BackgroundBrush.Dispose(); BackgroundBrush = new SolidBrush(BackColor); };
         }
 
         private Brush ForegroundBrush;
@@ -40,6 +40,16 @@ namespace Fenvato.PopUpWindows.ProgressWindow
             e.Graphics.FillRectangle(ForegroundBrush, foreground);
             e.Graphics.FillRectangle(BackgroundBrush, background);
             e.Graphics.DrawRectangle(Pens.Black, area);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                ForegroundBrush.Dispose();
+                BackgroundBrush.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

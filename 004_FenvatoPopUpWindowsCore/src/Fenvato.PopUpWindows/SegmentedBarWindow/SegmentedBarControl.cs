@@ -25,13 +25,15 @@ namespace Fenvato.PopUpWindows.SegmentedBarWindow
             {
                 if (_segmentCount == value) return;
                 _segmentCount = value;
+                foreach (var brush in _brushes)
+                    brush.Dispose();
                 _brushes = new SolidBrush[_segmentCount];
                 _rectangles = new Rectangle[_segmentCount];
                 var segSize = (float)(Width - 2) / _segmentCount;
                 for (int i = 0; i < _segmentCount; i++) 
                 {
                     int x = (int)(i * segSize) + 1;
-                    int width = (int)((i + 1) * segSize) + 1;
+                    int width = (int)((i + 1) * segSize) + 1 - x;
                     _rectangles[i] = new Rectangle(x, 1, width, Height - 2);
                     _brushes[i] = new SolidBrush(BackColor);
                 }
@@ -64,6 +66,14 @@ namespace Fenvato.PopUpWindows.SegmentedBarWindow
 
             var area = new Rectangle(0, 0, Width-1, Height-1);
             e.Graphics.DrawRectangle(Pens.DimGray, area);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                foreach (var brush in _brushes)
+                    brush.Dispose();
+            base.Dispose(disposing);
         }
     }
 }

@@ -18,11 +18,12 @@ public static class TextDisplayForm
         form.Show();
         form.Scroll(); // It needs to scroll before block execution after calling ShowDialog()
         form.Hide(); // It need to hide first, It always shows on side on multi monitor setup
-        form.ShowDialog();
+        DialogResult res = form.ShowDialog();
 
         LastDialogText = form.textBoxMain.Text;
+        form.Dispose();
         
-        return form.DialogResult;
+        return res;
     }
 
     public static void Show(string data, string title = "Text data")
