@@ -107,6 +107,7 @@ namespace FuelConfigurator.Tests
             var disconnected = new ManualResetEventSlim();
             var messages = new List<string>();
             _handler.DisconnectAction += (_, _) => disconnected.Set();
+            _handler.DisconnectAction += (_, _) => { }; // a second subscriber
             _handler.Message += (_, e) => { lock (messages) messages.Add(e.String); };
             await _handler.Open(_pty.A, 9600);
             _pty.Unplug();

@@ -154,10 +154,11 @@ namespace Fenvato.SerialPortHandler
          if (e.EventType != SerialData.Chars)
             return;
 
-         if (serial == null)
+         SerialPort port = serial;
+         if (port == null)
             return;
 
-         int bytes = serial.BytesToRead;
+         int bytes = port.BytesToRead;
 
          if (bytes == 0)
             return;
@@ -165,7 +166,7 @@ namespace Fenvato.SerialPortHandler
          DateTime dataTime = DateTime.Now;
          byte[] receivedData = new byte[bytes];
 
-         serial.Read(receivedData, 0, bytes);
+         port.Read(receivedData, 0, bytes);
 
          OnDataReceived?.Invoke(this, new BytesEventArgs(receivedData, dataTime));
       }
@@ -267,11 +268,11 @@ namespace Fenvato.SerialPortHandler
             }
 
             Message?.Invoke(this, ">  " + BitConverter.ToString(message).Replace("-", " "));
-            OnDataSent?.Invoke(this, new BytesEventArgs(message, DateTime.Now));
 
             try
             {
                serial.Write(message, 0, message.Length);
+               OnDataSent?.Invoke(this, new BytesEventArgs(message, DateTime.Now));
                errorCount = 0;
             }
             catch (UnauthorizedAccessException e)
@@ -303,7 +304,8 @@ namespace Fenvato.SerialPortHandler
          errorCount++;
          if (errorCount >= 3)
          {
-            DisconnectAction?.BeginInvoke(this, EventArgs.Empty, new AsyncCallback(x => DisconnectAction.EndInvoke(x)), null);
+            EventHandler<EventArgs> disconnect = DisconnectAction;
+            Task.Run(() => disconnect?.Invoke(this, EventArgs.Empty));
             errorCount = 0;
          }
       }
