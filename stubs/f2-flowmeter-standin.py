@@ -18,7 +18,8 @@ Then in FuelConfigurator: pick /dev/ttyUSB9 in the COM list, Connect (it scans 1
 Stop with Ctrl+C or SIGTERM: the link is removed.
 
 Device spec: ADDRESS:FIRMWARE:SERIAL[:key=value,...]; keys: flow (L/h, camera 1), flow2 (L/h, camera 2
-of DCAN), pcb (pcb type byte), rfid (RFID value), drp (0/1), clock (device clock factor, 1.0 = exact).
+of DCAN), pcb (pcb type byte), rfid (RFID value), drp (0/1), clock (device clock factor, 1.0 = exact),
+sensors (hall sensors per camera, 3 or 2; with 2 the third impulse time is 0).
 Several devices may share one serial number (just give the same SERIAL).
 
 Control (lines on stdin, or written to the FIFO given by --control):
@@ -170,6 +171,7 @@ class Cam:
         self.rot = 0.0            # signed rotations (physical)
         self.last_pulse = time.monotonic()
         self.sensor_index = 0
+        self.sensors = 3
         self.flow = 0.0           # L/h, signed (negative = backward)
 
     def advance(self, dt):
@@ -192,7 +194,7 @@ class Cam:
     def sensor_time_real_ms(self):
         if abs(self.flow) < 1e-9:
             return 0.0
-        return (CHAMBER_UL / 3.0) / 1e6 / (abs(self.flow) / 3.6e6)
+        return (CHAMBER_UL / self.sensors) / 1e6 / (abs(self.flow) / 3.6e6)
 
 
 # ---------------------------------------------------------------- one device
@@ -207,14 +209,15 @@ class Device:
         self.rfid = int(opts.get("rfid", 0))
         self.drp = bool(int(opts.get("drp", 1 if drp else 0)))
         self.unique_id = hashlib.sha1(f"{serial}/{address}/{index}".encode()).digest()[:12]
+        sensors = int(opts.get("sensors", 3))
         self.config = {
             "address": address,
             "serial": serial,
-            "flowmap": default_flowmap(),
+            "flowmap": default_flowmap(sensors),
             "flowmap_used": 0,
             "cam1_direction": 1,
             "cam2_direction": 1,
-            "sensor_count": 3,
+            "sensor_count": sensors,
             "max_time_inactive_ms": 20000,
             "threshold_flow": 5000,
             "pulse_volume_ul": 10000,
@@ -227,6 +230,7 @@ class Device:
         self.saved = json.loads(json.dumps(self.config))
         self.cam1 = Cam(CAM1_BITS, (0.012, -0.004, -0.008))
         self.cam2 = Cam(CAM2_BITS, (-0.006, 0.010, -0.004))
+        self.cam1.sensors = self.cam2.sensors = sensors
         self.cam1.flow = float(opts.get("flow", default_flow))
         self.cam2.flow = float(opts.get("flow2", default_flow2)) if self.double else 0.0
         self.c = {k: 0.0 for k in (
@@ -464,8 +468,9 @@ class Device:
             t = cam.sensor_time_real_ms() * self.clock
             if t <= 0 or t > cfg["max_time_inactive_ms"]:
                 return resp(u32(0), u32(0), u32(0), s32(0))
-            times = [max(1, round(t * (1 + asym + random.uniform(-0.003, 0.003)))) for asym in cam.asym]
-            avg = round(sum(times) / 3)
+            times = [max(1, round(t * (1 + asym + random.uniform(-0.003, 0.003)))) for asym in cam.asym[:cam.sensors]]
+            avg = round(sum(times) / cam.sensors)
+            times += [0] * (3 - cam.sensors)   # a two-sensor device reports 0 as the third time
             sign = 1 if cam.flow * direction > 0 else -1
             return resp(u32(times[0]), u32(times[1]), u32(times[2]), s32(sign * avg))
         if cmd == 10:
@@ -845,7 +850,7 @@ def main():
     ap.add_argument("-n", "--number", type=int, default=9, help="N of the /dev/ttyUSB<N> link (default 9)")
     ap.add_argument("--link", help="full path of the link instead of /dev/ttyUSB<N>")
     ap.add_argument("--device", action="append", default=[],
-                    help="ADDRESS:FIRMWARE:SERIAL[:flow=..,flow2=..,pcb=..,rfid=..,drp=0|1,clock=..] (repeatable)")
+                    help="ADDRESS:FIRMWARE:SERIAL[:flow=..,flow2=..,pcb=..,rfid=..,drp=0|1,clock=..,sensors=3|2] (repeatable)")
     ap.add_argument("--flow", type=float, default=40.0, help="default flow of camera 1, L/h (default 40)")
     ap.add_argument("--flow2", type=float, default=30.0, help="default flow of camera 2 (DCAN), L/h (default 30)")
     ap.add_argument("--no-drp", action="store_true", help="DRP simulation off (no LLS 0x31 answers)")

@@ -181,7 +181,7 @@ namespace FuelConfigurator.Tests
         [Fact]
         public void S1_Info_blocks_show_the_device_data()
         {
-            using var standIn = NewStandIn("3:RS_1.5.9:RS0000301:rfid=777", DCAN);
+            using var standIn = NewStandIn("3:RS_1.5.9:RS0000301:rfid=777", DCAN + ":sensors=2");
             using var app = Start(standIn, 2, 3);
             foreach (var name in new[] { "checkLabelDebugFuelUl", "checkLabelDebugFuelUnsaved", "checkLabelDebugWorktimeMs", "checkLabelDebugRotations", "checkLabelBlockRfidDrpTest" })
                 app.Do(() => app.Get<Controls.CheckLabelBlock>(name).Checked = true);
@@ -209,6 +209,8 @@ namespace FuelConfigurator.Tests
             app.Do(() => app.Get<Controls.CheckLabelBlock>("checkLabelDoubleForward").Checked = true);
             FcApp.WaitFor(() => Regex.IsMatch(Text(app, "checkLabelDoubleForward"), @"камера F: \d+\.\d\d л"), 10000, "double forward");
             FcApp.WaitFor(() => Regex.IsMatch(Text(app, "checkLabelHallStates"), @"камери R: [01]  [01]  [01]"), 10000, "camera R hall states");
+            foreach (var name in new[] { "checkLabelDebugImpTimes", "checkLabelCam2DebugImpTimes" })   // two sensors: third time 0
+                FcApp.WaitFor(() => Regex.IsMatch(Text(app, name), @", +0\n[\s\S]*Орієнтовний потік: +[1-9]"), 10000, name + " assumed flow");
         }
 
         [Fact]
@@ -230,6 +232,10 @@ namespace FuelConfigurator.Tests
             Assert.Equal("RS0000999", (string)Config(standIn, 3, "serial"));
             FcApp.WaitFor(() => Green(app, "btWriteToPersistentMemory"), 3000, "save-all highlighted");
             Assert.Contains("SetSerial => RS0000999", Db(app));
+            Set(app, "tbSerialNumber", " RS0000998 ");
+            ClickAndWait(app, "bSerialNumberWrite");
+            FcApp.WaitFor(() => Selected(app).SerialNumber == "RS0000998", 5000, "trimmed serial read back");
+            Assert.Equal("RS0000998", (string)Config(standIn, 3, "serial"));
         }
 
         [Fact]
@@ -316,8 +322,11 @@ namespace FuelConfigurator.Tests
         [Fact]
         public void S5_Direction_and_pressure_mode_written_CAN_157_rescanned()
         {
-            using var standIn = NewStandIn(RS, "5:CAN_1.5.7:1234567");
-            using var app = Start(standIn, 2, 3);
+            using var standIn = NewStandIn(RS, "5:CAN_1.5.7:1234567", "9:RS_1.5.9:000000000");
+            using var app = Start(standIn, 3, 9);
+            Assert.False(app.Do(() => app.Get<GroupBox>("gbGeneralSettings").Enabled));   // default serial
+            Select(app, 3);
+            Assert.True(Tab(app, "tabPageSettings"));
             app.Do(() => { app.Get<RadioButton>("rbFlowDirectionReverse").Checked = true; app.Get<RadioButton>("rbPressureModeHigh").Checked = true; });
             ClickAndWait(app, "bGeneralSettingsWrite");
             FcApp.WaitFor(() => (int)Config(standIn, 3, "cam1_direction") == -1 && (int)Config(standIn, 3, "flowmap_used") == 1, 5000, "flags written");
@@ -329,7 +338,7 @@ namespace FuelConfigurator.Tests
             Assert.True(Tab(app, "tabPageSettings"));
             app.Do(() => app.Get<RadioButton>("rbPressureModeHigh").Checked = true);
             ClickAndWait(app, "bGeneralSettingsWrite");
-            Rescan(app, 2);
+            Rescan(app, 3);
             Assert.Equal(21, (int)Config(standIn, 21, "address"));
             Assert.NotNull(Manager(app).FindBySerial("1234567"));
             Assert.Equal(21, Manager(app).FindBySerial("1234567").Address);

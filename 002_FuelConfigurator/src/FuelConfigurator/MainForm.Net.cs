@@ -100,7 +100,7 @@ namespace FuelConfigurator
             }
             else
             {
-                gbGeneralSettings.Enabled = true;
+                gbGeneralSettings.Enabled = !device.IsDefaultSerialNumber;
                 checkLabelCam2DebugImpTimes.Text = "Камера 2 - відсутня";
             }
 

@@ -88,7 +88,7 @@ public partial class MainForm
         }
 
         var stringBuilder = new StringBuilder(50);
-        stringBuilder.Append("SetSerial => " + tbSerialNumber.Text);
+        stringBuilder.Append("SetSerial => " + serialString);
 
         if (device.UniqueIDValid)
         {
@@ -123,7 +123,7 @@ public partial class MainForm
 
         try
         {
-            var newSerial = tbSerialNumber.Text;
+            var newSerial = serialString;
 
             tbSerialNumber.Text = "...";
             f2CommunicationsHandler.SetSerialNumber(device, newSerial);

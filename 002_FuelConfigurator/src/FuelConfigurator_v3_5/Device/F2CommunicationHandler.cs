@@ -684,7 +684,7 @@ namespace FuelConfigurator.Device {
                             imp_time = (int)((imp_time_0 + imp_time_1) / 2);
 
 
-                        var flow = (imp_time == 0 || imp_time_0 == 0 || imp_time_1 == 0 || imp_time_2 == 0)
+                        var flow = (imp_time == 0 || imp_time_0 == 0 || imp_time_1 == 0 || (imp_time_2 == 0 && device.sensorCount == 3))
                             ? 0 
                             : 36.0 / device.sensorCount / imp_time;
 
@@ -709,7 +709,7 @@ namespace FuelConfigurator.Device {
                         else
                             imp_time = (int)((imp_time_0 + imp_time_1) / 2);
 
-                        var flow = (imp_time == 0 || imp_time_0 == 0 || imp_time_1 == 0 || imp_time_2 == 0)
+                        var flow = (imp_time == 0 || imp_time_0 == 0 || imp_time_1 == 0 || (imp_time_2 == 0 && device.sensorCount == 3))
                             ? 0
                             : 36.0 / device.sensorCount / imp_time;
 

@@ -100,7 +100,7 @@ namespace FuelConfigurator
 
     private void dgvMeters_CellClick(object sender, DataGridViewCellEventArgs e)
     {
-      if (e.RowIndex < 0)
+      if (e.RowIndex < 0 || e.ColumnIndex < 0)
         return;
 
       var cell = dgvMeters.Rows[e.RowIndex].Cells[e.ColumnIndex];

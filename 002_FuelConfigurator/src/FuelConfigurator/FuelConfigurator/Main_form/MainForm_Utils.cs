@@ -82,7 +82,7 @@ namespace FuelConfigurator
         }
         private void UpdateCheckLabelHallStates(F2Device device)
         {
-            if (hall_need_beep == false && !tabControl1.SelectedTab.Equals(tabPageSettings))
+            if (device == null || hall_need_beep == false && !tabControl1.SelectedTab.Equals(tabPageSettings))
                 return;
 
             //          (DRP# 3 bit)<-- cam1 B   cam1 C   cam1 A -->  (DRP# 0 bit)
