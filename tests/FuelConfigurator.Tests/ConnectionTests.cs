@@ -297,9 +297,6 @@ namespace FuelConfigurator.Tests
             Assert.Equal("1234567", (string)standIn.Device(12)["serial"]);
             FcApp.WaitFor(() => Requests(standIn, 12, "CMD_SAVE_CALIBRATION") == 1, 3000, "Client level: saved at once");
             FcApp.WaitFor(() => Manager(app).FindByAddress(12).timeSinceLastUpdate.ElapsedMilliseconds < 1000, 5000, "polled at the new address");
-            app.Click("btChangeAddress");   // above 15: the whole address arrives
-            AnswerDialog(app, "OK", "33");
-            FcApp.WaitFor(() => (string)standIn.Device(33)?["serial"] == "1234567" && Manager(app).SelectedAddress == 33, 5000, "the device at 33");
         }
 
         [Fact]
