@@ -149,7 +149,7 @@ namespace FuelConfigurator
                 $" {Format(device.cam1_imp_time_1, checkLabelDebugImpTimes.Checked)}, " +
                 $" {Format(device.cam1_imp_time_2, checkLabelDebugImpTimes.Checked)}" +
                 $"\n   оберт за " +
-                $" {Format(Fenvato.MathUtils.MathUtils.Abs(device.cam1_imp_time) * 3, checkLabelDebugImpTimes.Checked)} мс" +
+                $" {Format(Fenvato.MathUtils.MathUtils.Abs(device.cam1_imp_time) * device.sensorCount, checkLabelDebugImpTimes.Checked)} мс" +
                 $"\nОрієнтовний потік:  " +
                 $"{Format(device.cam1_AssumedFlowrate, checkLabelDebugImpTimes.Checked)} л/год";
         }
@@ -162,7 +162,7 @@ namespace FuelConfigurator
                 $" {Format(device.cam2_imp_time_1, checkLabelCam2DebugImpTimes.Checked)}, " +
                 $" {Format(device.cam2_imp_time_2, checkLabelCam2DebugImpTimes.Checked)}" +
                 $"\n   оберт за " +
-                $" {Format(Fenvato.MathUtils.MathUtils.Abs(device.cam2_imp_time) * 3, checkLabelCam2DebugImpTimes.Checked)} мс" +
+                $" {Format(Fenvato.MathUtils.MathUtils.Abs(device.cam2_imp_time) * device.sensorCount, checkLabelCam2DebugImpTimes.Checked)} мс" +
                 $"\nОрієнтовний потік:  " +
                 $"{Format(device.cam2_AssumedFlowrate, checkLabelCam2DebugImpTimes.Checked)} л/год";
         }
