@@ -596,6 +596,12 @@ namespace FuelConfigurator.Tests
             for (uint t = 1300; t < 30000; t += 300)
                 p.ProcessData(Packet(t, new byte[] { 0x01, 0x02, 0x10 }[(t / 300 - 4) % 3]));
             Assert.Equal(40f, p.SmoothedFlow, 2);
+
+            // the gauge's needle at its minimum lies on the first tick (-50°), here with the default 0..100 by 10
+            using var gauge = new CustomControl1 { Text = "0", Size = new Size(200, 200) };
+            using var image = new Bitmap(200, 200);
+            Ui.RunSta(() => gauge.DrawToBitmap(image, new Rectangle(0, 0, 200, 200)));
+            Assert.Equal(Color.Black.ToArgb(), image.GetPixel(100 - 46, 161 - 39).ToArgb());   // 60 px out from the centre
         }
     }
 }

@@ -40,7 +40,7 @@ namespace FuelConfigurator.Logging
                 return false;
             }
 
-            int k = LogAnalyserUtils.FindFirstLineWith("==== DISCONNECTED FROM", log, 0);
+            int k = LogAnalyserUtils.FindLastLineWith("==== DISCONNECTED FROM", log);
             if (i <= k)
             {
                 stringBuilder.AppendLine("Зараз ви не підключені до жодного із COM-портів.");
@@ -275,7 +275,7 @@ namespace FuelConfigurator.Logging
             }
 
             // полная неоравильность активнсти
-            else if (singleTransmissionAttemptsSuccessFlag)
+            else if (!maxTransmissionAttemptsFlag)
             {
                 stringBuilder.AppendLine("Програма не отримала жодної коректної відповіді на запити сканування. Повторні запити не покращили ситуацію.");
                 stringBuilder.AppendLine();

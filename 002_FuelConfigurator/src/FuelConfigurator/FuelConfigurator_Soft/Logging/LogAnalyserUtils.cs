@@ -80,7 +80,7 @@ namespace FuelConfigurator.Logging
     {
       number = 0;
       var match = hexNumberRegex.Match(line, startIndex);
-      if (!match.Success)
+      if (!match.Success || match.Index != startIndex)
         return false;
 
       return int.TryParse(match.Value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out number);

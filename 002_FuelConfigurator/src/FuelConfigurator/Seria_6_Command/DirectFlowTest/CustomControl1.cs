@@ -70,6 +70,7 @@ namespace FuelConfigurator.DirectFlowTest
 
       g.TranslateTransform(this.Width / 2, -3);
       g.FillEllipse(Brushes.Black, -5, -6, 11, 11);
+      var centre = g.Save();
       g.RotateTransform(-50);
       var maximumPlusStep = Maximum + Step / 2;
       var heightScaleBig = -Height * 0.55f;
@@ -89,7 +90,8 @@ namespace FuelConfigurator.DirectFlowTest
       }
 
       var fi = (Value - Minimum) * scale;
-      g.RotateTransform(-125 + fi);
+      g.Restore(centre);
+      g.RotateTransform(-50 + fi);
       g.DrawLine(ArrowPen, 0, 0, 0, -Height * 0.5f);
 
       g.ResetTransform();
