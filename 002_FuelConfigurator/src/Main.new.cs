@@ -656,7 +656,7 @@ namespace FuelConfigurator
             control.Text = getPanelTextFor(device).TrimStart();
             unscaledCartPanels.Remove(control);
 
-            float deviated = MathUtils.Sqrt((float)device.cam1_AssumedFlowrate + 4) / 11;
+            float deviated = MathUtils.Sqrt(MathUtils.Abs((float)device.cam1_AssumedFlowrate) + 4) / 11;
             control.Minimum = targetFlow - deviated;
             control.Maximum = targetFlow + deviated;
 

@@ -300,7 +300,7 @@ namespace FuelConfigurator
                     message = "Не обрано рядок для корекції.  Повторіть ввід";
                 }
 
-                if (targetVolumeFromStart < 0.25)
+                if (!fail && targetVolumeFromStart < 0.25)
                 {
                     fail = true;
                     message = "Замалий об'єм.  Повторіть ввід";

@@ -495,7 +495,7 @@ namespace FuelConfigurator
                 initialFileName = initialFileName.Replace(c, '.');
             }
 
-            var dialog = new SaveFileDialog { FileName = initialFileName, Filter = "Image|*.jpg" };
+            using var dialog = new SaveFileDialog { FileName = initialFileName, Filter = "Image|*.jpg" };
             if (DialogResult.OK == dialog.ShowDialog(this))
             {
                 chartFlow.SaveImage(dialog.FileName, ChartImageFormat.Jpeg);
@@ -517,7 +517,7 @@ namespace FuelConfigurator
                 initialFileName = initialFileName.Replace(c, '.');
             }
 
-            var dialog = new SaveFileDialog { FileName = initialFileName, Filter = "Comma-separated values|*.csv" };
+            using var dialog = new SaveFileDialog { FileName = initialFileName, Filter = "Comma-separated values|*.csv" };
             if (DialogResult.OK != dialog.ShowDialog(this))
             {
                 return;

@@ -764,10 +764,10 @@ namespace FuelConfigurator
             {
                 int separatorPos = input.IndexOf('|');
 
-                string block1 = input.Substring(0, separatorPos - 1).Trim();
+                string block1 = input.Substring(0, separatorPos).Trim();
 
                 int separatorPos2 = input.IndexOf('|', separatorPos + 1);
-                string block2 = input.Substring(separatorPos + 1, separatorPos2 - separatorPos - 2).Trim();
+                string block2 = input.Substring(separatorPos + 1, separatorPos2 - separatorPos - 1).Trim();
 
                 string block3 = input.Substring(separatorPos2 + 1).Trim();
                 return (block1, block2, block3);

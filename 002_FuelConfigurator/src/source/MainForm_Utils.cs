@@ -271,10 +271,11 @@ public partial class MainForm
         }
 
         tabControl1.SelectedTab = tabPageConnection;
-        f2CommunicationsHandler.SwitchToCan(f2DevicesManager.SelectedDevice);
+        var device = f2DevicesManager.SelectedDevice;
+        f2CommunicationsHandler.SwitchToCan(device);
 
         await serialPortHandler.WaitForEmptyQueues();
 
-        f2DevicesManager.Remove(f2DevicesManager.SelectedDevice);
+        f2DevicesManager.Remove(device);
     }
 }

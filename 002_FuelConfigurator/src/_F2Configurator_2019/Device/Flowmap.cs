@@ -220,9 +220,9 @@ namespace FuelConfigurator.Device
                     return false;
                 }
 
-                if (flowCurrentRow < 0.01f)
+                if (flowCurrentRow < 0.01f
+                    && MessageBoxPresets.ShowWarning($"Потік {flowCurrentRow} у рядку {rowNo} надто малий", device.ToString(), System.Windows.Forms.MessageBoxButtons.OKCancel) != System.Windows.Forms.DialogResult.OK)
                 {
-                    MessageBoxPresets.ShowWarning($"Потік {flowCurrentRow} у рядку {rowNo} надто малий", device.ToString(), System.Windows.Forms.MessageBoxButtons.OKCancel);
                     return false;
                 }
 
