@@ -629,7 +629,7 @@ namespace FuelConfigurator
                         ApplyDeviceToPanel(currDevice, rowFlow, customControl1);
                     })
                 {
-                    Checked = (customControl1.Text.Length > 5 && customControl1.Text == getPanelTextFor(currDevice))
+                    Checked = (customControl1.Text.Length > 5 && customControl1.Text == getPanelTextFor(currDevice).TrimStart())
                 };
 
 

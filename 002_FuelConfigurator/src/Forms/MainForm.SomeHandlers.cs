@@ -439,7 +439,7 @@ namespace FuelConfigurator
             double expectedY = Fenvato.MathUtils.MathUtils.Map(last.XValue, previous.XValue, time, previousY, flowrate);
 
             // The last point lies on the line between its neighbours: move it instead of adding a new one
-            if (Fenvato.MathUtils.MathUtils.Abs(lastY / expectedY - 1d) <= 0.0015)
+            if (Fenvato.MathUtils.MathUtils.Abs(lastY - expectedY) <= 0.0015 * Fenvato.MathUtils.MathUtils.Abs(expectedY))
             {
                 last.SetValueXY(time, flowrate);
                 chartFlow.ChartAreas[0].RecalculateAxesScale();

@@ -199,7 +199,7 @@ namespace FuelConfigurator
                     progressWindow.SetLabel($"Отримання калібровок (спроба {scanTry}/{10})");
                     Logger.Log($"- Required block 3 - ask {scanTry}/{10}...");
 
-                    foreach (var device in f2DevicesManager.Devices)
+                    foreach (var device in devices)
                     {
                         if (!device.HasFlowmapPart1)
                         {

@@ -293,17 +293,17 @@ namespace FuelConfigurator.Device
         {
             if (device.sensorCount == 0)
             {
-                throw new ArgumentException(nameof(device), $"{device} is not a valid Device, sensorCount is 0");
+                throw new ArgumentException($"{device} is not a valid Device, sensorCount is 0", nameof(device));
             }
 
             if (device.minute_ms == 0)
             {
-                throw new ArgumentException(nameof(device), $"{device} is not a valid Device, minute_ms is 0");
+                throw new ArgumentException($"{device} is not a valid Device, minute_ms is 0", nameof(device));
             }
 
             if (device.pulseVolume_ul == 0)
             {
-                throw new ArgumentException(nameof(device), $"{device} is not a valid Device, pulseVolume is 0");
+                throw new ArgumentException($"{device} is not a valid Device, pulseVolume is 0", nameof(device));
             }
         }
 

@@ -83,7 +83,7 @@ namespace FuelConfigurator.Logging
     public static void SaveReportArchive()
     {
       ErrorSaved = true;
-      string filename = Path.Combine(LOG_FOLDER_NAME, NORMAL_FILE_HEADER + DateTime.Now.ToString(FULL_DATE_FORMAT));
+      string filename = Path.Combine(LOG_FOLDER_NAME, ERROR_FILE_HEADER + DateTime.Now.ToString(FULL_DATE_FORMAT));
       _save_archive(filename);
     }
     public static void SaveLogArchive()

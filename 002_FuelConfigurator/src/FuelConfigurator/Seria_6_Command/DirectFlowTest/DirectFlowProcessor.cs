@@ -41,17 +41,17 @@ namespace FuelConfigurator.DirectFlowTest
       {
         if (Hall1.State == 1)
         {
-          Hall1.ImpTime = CurrentTime - lastImpTime;
+          Hall1.ImpTime = (CurrentTime - lastImpTime) & 0xFFFFFF; // the device time is 24-bit
           lastImpTime = CurrentTime;
         }
         else if (Hall2.State == 1)
         {
-          Hall2.ImpTime = CurrentTime - lastImpTime;
+          Hall2.ImpTime = (CurrentTime - lastImpTime) & 0xFFFFFF;
           lastImpTime = CurrentTime;
         }
         else if (Hall3.State == 1)
         {
-          Hall3.ImpTime = CurrentTime - lastImpTime;
+          Hall3.ImpTime = (CurrentTime - lastImpTime) & 0xFFFFFF;
           lastImpTime = CurrentTime;
         }
 
