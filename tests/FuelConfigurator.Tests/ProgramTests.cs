@@ -120,8 +120,9 @@ namespace FuelConfigurator.Tests
         {
             using (var app = new FcApp())
             {
-                Directory.CreateDirectory(Path.Combine(app.Dir, "Docs"));
-                File.WriteAllText(Path.Combine(app.Dir, "Docs", "Manual.pdf"), "manual");
+                string docs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Docs");   // beside the program, not in its working folder
+                Directory.CreateDirectory(docs);
+                File.WriteAllText(Path.Combine(docs, "Manual.pdf"), "manual");
                 app.Click("btAbout");
                 var menu = app.Get<ContextMenuStrip>("contextMenuStrip");
                 FcApp.WaitFor(() => app.Do(() => menu.Visible), 5000, "About menu");
@@ -137,6 +138,7 @@ namespace FuelConfigurator.Tests
                 FcApp.WaitFor(done);
                 Assert.Contains("Fuel Configurator " + typeof(MainForm).Assembly.GetName().Version.ToString(3), text);
                 Assert.Contains("support@fabrikam.example", text);
+                Directory.Delete(docs, true);
             }
         }
 

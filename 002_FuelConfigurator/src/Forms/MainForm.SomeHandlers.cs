@@ -498,8 +498,16 @@ namespace FuelConfigurator
             using var dialog = new SaveFileDialog { FileName = initialFileName, Filter = "Image|*.jpg" };
             if (DialogResult.OK == dialog.ShowDialog(this))
             {
-                chartFlow.SaveImage(dialog.FileName, ChartImageFormat.Jpeg);
-                Logger.Log("File " + dialog.FileName + " saved");
+                try
+                {
+                    chartFlow.SaveImage(dialog.FileName, ChartImageFormat.Jpeg);
+                    Logger.Log("File " + dialog.FileName + " saved");
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogException(ex, "saving chart as image");
+                    MessageBoxPresets.ShowError(ex.Message, MessageBoxButtons.OK);
+                }
             }
         }
 
@@ -547,9 +555,17 @@ namespace FuelConfigurator
                 line.Clear();
             }
 
-            using (var writer = new StreamWriter(dialog.FileName, false, Encoding.UTF8))
+            try
             {
-                writer.Write(string.Join("\n", lines));
+                using (var writer = new StreamWriter(dialog.FileName, false, Encoding.UTF8))
+                {
+                    writer.Write(string.Join("\n", lines));
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException(ex, "saving chart as CSV");
+                MessageBoxPresets.ShowError(ex.Message, MessageBoxButtons.OK);
             }
         }
 

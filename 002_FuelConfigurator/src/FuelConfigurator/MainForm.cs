@@ -636,22 +636,23 @@ namespace FuelConfigurator
                         // Create a Bitmap of the calibration table area
                         Rectangle gbBounds = new Rectangle(10, 29, 325, 420);
                         Rectangle bounds = RectangleToScreen(gbBounds);
-                        Bitmap bmp = new Bitmap(bounds.Width, bounds.Height);
-
-                        // Create a Graphics object from the Bitmap object
-                        using (Graphics graphics = Graphics.FromImage(bmp))
+                        using (Bitmap bmp = new Bitmap(bounds.Width, bounds.Height))
                         {
-                            graphics.CopyFromScreen(bounds.Left, bounds.Top, 0, 0, bmp.Size);
-                            graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+                            // Create a Graphics object from the Bitmap object
+                            using (Graphics graphics = Graphics.FromImage(bmp))
+                            {
+                                graphics.CopyFromScreen(bounds.Left, bounds.Top, 0, 0, bmp.Size);
+                                graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 
-                            Rectangle frameBounds = new Rectangle(14, 310, 301, 47);
-                            var brush = new SolidBrush(gbCalibrationTable.BackColor);
-                            graphics.FillRectangle(brush, frameBounds);
-                            graphics.DrawString($"Час: {DateTime.Now:g}\nКамера: {fileNameString}", tbDoubleCalibration31.Font, Brushes.DarkRed, frameBounds.Location + new Size(5, 1));
+                                Rectangle frameBounds = new Rectangle(14, 310, 301, 47);
+                                using (var brush = new SolidBrush(gbCalibrationTable.BackColor))
+                                    graphics.FillRectangle(brush, frameBounds);
+                                graphics.DrawString($"Час: {DateTime.Now:g}\nКамера: {fileNameString}", tbDoubleCalibration31.Font, Brushes.DarkRed, frameBounds.Location + new Size(5, 1));
+                            }
+
+                            // Save the image to the Images folder
+                            bmp.Save(Path.Combine("Images", fileNameString + ".jpg"), ImageFormat.Jpeg);
                         }
-
-                        // Save the image to the Images folder
-                        bmp.Save(Path.Combine("Images", fileNameString + ".jpg"), ImageFormat.Jpeg);
                     }
                     catch (Exception ex)
                     {
@@ -800,8 +801,17 @@ namespace FuelConfigurator
 
             if (sfd.ShowDialog() == DialogResult.OK)
             {
-                File.WriteAllText(sfd.FileName, FlowCalibrationText_toString(), Encoding.UTF8);
+                try
+                {
+                    File.WriteAllText(sfd.FileName, FlowCalibrationText_toString(), Encoding.UTF8);
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogException(ex, "saving calibration table");
+                    MessageBoxPresets.ShowError(ex.Message, MessageBoxButtons.OK);
+                }
             }
+            sfd.Dispose();
         }
 
         private void btFlowCalibrationLoad_Click(object sender, EventArgs e)
@@ -824,6 +834,7 @@ namespace FuelConfigurator
                     MessageBoxPresets.ShowError(ex.Message, MessageBoxButtons.OK);
                 }
             }
+            ofd.Dispose();
         }
         #endregion
         #endregion

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace FuelConfigurator.Utils
@@ -21,7 +22,7 @@ namespace FuelConfigurator.Utils
 
         private static bool TryGetLocalFile(string fileName, out string path)
         {
-            path = Path.GetFullPath(Path.Combine(DOCS_FOLDER, fileName));
+            path = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DOCS_FOLDER, fileName));
             return File.Exists(path);
         }
     }

@@ -60,7 +60,7 @@ namespace FuelConfigurator
 			float table_flowRate = float.Parse(NumberFormatter.TrimCut(left.Text));
 			if (table_flowRate < 0.001)
 			{
-				throw new ArgumentNullException(left.Text, "Too small flowrate value");
+				throw new ArgumentOutOfRangeException(left.Text, "Too small flowrate value");
 			}
 			else if (table_flowRate > 999.95)
 			{

@@ -810,6 +810,10 @@ namespace FuelConfigurator
 					sw.Stop();
 					Logger.LogString("- Calibration done");
 				}
+				else if (pw.IsDisposed)
+				{
+					Logger.LogString("- Calibration cancelled");
+				}
 				else
 				{
 					pw.SetProgressPercent(100);

@@ -92,7 +92,7 @@ namespace FuelConfigurator.Device {
 
             _serialPortHandler = serialPortHandler ?? throw new ArgumentNullException(nameof(serialPortHandler));
             _serialPortHandler.OnDataReceived += Serial_DataReceived;
-            _serialPortHandler.OnTick += (o, e) => { ClearMultyMessageBytes(); };
+            _serialPortHandler.OnTick += Serial_Tick;
         }
 
         public bool Ready {
@@ -461,6 +461,8 @@ namespace FuelConfigurator.Device {
                 Logging.Logger.Log("^ cleared");
             multiMessageBytes.Clear();
         }
+
+        void Serial_Tick(object o, EventArgs e) => ClearMultyMessageBytes();
 
         void Serial_DataReceived(object sender, BytesEventArgs e) {
             // realtimechart bytes handling
@@ -1058,6 +1060,8 @@ namespace FuelConfigurator.Device {
                 time.Stop();
                 Logging.Logger.Log("F2Handler: Time calibration done");
             }
+            else if (calibrateFormCountdown.IsDisposed)
+                Logging.Logger.Log("F2Handler: Time calibration cancelled");
             else {
                 calibrateFormCountdown.Value = 1.0f;
                 calibrateFormCountdown.SetLabel($"Калібровка не підтримується\n  або команда не отримана");
@@ -1077,8 +1081,10 @@ namespace FuelConfigurator.Device {
             if (IsDisposed)
                 return;
             IsDisposed = true;
-            if (_serialPortHandler != null)
+            if (_serialPortHandler != null) {
                 _serialPortHandler.OnDataReceived -= Serial_DataReceived;
+                _serialPortHandler.OnTick -= Serial_Tick;
+            }
         }
 
         internal void SetNewTotalValues(F2Device device, int totalFuel_ml, int totalTime_min) {

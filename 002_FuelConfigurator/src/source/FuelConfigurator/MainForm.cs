@@ -770,7 +770,7 @@ namespace FuelConfigurator
         return;
       }
 
-      if (!btCalibrationTableWrite.Enabled)
+      if (!btCalibrationTableRead.Enabled)
       {
         return;
       }
@@ -828,7 +828,7 @@ namespace FuelConfigurator
         return;
       }
 
-      if (!btCalibrationTableWrite.Enabled)
+      if (!btWriteToPersistentMemory.Enabled)
       {
         return;
       }
@@ -845,6 +845,10 @@ namespace FuelConfigurator
     private void HotKeyUtil_AnimateButton(Button button)
     {
       var oldColor = button.BackColor;
+      if (oldColor == Color.Gray)
+      {
+        return;
+      }
 
       button.BackColor = Color.Gray;
       Task.Run(async () =>

@@ -221,7 +221,7 @@ public partial class MainForm
             tries++;
         } while (f2DevicesManager.FindByAddress(randomAddress) != null && tries < 15);
 
-        if (tries >= 15)
+        if (f2DevicesManager.FindByAddress(randomAddress) != null)
         {
             return false;
         }

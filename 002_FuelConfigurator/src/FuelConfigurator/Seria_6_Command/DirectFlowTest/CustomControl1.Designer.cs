@@ -17,6 +17,8 @@ namespace FuelConfigurator.DirectFlowTest
       {
         components.Dispose();
       }
+      if (disposing)
+        format.Dispose();
       base.Dispose(disposing);
     }
 
