@@ -636,23 +636,22 @@ namespace FuelConfigurator
                         // Create a Bitmap of the calibration table area
                         Rectangle gbBounds = new Rectangle(10, 29, 325, 420);
                         Rectangle bounds = RectangleToScreen(gbBounds);
-                        using (Bitmap bmp = new Bitmap(bounds.Width, bounds.Height))
+                        using Bitmap bmp = new Bitmap(bounds.Width, bounds.Height);
+
+                        // Create a Graphics object from the Bitmap object
+                        using (Graphics graphics = Graphics.FromImage(bmp))
                         {
-                            // Create a Graphics object from the Bitmap object
-                            using (Graphics graphics = Graphics.FromImage(bmp))
-                            {
-                                graphics.CopyFromScreen(bounds.Left, bounds.Top, 0, 0, bmp.Size);
-                                graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
+                            graphics.CopyFromScreen(bounds.Left, bounds.Top, 0, 0, bmp.Size);
+                            graphics.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 
-                                Rectangle frameBounds = new Rectangle(14, 310, 301, 47);
-                                using (var brush = new SolidBrush(gbCalibrationTable.BackColor))
-                                    graphics.FillRectangle(brush, frameBounds);
-                                graphics.DrawString($"Час: {DateTime.Now:g}\nКамера: {fileNameString}", tbDoubleCalibration31.Font, Brushes.DarkRed, frameBounds.Location + new Size(5, 1));
-                            }
-
-                            // Save the image to the Images folder
-                            bmp.Save(Path.Combine("Images", fileNameString + ".jpg"), ImageFormat.Jpeg);
+                            Rectangle frameBounds = new Rectangle(14, 310, 301, 47);
+                            using var brush = new SolidBrush(gbCalibrationTable.BackColor);
+                            graphics.FillRectangle(brush, frameBounds);
+                            graphics.DrawString($"Час: {DateTime.Now:g}\nКамера: {fileNameString}", tbDoubleCalibration31.Font, Brushes.DarkRed, frameBounds.Location + new Size(5, 1));
                         }
+
+                        // Save the image to the Images folder
+                        bmp.Save(Path.Combine("Images", fileNameString + ".jpg"), ImageFormat.Jpeg);
                     }
                     catch (Exception ex)
                     {
@@ -793,7 +792,7 @@ namespace FuelConfigurator
                 initialFileName = initialFileName.Replace(c, '.');
             }
 
-            SaveFileDialog sfd = new SaveFileDialog
+            using SaveFileDialog sfd = new SaveFileDialog
             {
                 Filter = "F200/500 Flow Calibration Files|*.ffc",
                 FileName = initialFileName
@@ -811,13 +810,12 @@ namespace FuelConfigurator
                     MessageBoxPresets.ShowError(ex.Message, MessageBoxButtons.OK);
                 }
             }
-            sfd.Dispose();
         }
 
         private void btFlowCalibrationLoad_Click(object sender, EventArgs e)
         {
             Logger.Log("== [btFlowCalibrationLoad]");
-            OpenFileDialog ofd = new OpenFileDialog
+            using OpenFileDialog ofd = new OpenFileDialog
             {
                 Filter = "F200/500 Flow Calibration Files|*.ffc",
             };
@@ -834,7 +832,6 @@ namespace FuelConfigurator
                     MessageBoxPresets.ShowError(ex.Message, MessageBoxButtons.OK);
                 }
             }
-            ofd.Dispose();
         }
         #endregion
         #endregion
