@@ -4,7 +4,7 @@
 A small simulator of F2 flowmeters on an RS-485 bus, for trying and testing FuelConfigurator
 without hardware. It makes a pseudo terminal (pty), links /dev/ttyUSB<N> to it (so the program's
 COM list shows it), and answers the requests of
-002_FuelConfigurator/src/FuelConfigurator_v3_5/Device/F2CommunicationHandler.cs for a few simulated
+FuelConfigurator/src/Device/F2CommunicationHandler.cs for a few simulated
 devices: request header 0x33, response header 0x23, bytes [0]=packet id, [1]=address, [2]=command,
 little-endian numbers, the LLS CRC (Dallas/Maxim CRC-8, poly 0x31 reflected = 0x8C, init 0, over every
 byte but the last, stored in the last byte). LLS requests 0x31/cmd 0x06 are answered with header 0x3E
