@@ -70,12 +70,12 @@ namespace Fenvato.MathUtils
         /// <returns></returns>
         public static int GetSInt24(byte[] array, int startPos)
         {
-            int num = (int)GetUInt24(array, startPos);
-            if (num < 0x800000)
+            int value = (int)GetUInt24(array, startPos);
+            if (value < 0x800000)
             {
-                return num;
+                return value;
             }
-            return num - 0x1000000;
+            return value - 0x1000000;
         }
 
         /// <summary>

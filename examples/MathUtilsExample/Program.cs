@@ -1,7 +1,7 @@
 using System;
 using Fenvato.MathUtils;
 
-// M1: reads the fields of a little-endian packet with ByteReader, then a few MathUtils helpers.
+// Reads the fields of a little-endian packet with ByteReader, then a few MathUtils helpers.
 namespace MathUtilsExample
 {
     internal static class Program
