@@ -21,7 +21,7 @@ namespace Fenvato.SerialPortHandler
       /* Properties        */
       /// <summary>
       /// Get and set minimun message priority.
-      /// If send queue is deferred from min priority, SerialMessagePriorityChanged event will be fired.
+      /// If send queue is deferred from min priority, MessagePriorityChanged event will be fired.
       /// </summary>
       public MessagePriority MinMessagePriority
       {
@@ -99,7 +99,7 @@ namespace Fenvato.SerialPortHandler
 
       /* Instance Fields: Other          */
       //-----------------------------------------------------------------
-      private bool IsDisposed;
+      private bool isDisposed;
 
 
 
@@ -132,7 +132,7 @@ namespace Fenvato.SerialPortHandler
       /// <param name="baudrate">Port baudrate</param>
       public async Task Open(string name, int baudrate)
       {
-         if (IsDisposed)
+         if (isDisposed)
             throw new InvalidOperationException(IS_DISPOSED_ERROR);
 
          await Close();
@@ -177,7 +177,7 @@ namespace Fenvato.SerialPortHandler
       /// </summary>
       public async Task Close()
       {
-         if (IsDisposed)
+         if (isDisposed)
             return;
 
          if (serial == null)
@@ -202,7 +202,7 @@ namespace Fenvato.SerialPortHandler
       /// <returns> False if port is closed or Priority not reach min set. </returns>
       public bool Send(byte[] message, MessagePriority priority = MessagePriority.Normal)
       {
-         if (IsDisposed)
+         if (isDisposed)
          {
             Message?.Invoke(this, "D! " + BitConverter.ToString(message).Replace('-', ' ') + "      SerialPort disposed!");
             return false;
@@ -345,10 +345,10 @@ namespace Fenvato.SerialPortHandler
          await Task.Delay(_dataSendPeriod / 3);
 
          if (!IsQueuesEmpty)
-            await WaitForEmptyQueues(deep: 0);
+            await WaitForEmptyQueues(depth: 0);
       }
 
-      private async Task WaitForEmptyQueues(int deep)
+      private async Task WaitForEmptyQueues(int depth)
       {
          // Progress have to be paused before this
 
@@ -358,8 +358,8 @@ namespace Fenvato.SerialPortHandler
          // Send sertial port last byte in queue. Same task is inside PeriodicSend
          await Task.Delay(_dataSendPeriod / 3);
 
-         if (!IsQueuesEmpty && deep < 10)
-            await WaitForEmptyQueues(deep + 1);
+         if (!IsQueuesEmpty && depth < 10)
+            await WaitForEmptyQueues(depth + 1);
       }
 
       //---------------------------------------------- IDisposable methods -------------------------------------------
@@ -372,10 +372,10 @@ namespace Fenvato.SerialPortHandler
 
       private void Dispose(bool disposing)
       {
-         if (IsDisposed || !disposing)
+         if (isDisposed || !disposing)
             return;
 
-         IsDisposed = true;
+         isDisposed = true;
 
          if (MessagePriorityChanged != null)
             foreach (EventHandler<MessagePriorityEventArgs> del in MessagePriorityChanged.GetInvocationList())

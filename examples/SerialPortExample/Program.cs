@@ -3,7 +3,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Fenvato.SerialPortHandler;
 
-// P1: opens the port given as the argument (e.g. a pty whose other end echoes: see README),
+// Opens the port given as the argument (e.g. a pty whose other end echoes: see README),
 // queues messages with priorities while paused, resumes, prints what is sent and received, closes.
 namespace SerialPortExample
 {
