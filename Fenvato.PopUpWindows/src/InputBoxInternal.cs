@@ -87,16 +87,16 @@ namespace Fenvato.PopUpWindows
 
                     case ListInputBoxData li:
                         {
-                            var tb = new ComboBox { Parent = this, Location = new Point(12, ypos), Text = r.Title, Width = Width - 40, Font = _font, DropDownStyle = ComboBoxStyle.DropDownList, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right, Tag = i.ToString(), TabIndex = i };
-                            tb.Items.AddRange(li.Variants);
-                            controlsThatReactToEnter.Add(tb);
+                            var cbx = new ComboBox { Parent = this, Location = new Point(12, ypos), Text = r.Title, Width = Width - 40, Font = _font, DropDownStyle = ComboBoxStyle.DropDownList, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right, Tag = i.ToString(), TabIndex = i };
+                            cbx.Items.AddRange(li.Variants);
+                            controlsThatReactToEnter.Add(cbx);
                             int ind = Array.IndexOf(li.Variants, li.StringValue);
                             if (ind == -1 && li.Variants.Length > 0)
                                 ind = 0;
-                            tb.SelectedIndex = ind;
+                            cbx.SelectedIndex = ind;
                             labelHasAutoY = false;
-                            tb.PerformLayout();
-                            ypos += tb.Height + BetweenItems;
+                            cbx.PerformLayout();
+                            ypos += cbx.Height + BetweenItems;
                         }
                         break;
 
