@@ -8,7 +8,7 @@ using Fenvato.PopUpWindows.ProgressWindow;
 using Fenvato.PopUpWindows.SegmentedBarWindow;
 using Fenvato.PopUpWindows.TextDisplayForm;
 
-// U1: a window with one button per pop-up of Fenvato.PopUpWindows; results go to the label and the console.
+// A window with one button per pop-up of Fenvato.PopUpWindows; results go to the label and the console.
 // (OverlayForm is left out: under Mono its Hide()/Close() never return, see README.)
 namespace PopUpWindowsExample
 {
