@@ -271,13 +271,13 @@ namespace FuelConfigurator
                 cbCommunication_simulateAltDrp.Visible = true;
                 cbCommunication_simulateAltDrp.Checked = device.second_drp_addr != 0;
                 numSettings_AltDrpAddr.Visible = true;
-                numSettings_AltDrpAddr.Value = Fenvato.MathUtils.MathUtils.Clamp(getRocommendedSecondAddr(device), (int)numSettings_AltDrpAddr.Minimum, (int)numSettings_AltDrpAddr.Maximum);
+                numSettings_AltDrpAddr.Value = Fenvato.MathUtils.MathUtils.Clamp(getRecommendedSecondAddr(device), (int)numSettings_AltDrpAddr.Minimum, (int)numSettings_AltDrpAddr.Maximum);
                 bRsSettingsWrite.Enabled = true;
                 bRsSettingsRead.Enabled = true;
             }
         }
 
-        private int getRocommendedSecondAddr(F2Device device)
+        private int getRecommendedSecondAddr(F2Device device)
         {
             if (device.second_drp_addr != 0)
             {

@@ -406,7 +406,7 @@ namespace FuelConfigurator
             }
         }
 
-        private void Padlo_NeMorgay()
+        private void BringWindowToFront()
         {
             Activate();
             TopMost = true;
@@ -467,7 +467,7 @@ namespace FuelConfigurator
 
             if (!needRescan)
             {
-                Padlo_NeMorgay();
+                BringWindowToFront();
 
                 Logger.Log("Reboot: forgetting all data");
                 device.ForgetAll();
@@ -497,7 +497,7 @@ namespace FuelConfigurator
 
             Logger.Log("[btRebootDevice] Network rescan initiated");
             await DisconnectAndRescan();
-            Padlo_NeMorgay();
+            BringWindowToFront();
 
             Logger.Log($"[btRebootDevice] Searching for device with serial {serial}");
             var newDevice = f2DevicesManager.FindBySerial(serial);
