@@ -147,7 +147,7 @@ namespace FuelConfigurator
             f2CommunicationsHandler.GetFlowMap(f2DevicesManager.SelectedDevice, 0);
         }
 
-        private string FlowCalibrationText_toString()
+        private string CalibrationTableToText()
         {
             return tbFlowCalibration11.Text + "\t" + tbFlowCalibration12.Text + "\t" + tbFlowCalibration13.Text + "\t" +
                    tbFlowCalibration21.Text + "\t" + tbFlowCalibration22.Text + "\t" + tbFlowCalibration23.Text + "\t" +
@@ -157,7 +157,7 @@ namespace FuelConfigurator
                    tbFlowCalibration61.Text + "\t" + tbFlowCalibration62.Text + "\t" + tbFlowCalibration63.Text;
         }
 
-        private void FlowCalibration_fromString(string source_str)
+        private void CalibrationTableFromText(string source_str)
         {
             string[] parts = source_str.Trim().Split('\t');
 
@@ -582,7 +582,7 @@ namespace FuelConfigurator
             Logger.LogMethod("btCalibrationTableCopy_Click", IsShiftPressed);
             string flowText =
                 "Калібровочна таблиця, S/N " + tbSerialNumber.Text + GetCurrentDeviceFlowmapUsed() + "\r\n"
-                + FlowCalibrationText_toString();
+                + CalibrationTableToText();
 
             // shift + click = save note
             if (System.Windows.Forms.Control.ModifierKeys == Keys.Shift)
@@ -735,7 +735,7 @@ namespace FuelConfigurator
 
             try
             {
-                FlowCalibration_fromString(clipboard);
+                CalibrationTableFromText(clipboard);
                 btCalibrationTableWrite.BackColor = BUTTON_GREEN_HIGHLIGHT_COLOR;
             }
             catch (Exception ex)
@@ -802,7 +802,7 @@ namespace FuelConfigurator
             {
                 try
                 {
-                    File.WriteAllText(sfd.FileName, FlowCalibrationText_toString(), Encoding.UTF8);
+                    File.WriteAllText(sfd.FileName, CalibrationTableToText(), Encoding.UTF8);
                 }
                 catch (Exception ex)
                 {
@@ -824,7 +824,7 @@ namespace FuelConfigurator
                 try
                 {
                     string flow = File.ReadAllText(ofd.FileName, Encoding.UTF8).Split('\n').First(x => (x.Length > 4)).Trim();
-                    FlowCalibration_fromString(flow);
+                    CalibrationTableFromText(flow);
                 }
                 catch (Exception ex)
                 {

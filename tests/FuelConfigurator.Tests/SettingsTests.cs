@@ -558,12 +558,12 @@ namespace FuelConfigurator.Tests
             using var app = new FcApp(LocalLoginManager.AccessLevel.Production);
             string Row(int row) => string.Join(" | ", new[] { 1, 2, 3 }.Select(col => Text(app, $"tbFlowCalibration{row}{col}")));
 
-            app.Call("FlowCalibration_fromString", "1\t10700\t2\t10400\t4\t10200\t8\t10100\t20\t10100\t50\t10000");
+            app.Call("CalibrationTableFromText", "1\t10700\t2\t10400\t4\t10200\t8\t10100\t20\t10100\t50\t10000");
             Assert.Equal("1.00 | 10 700 | 10 700", Row(1));
             Assert.Equal("50.00 | 10 000 | 10 000", Row(6));
-            app.Call("FlowCalibration_fromString", string.Join("\t", Enumerable.Range(1, 6).SelectMany(r => new[] { $"{r}.5", $"{10000 + r}", $"{11000 + r}" })));
+            app.Call("CalibrationTableFromText", string.Join("\t", Enumerable.Range(1, 6).SelectMany(r => new[] { $"{r}.5", $"{10000 + r}", $"{11000 + r}" })));
             Assert.Equal("3.50 | 10 003 | 11 003", Row(3));
-            var wrong = Assert.ThrowsAny<Exception>(() => app.Call("FlowCalibration_fromString", "1\t2\t3"));
+            var wrong = Assert.ThrowsAny<Exception>(() => app.Call("CalibrationTableFromText", "1\t2\t3"));
             Assert.Contains("(current=3)", wrong.ToString());
 
             // two lines of three "flow<TAB>coeff" blocks: rows 1,3,5 above rows 2,4,6
