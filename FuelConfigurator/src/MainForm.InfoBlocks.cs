@@ -10,14 +10,14 @@ namespace FuelConfigurator
 {
     public partial class MainForm : Form
     {
-        private void SafeInvoke(MethodInvoker method, bool checkIfInvoreRequired = true)
+        private void SafeInvoke(MethodInvoker method, bool checkIfInvokeRequired = true)
         {
             if (Disposing || IsDisposed)
                 return;
 
             try
             {
-                if (!checkIfInvoreRequired || InvokeRequired)
+                if (!checkIfInvokeRequired || InvokeRequired)
                     Invoke(method);
                 else
                     method.Invoke();
@@ -30,14 +30,14 @@ namespace FuelConfigurator
         /// <summary>
         /// Выполняет метод поддерживающий делегат вида void SomeMethod()
         /// </summary>
-        private void SafeBeginInvoke(MethodInvoker method, bool checkIfInvoreRequired = true)
+        private void SafeBeginInvoke(MethodInvoker method, bool checkIfInvokeRequired = true)
         {
             if (Disposing || IsDisposed)
                 return;
 
             try
             {
-                if (!checkIfInvoreRequired || InvokeRequired)
+                if (!checkIfInvokeRequired || InvokeRequired)
                     BeginInvoke(method);
                 else
                     method.Invoke();

@@ -41,7 +41,7 @@ namespace FuelConfigurator
             labelAvailableDevices.Text = "Сканування...";
 
             int end = max_address - min_address + 1;
-            SegmentedBarWindow segmanetPprogressWindow = new SegmentedBarWindow(end, "Сканування", "Progress...");
+            SegmentedBarWindow segmentedProgressWindow = new SegmentedBarWindow(end, "Сканування", "Progress...");
 
             f2DevicesManager.DevicesAdded += F2DevicesManager_DevicesAdded;
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
@@ -71,20 +71,20 @@ namespace FuelConfigurator
                 foreach (var asked_address in addressesToScan)
                 {
                     int colorCell = asked_address - min_address;
-                    segmanetPprogressWindow[colorCell] = Color.CornflowerBlue;
-                    segmanetPprogressWindow.SetLabel($"Сканування - адреса {asked_address}  (спроба {scanTry}/{10})");
+                    segmentedProgressWindow[colorCell] = Color.CornflowerBlue;
+                    segmentedProgressWindow.SetLabel($"Сканування - адреса {asked_address}  (спроба {scanTry}/{10})");
 
                     f2CommunicationsHandler.GetSerialNumber(asked_address, Fenvato.SerialPortHandler.MessagePriority.High);
                     await Task.Delay(41);
 
-                    if (segmanetPprogressWindow[colorCell] == Color.CornflowerBlue)
+                    if (segmentedProgressWindow[colorCell] == Color.CornflowerBlue)
                     {
-                        segmanetPprogressWindow[colorCell] = Color.Bisque;
+                        segmentedProgressWindow[colorCell] = Color.Bisque;
                     }
 
                     foreach (var address in adressesWithSerialError)
                     {
-                        segmanetPprogressWindow[address - min_address] = Color.Red;
+                        segmentedProgressWindow[address - min_address] = Color.Red;
                     }
                 }
 
@@ -116,7 +116,7 @@ namespace FuelConfigurator
             f2DevicesManager.DevicesAdded -= F2DevicesManager_DevicesAdded;
             ProgressWindow progressWindow = new ProgressWindow("Сканування", "Progress...");
 
-            segmanetPprogressWindow.Close();
+            segmentedProgressWindow.Close();
 
             if (f2DevicesManager.Count == 0)
             {

@@ -204,7 +204,7 @@ public partial class MainForm
             timerAutoUpdate.Interval = totalTimeCost;
         }
 
-        await AskOneDeviceWihErrors();
+        await AskOneDeviceWithMissingData();
     }
 
     private bool AskOneRandomAddress()
@@ -248,7 +248,7 @@ public partial class MainForm
         f2CommunicationsHandler.GetSerialNumber(randomAddress, Fenvato.SerialPortHandler.MessagePriority.Low);
     }
 
-    private async Task<bool> AskOneDeviceWihErrors()
+    private async Task<bool> AskOneDeviceWithMissingData()
     {
         await serialPortHandler.WaitForEmptyQueues();
 

@@ -16,7 +16,7 @@ public partial class MainForm
 {
     #region Interpolation
 
-    private static double interpolatedY(Series s, double xval)
+    private static double InterpolateY(Series s, double xval)
     {
         var seriesSize = s.Points.Count;
 

@@ -548,7 +548,7 @@ namespace FuelConfigurator
                 line.Append(time.ToString("000.0", CultureInfo.InvariantCulture));
                 foreach (Series series in chartFlow.Series)
                 {
-                    double value = interpolatedY(series, time) - minY;
+                    double value = InterpolateY(series, time) - minY;
                     line.Append(",\t\t" + FormatNumber(value));
                 }
                 lines.Add(line.Remove(7, 1).ToString());

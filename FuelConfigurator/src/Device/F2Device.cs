@@ -123,7 +123,7 @@ namespace FuelConfigurator.Device
         public bool HasFlowmapData => HasFlowmapPart1 && HasFlowmapPart2 && HasFlowmapPart3;
 
         /// <summary>
-        /// Everything that is re-asked when missing (see AskOneDeviceWihErrors) is present;
+        /// Everything that is re-asked when missing (see AskOneDeviceWithMissingData) is present;
         /// for a device disabled by firmware nothing else is asked
         /// </summary>
         public bool HasAllDAta => HasFirmwareVersion
