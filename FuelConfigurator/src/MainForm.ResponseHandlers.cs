@@ -16,6 +16,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization;
 using System.Windows.Forms.DataVisualization.Charting;
+using static FuelConfigurator.Device.F2CommunicationHandler;
 
 namespace FuelConfigurator
 {
@@ -42,45 +43,45 @@ namespace FuelConfigurator
         {
             var commandHandlersDict = new Dictionary<byte, Action<F2Device>>
             {
-                [1] = Process_CMD_GET_MIN_REQUIRED,
-                [2] = Process_CMD_GET_TOTAL,
-                [3] = Process_CMD_GET_FROMSTART,
-                [6] = Process_CMD_SINGLEPARAM,
-                [8] = Process_CMD_GET_UL,
-                [9] = Process_CMD_GET_IMP_TIME,
-                [73] = Process_CMD_GET_CAM2_IMP_TIME,
-                [7] = Process_CMD_GET_WORKTIME_MS,
-                [5] = Process_CMD_GET_UNSAVED,
-                [14] = Process_CMD_READ_ROTATIONS,
-                [78] = Process_CMD_CAM2_READ_ROTATIONS,
-                [12] = (_) => { },
-                [13] = Process_CMD_MINUTEMARK_END,
-                [4] = Process_CMD_TEST_FLOWMAP,
+                [CMD_GET_MIN_REQUIRED] = Process_CMD_GET_MIN_REQUIRED,
+                [CMD_GET_TOTAL] = Process_CMD_GET_TOTAL,
+                [CMD_GET_FROMSTART] = Process_CMD_GET_FROMSTART,
+                [CMD_SINGLEPARAM] = Process_CMD_SINGLEPARAM,
+                [CMD_GET_UL] = Process_CMD_GET_UL,
+                [CMD_GET_IMP_TIME] = Process_CMD_GET_IMP_TIME,
+                [CMD_GET_CAM2_IMP_TIME] = Process_CMD_GET_CAM2_IMP_TIME,
+                [CMD_GETWORKTIME_MS] = Process_CMD_GET_WORKTIME_MS,
+                [CMD_GET_UNSAVED] = Process_CMD_GET_UNSAVED,
+                [CMD_READ_ROTATIONS] = Process_CMD_READ_ROTATIONS,
+                [CMD_CAM2_READ_ROTATIONS] = Process_CMD_CAM2_READ_ROTATIONS,
+                [CMD_MINUTEMARK_START] = (_) => { },
+                [CMD_MINUTEMARK_END] = Process_CMD_MINUTEMARK_END,
+                [CMD_TEST_FLOWMAP] = Process_CMD_TEST_FLOWMAP,
 
-                [16] = Process_CMD_READ_SERIAL,
-                [17] = Process_CMD_READ_FLOWMAP1,
-                [18] = Process_CMD_READ_FLOWMAP2,
-                [19] = Process_CMD_READ_FLOWMAP3,
-                [20] = Process_CMD_READ_LIMIT_SETTINGS,
-                [21] = Process_CMD_READ_FW_VERSION,
-                [26] = Process_CMD_READ_CAN_PARAMS,
-                [30] = Process_CMD_GET_UNIQUE_ID,
+                [CMD_READ_SERIAL] = Process_CMD_READ_SERIAL,
+                [CMD_READ_FLOWMAP1] = Process_CMD_READ_FLOWMAP1,
+                [CMD_READ_FLOWMAP2] = Process_CMD_READ_FLOWMAP2,
+                [CMD_READ_FLOWMAP3] = Process_CMD_READ_FLOWMAP3,
+                [CMD_READ_LIMIT_SETTINGS] = Process_CMD_READ_LIMIT_SETTINGS,
+                [CMD_READ_FW_VERSION] = Process_CMD_READ_FW_VERSION,
+                [CMD_READ_CAN_PARAMS] = Process_CMD_READ_CAN_PARAMS,
+                [CMD_GET_UNIQUE_ID] = Process_CMD_GET_UNIQUE_ID,
 
-                [29] = Process_CMD_GET_DRP_OPTIONS,
-                [32] = Process_CMD_WRITE_SAVE,
-                [37] = Process_CMD_WRITE_SAVE,
-                [36] = Process_CMD_WRITE_SAVE,
-                [33] = Process_CMD_WRITE_SAVE,
-                [34] = Process_CMD_WRITE_SAVE,
-                [35] = Process_CMD_WRITE_SAVE,
-                [42] = Process_CMD_WRITE_SAVE,
-                [38] = Process_CMD_WRITE_SAVE,
-                [47] = Process_CMD_WRITE_SAVE,
-                [64] = Process_CMD_DCAM_WORK_MODE,
-                [65] = Process_CMD_DOUBLE_FROMSTART,
-                [66] = Process_CMD_DOUBLE_FLOWRATES,
-                [67] = Process_CMD_DCAM_WORK_MODE,  // UpdateDoublePage shows the volume correction too
-                [45] = Process_CMD_SET_DRP_OPTIONS,
+                [CMD_GET_DRP_OPTIONS] = Process_CMD_GET_DRP_OPTIONS,
+                [CMD_WRITE_SERIAL] = Process_CMD_WRITE_SAVE,
+                [CMD_WRITE_ADDRESS_FLAGS] = Process_CMD_WRITE_SAVE,
+                [CMD_WRITE_LIMIT_SETTINGS] = Process_CMD_WRITE_SAVE,
+                [CMD_WRITE_FLOWMAP1] = Process_CMD_WRITE_SAVE,
+                [CMD_WRITE_FLOWMAP2] = Process_CMD_WRITE_SAVE,
+                [CMD_WRITE_FLOWMAP3] = Process_CMD_WRITE_SAVE,
+                [CMD_WRITE_CAN_PARAMS] = Process_CMD_WRITE_SAVE,
+                [CMD_SAVE_CALIBRATION] = Process_CMD_WRITE_SAVE,
+                [CMD_WRITE_FLAGS_V2] = Process_CMD_WRITE_SAVE,
+                [CMD_DCAM_WORK_MODE] = Process_CMD_DCAM_WORK_MODE,
+                [CMD_DOUBLE_FROMSTART] = Process_CMD_DOUBLE_FROMSTART,
+                [CMD_DOUBLE_FLOWRATES] = Process_CMD_DOUBLE_FLOWRATES,
+                [CMD_DOUBLE_GET_VOLUMECORRECTION] = Process_CMD_DCAM_WORK_MODE,  // UpdateDoublePage shows the volume correction too
+                [CMD_SET_DRP_OPTIONS] = Process_CMD_SET_DRP_OPTIONS,
             };
             commandHandlers = commandHandlersDict.ToFrozenDictionary();
         }
