@@ -355,20 +355,20 @@ namespace FuelConfigurator
     {
       // the key alone, as KeyValue is on .NET (Mono's KeyValue carries the modifier bits too)
       int keyValue = (int)e.KeyCode;
-      if (keyValue == 16)
+      if (keyValue == (int)Keys.ShiftKey)
       {
         OnShiftPressed();
         return;
       }
 
-      if (keyValue == 18)
+      if (keyValue == (int)Keys.Menu)
       {
         _alt_pressed = true;
         Debug.WriteLine("Alt pressed");
         return;
       }
 
-      if (keyValue >= 112 && keyValue <= 123)
+      if (keyValue >= (int)Keys.F1 && keyValue <= (int)Keys.F12)
       {
         CheckHotkeys_Fn(keyValue);
         return;
@@ -389,7 +389,7 @@ namespace FuelConfigurator
         return;
       }
 
-      var index = keyValue - 112;
+      var index = keyValue - (int)Keys.F1;
       if (f2DevicesManager.Count <= index)
       {
         return;
@@ -548,7 +548,7 @@ namespace FuelConfigurator
         case Keys.Control | Keys.D8:
         case Keys.Control | Keys.D9:
           {
-            int tabIndex = keyValue - 49;
+            int tabIndex = keyValue - (int)Keys.D1;
             if (tabIndex >= 0 && tabControl1.TabPages.Count > tabIndex)
             {
               tabControl1.SelectedIndex = tabIndex;
@@ -863,13 +863,13 @@ namespace FuelConfigurator
 
     private void MainForm_KeyUp(object sender, KeyEventArgs e)
     {
-      if ((int)e.KeyCode == 16)
+      if (e.KeyCode == Keys.ShiftKey)
       {
         OnShiftReleased();
         return;
       }
 
-      if ((int)e.KeyCode == 18)
+      if (e.KeyCode == Keys.Menu)
       {
         if (_alt_pressed)
         {
