@@ -293,8 +293,7 @@ namespace FuelConfigurator
                 if (tabControl1.SelectedTab.Equals(tabPageConnection))
                     SearchForAssumedPanels(device.SerialNumber, (float)device.cam1_AssumedFlowrate);
 
-                double cam1_flow_l_5ms_integrated = device.MappedAssumedFlowrate * (timerAutoUpdate.Interval / 3600_000.0);
-                device.integratedVolumeFromStart += cam1_flow_l_5ms_integrated;
+                device.integratedVolumeFromStart += device.MappedAssumedFlowrate * (timerAutoUpdate.Interval / 3600_000.0);
                 
                 if (f2DevicesManager.SelectedAddress != device.Address)
                     return;

@@ -69,13 +69,11 @@ namespace FuelConfigurator
                 return;
             }
 
-            InputBoxData[] deviceInputDatas
+            InputBoxData[] inputDatas
                 = f2DevicesManager.Devices
                 .Select(device => new BooleanInputBoxData(
                     $"{device}  -   {device.VolumeTotal:F2} л,  {device.Worktime_total} хв"))
                 .ToArray();
-
-            InputBoxData[] inputDatas = deviceInputDatas;
 
             var result = InputBox.Show(inputDatas,
                 "Оберіть лічильники, для яких стерти ЗАГАЛЬНИЙ ресурс роботи");
@@ -747,8 +745,7 @@ namespace FuelConfigurator
 
         private void RegenerateFormattedFlowString(ref string str)
         {
-            string[] raw_lines = str.Split('\n');
-            string[] lines = raw_lines.Select(x => x.Trim()).ToArray();
+            string[] lines = str.Split('\n').Select(x => x.Trim()).ToArray();
             if (lines.Length != 2)
             {
                 return;
@@ -776,11 +773,9 @@ namespace FuelConfigurator
             var (line1_block1, line1_block2, line1_block3) = getBlocks(lines[0]);
             var (line2_block1, line2_block2, line2_block3) = getBlocks(lines[1]);
 
-            string formattedString = line1_block1 + "\t" + line2_block1
+            str = line1_block1 + "\t" + line2_block1
                 + "\t" + line1_block2 + "\t" + line2_block2
                 + "\t" + line1_block3 + "\t" + line2_block3;
-
-            str = formattedString;
         }
 
         private void btFlowCalibrationSave_Click(object sender, EventArgs e)

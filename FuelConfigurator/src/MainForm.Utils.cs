@@ -123,15 +123,13 @@ public partial class MainForm
 
         try
         {
-            var newSerial = serialString;
-
             tbSerialNumber.Text = "...";
-            f2CommunicationsHandler.SetSerialNumber(device, newSerial);
+            f2CommunicationsHandler.SetSerialNumber(device, serialString);
 
             f2CommunicationsHandler.GetSerialNumber(device, Fenvato.SerialPortHandler.MessagePriority.Low);
             await serialPortHandler.WaitForEmptyQueues();
 
-            if (device.SerialNumber == newSerial)
+            if (device.SerialNumber == serialString)
             {
                 device.HasUnsavedChanges = true;
                 UpdateSaveAllButtonState(device);

@@ -174,10 +174,9 @@ namespace FuelConfigurator
 
 		public static string TrimCut(string str)
 		{
-			string str2 = (CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ".")
+			return (CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ".")
 			? str.Replace(" ", "").Replace(",", ".")
 			: str.Replace(" ", "").Replace(".", ",");
-			return str2;
 		}
 		#endregion
 	}
