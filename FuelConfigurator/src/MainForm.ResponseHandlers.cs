@@ -291,7 +291,7 @@ namespace FuelConfigurator
 
                 writeCartData();
                 if (tabControl1.SelectedTab.Equals(tabPageConnection))
-                    SearchForAssumedPanels(device.SerialNumber, (float)device.cam1_AssumedFlowrate);
+                    ShowAssumedFlowOnPanels(device.SerialNumber, (float)device.cam1_AssumedFlowrate);
 
                 device.integratedVolumeFromStart += device.MappedAssumedFlowrate * (timerAutoUpdate.Interval / 3600_000.0);
                 
@@ -301,7 +301,7 @@ namespace FuelConfigurator
                 UpdateCheckLabelDebugImpTimes(device);
             }));
         }
-        private void SearchForAssumedPanels(string serialNumber, float value)
+        private void ShowAssumedFlowOnPanels(string serialNumber, float value)
         {
             if (!ChartPanelVisible)
                 return;
