@@ -288,7 +288,7 @@ namespace FuelConfigurator
                     return;
                 }
 
-                if (!double.TryParse(NumberFormatter.TrimCut(volumeInputData.StringValue), out targetVolumeFromStart))
+                if (!double.TryParse(NumberFormatter.NormalizeNumberText(volumeInputData.StringValue), out targetVolumeFromStart))
                 {
                     fail = true;
                     message = "Об'єм не розпізнано.  Повторіть ввід";

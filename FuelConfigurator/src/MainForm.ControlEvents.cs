@@ -283,7 +283,7 @@ namespace FuelConfigurator
             if (!CheckDeviceReadySerialReady()) { return; }
             TextBox[] coeffBoxes = { tbDoubleCalibration12, tbDoubleCalibration22, tbDoubleCalibration32, tbDoubleCalibration42, tbDoubleCalibration52, tbDoubleCalibration62 };
             for (int row = 1; row <= VolumeCorrection.CORRECTION_ROWS; row++)
-                if (float.TryParse(NumberFormatter.TrimCut(coeffBoxes[row - 1].Text), out float coeff))
+                if (float.TryParse(NumberFormatter.NormalizeNumberText(coeffBoxes[row - 1].Text), out float coeff))
                     f2DevicesManager.SelectedDevice.volumeCorrection.SetCoeffInRow(row, coeff);
             f2CommunicationsHandler.SetDoubleVolumeCorrection(f2DevicesManager.SelectedDevice);
         }
@@ -292,7 +292,7 @@ namespace FuelConfigurator
         {
             if (!f2DevicesManager.IsDeviceSelected) { return; }
 
-            if (uint.TryParse(NumberFormatter.TrimCut(cbCanSettingsTimeToSwitch.Text), out uint currentValue))
+            if (uint.TryParse(NumberFormatter.NormalizeNumberText(cbCanSettingsTimeToSwitch.Text), out uint currentValue))
             {
                 if (currentValue > 0 && currentValue < 10)
                     currentValue = 10;
@@ -497,7 +497,7 @@ namespace FuelConfigurator
             if (e.KeyCode == Keys.Return)
             {
                 cbTargetVolumeRemind.Focus();
-                if (double.TryParse(NumberFormatter.TrimCut(tbTargetVolume.Text), out cbChartRemindVolume))
+                if (double.TryParse(NumberFormatter.NormalizeNumberText(tbTargetVolume.Text), out cbChartRemindVolume))
                 {
                     cbTargetVolumeRemind.Checked = true;
                 }
@@ -676,13 +676,13 @@ namespace FuelConfigurator
 
 
         // перевірка кожного значення що його вводить користувач
-        private void tb_int_TextChanged(object sender, EventArgs e) => NumberFormatter.textBox_int_check(sender as TextBox);
+        private void tb_int_TextChanged(object sender, EventArgs e) => NumberFormatter.HighlightIfNotInt(sender as TextBox);
 
 
 
 
 
-        private void tb_float_TextChanged(object sender, EventArgs e) => NumberFormatter.textBox_float_check(sender as TextBox);
+        private void tb_float_TextChanged(object sender, EventArgs e) => NumberFormatter.HighlightIfNotFloat(sender as TextBox);
 
         protected override void Dispose(bool disposing)
         {

@@ -324,16 +324,16 @@ namespace FuelConfigurator
 
             try
             {
-                uint pulseVolume_ul = (uint)MathUtils.Round(float.Parse(NumberFormatter.TrimCut(tbLimitSettingsPulseVolume.Text)) * 1000, MidpointRounding.AwayFromZero);
+                uint pulseVolume_ul = (uint)MathUtils.Round(float.Parse(NumberFormatter.NormalizeNumberText(tbLimitSettingsPulseVolume.Text)) * 1000, MidpointRounding.AwayFromZero);
 
                 if (pulseVolume_ul % 10000 != 0) {
                     MessageBoxPresets.ShowError("Об'єм імпульсу має бути кратний 10 мл  (10, 20, 30...)", MessageBoxButtons.OK);
                     return;
                 }
 
-                device.max_time_inactive_ms = uint.Parse(NumberFormatter.TrimCut(tbLimitSettingsInactiveTime.Text));
+                device.max_time_inactive_ms = uint.Parse(NumberFormatter.NormalizeNumberText(tbLimitSettingsInactiveTime.Text));
 
-                device.thresholdFlow = (uint)MathUtils.Round(float.Parse(NumberFormatter.TrimCut(tbThresholdFlow.Text)) * 1000, MidpointRounding.AwayFromZero);
+                device.thresholdFlow = (uint)MathUtils.Round(float.Parse(NumberFormatter.NormalizeNumberText(tbThresholdFlow.Text)) * 1000, MidpointRounding.AwayFromZero);
                 device.pulseVolume_ul = pulseVolume_ul;
 
                 f2CommunicationsHandler.SetLimitSettings(f2DevicesManager.SelectedDevice);

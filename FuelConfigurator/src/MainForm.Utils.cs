@@ -187,7 +187,7 @@ public partial class MainForm
             return;
         }
 
-        if (double.TryParse(NumberFormatter.TrimCut(tbTargetVolume.Text), out cbChartRemindVolume))
+        if (double.TryParse(NumberFormatter.NormalizeNumberText(tbTargetVolume.Text), out cbChartRemindVolume))
         {
             Logging.Logger.Log($"VolumeReminder set to {cbChartRemindVolume:F2}");
             cbTargetVolumeRemind.BackColor = BUTTON_GREEN_HIGHLIGHT_COLOR;
@@ -220,7 +220,7 @@ public partial class MainForm
         var device = f2DevicesManager.SelectedDevice;
         var timeToSet = 0u;
 
-        if (uint.TryParse(NumberFormatter.TrimCut(cbCanSettingsTimeToSwitch.Text), out var timeToSetSeconds))
+        if (uint.TryParse(NumberFormatter.NormalizeNumberText(cbCanSettingsTimeToSwitch.Text), out var timeToSetSeconds))
         {
             if (timeToSetSeconds < 10u)
             {

@@ -292,11 +292,11 @@ namespace FuelConfigurator
 
         public static void readCalibrationFromForm(TextBox tbFlow, TextBox tbLow, TextBox tbHigh, F2Device device, int row)
         {
-            float flow = float.Parse(NumberFormatter.TrimCut(tbFlow.Text));
+            float flow = float.Parse(NumberFormatter.NormalizeNumberText(tbFlow.Text));
             device.flowmap.SetFlowInRow(row, flow);
-            uint lowCoeff = uint.Parse(NumberFormatter.TrimCut(tbLow.Text));
+            uint lowCoeff = uint.Parse(NumberFormatter.NormalizeNumberText(tbLow.Text));
             device.flowmap.SetCoeffInRow(row, false, lowCoeff);
-            uint highCoeff = uint.Parse(NumberFormatter.TrimCut(tbHigh.Text));
+            uint highCoeff = uint.Parse(NumberFormatter.NormalizeNumberText(tbHigh.Text));
             device.flowmap.SetCoeffInRow(row, true, highCoeff);
         }
 

@@ -57,7 +57,7 @@ namespace FuelConfigurator
 		/// <param name="index">row * 3</param>
 		public static void readCalibrationDataFrom(TextBox left, TextBox low, TextBox high, uint[] flowmap, int index, float one_unit_time, ushort sensorCount, ToolTip toolTip)
 		{
-			float table_flowRate = float.Parse(NumberFormatter.TrimCut(left.Text));
+			float table_flowRate = float.Parse(NumberFormatter.NormalizeNumberText(left.Text));
 			if (table_flowRate < 0.001)
 			{
 				throw new ArgumentOutOfRangeException(left.Text, "Too small flowrate value");
@@ -69,10 +69,10 @@ namespace FuelConfigurator
 			float delta_per_rotation_L = one_unit_time / table_flowRate;
 			flowmap[index] = (uint)Math.Round(delta_per_rotation_L / sensorCount);
 
-			float table_lowPoint = float.Parse(NumberFormatter.TrimCut(low.Text));
+			float table_lowPoint = float.Parse(NumberFormatter.NormalizeNumberText(low.Text));
 			flowmap[index + 1] = (uint)Math.Round(table_lowPoint / sensorCount);
 
-			float table_highPoint = float.Parse(NumberFormatter.TrimCut(high.Text));
+			float table_highPoint = float.Parse(NumberFormatter.NormalizeNumberText(high.Text));
 			flowmap[index + 2] = (uint)Math.Round(table_highPoint / sensorCount);
 
 			// round and format elements
@@ -112,7 +112,7 @@ namespace FuelConfigurator
 
 		public static void textBox_ushort_format(TextBox textbox)
 		{
-			if (ushort.TryParse(NumberFormatter.TrimCut(textbox.Text), out ushort result))
+			if (ushort.TryParse(NumberFormatter.NormalizeNumberText(textbox.Text), out ushort result))
 			{
 				textbox.BackColor = System.Drawing.SystemColors.Window;
 				NumberFormatter.SetFormat(textbox, result);
@@ -126,7 +126,7 @@ namespace FuelConfigurator
 
 		public static void textBox_int_format(TextBox textbox)
 		{
-			if (int.TryParse(NumberFormatter.TrimCut(textbox.Text), out int result))
+			if (int.TryParse(NumberFormatter.NormalizeNumberText(textbox.Text), out int result))
 			{
 				textbox.BackColor = System.Drawing.SystemColors.Window;
 				NumberFormatter.SetFormat(textbox, result);
@@ -140,7 +140,7 @@ namespace FuelConfigurator
 
 		public static void textBox_float_format(TextBox textbox)
 		{
-			if (float.TryParse(NumberFormatter.TrimCut(textbox.Text), out float result))
+			if (float.TryParse(NumberFormatter.NormalizeNumberText(textbox.Text), out float result))
 			{
 				textbox.BackColor = System.Drawing.SystemColors.Window;
 				SetFormat(textbox, result);
@@ -152,17 +152,17 @@ namespace FuelConfigurator
 		}
 
 
-		public static void textBox_int_check(TextBox textbox)
+		public static void HighlightIfNotInt(TextBox textbox)
 		{
-			textbox.BackColor = int.TryParse(NumberFormatter.TrimCut(textbox.Text), out _)
+			textbox.BackColor = int.TryParse(NumberFormatter.NormalizeNumberText(textbox.Text), out _)
 				? System.Drawing.SystemColors.Window
 				: System.Drawing.Color.LightPink;
 		}
 
 
-		public static void textBox_float_check(TextBox textbox)
+		public static void HighlightIfNotFloat(TextBox textbox)
 		{
-			textbox.BackColor = float.TryParse(NumberFormatter.TrimCut(textbox.Text), out _)
+			textbox.BackColor = float.TryParse(NumberFormatter.NormalizeNumberText(textbox.Text), out _)
 				? System.Drawing.SystemColors.Window
 				: System.Drawing.Color.LightPink;
 		}
@@ -172,7 +172,7 @@ namespace FuelConfigurator
 
 		#region String methods
 
-		public static string TrimCut(string str)
+		public static string NormalizeNumberText(string str)
 		{
 			return (CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == ".")
 			? str.Replace(" ", "").Replace(",", ".")
