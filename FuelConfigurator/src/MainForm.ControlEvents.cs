@@ -117,10 +117,10 @@ namespace FuelConfigurator
                     device.HasUnsavedChanges = true;
 
                     //активуємо потрібну область зовнішнього вигляду
-                    IEnumerable<CustomControl1> references = FindCustomControlsFor(device.SerialNumber);
+                    IEnumerable<DialGauge> references = FindCustomControlsFor(device.SerialNumber);
 
                     //оновлюємо області зовнішнього вигляду
-                    foreach (CustomControl1 cc in references)
+                    foreach (DialGauge cc in references)
                     {
                         ApplyDeviceToPanel(device, deviceFlowPairs[i].currFlow, cc);
                     }
@@ -134,7 +134,7 @@ namespace FuelConfigurator
 
         }
 
-        private IEnumerable<CustomControl1> FindCustomControlsFor(string serialNumber)
+        private IEnumerable<DialGauge> FindCustomControlsFor(string serialNumber)
         {
             if (customControl11.Text.Contains(serialNumber)) { yield return customControl11; }
 
@@ -603,7 +603,7 @@ namespace FuelConfigurator
             }
 
 
-            CustomControl1 customControl1 = sender as CustomControl1;
+            DialGauge customControl1 = sender as DialGauge;
 
 
             ToolStripMenuItem deleteMenuItem = new ToolStripMenuItem("      - Видалити елемент -", null,
@@ -651,7 +651,7 @@ namespace FuelConfigurator
             }
         }
 
-        private void ApplyDeviceToPanel(F2Device device, float targetFlow, CustomControl1 control)
+        private void ApplyDeviceToPanel(F2Device device, float targetFlow, DialGauge control)
         {
             control.Text = getPanelTextFor(device).TrimStart();
             unscaledCartPanels.Remove(control);

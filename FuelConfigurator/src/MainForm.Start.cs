@@ -153,14 +153,14 @@ namespace FuelConfigurator
 
         #region Панель стрілкових індикаторів ("cart") на вкладці графіка
 
-        private CustomControl1[] CartPanels => new[]
+        private DialGauge[] CartPanels => new[]
         {
             customControl11, customControl12, customControl13, customControl14,
             customControl15, customControl16, customControl17, customControl18
         };
 
         /// <summary>Панелі, заповнені скануванням, шкала яких ще не встановлена (потік лічильника ще не відомий)</summary>
-        private readonly HashSet<CustomControl1> unscaledCartPanels = new HashSet<CustomControl1>();
+        private readonly HashSet<DialGauge> unscaledCartPanels = new HashSet<DialGauge>();
 
         /// <summary>Після сканування: панелі з лічильниками, яких вже немає, звільняються,
         /// вільні панелі отримують ще не показані лічильники (по порядку)</summary>
@@ -168,10 +168,10 @@ namespace FuelConfigurator
         {
             SafeInvoke(new MethodInvoker(() =>
             {
-                CustomControl1[] panels = CartPanels;
+                DialGauge[] panels = CartPanels;
                 F2Device[] devices = f2DevicesManager.Devices.Where(x => !string.IsNullOrEmpty(x.SerialNumber)).ToArray();
 
-                foreach (CustomControl1 panel in panels)
+                foreach (DialGauge panel in panels)
                 {
                     if (panel.Text != "" && !devices.Any(x => panel.Text == getPanelTextFor(x).TrimStart()))
                     {
@@ -185,7 +185,7 @@ namespace FuelConfigurator
                     if (panels.Any(x => x.Text == panelText))
                         continue;
 
-                    CustomControl1 freePanel = panels.FirstOrDefault(x => x.Text == "");
+                    DialGauge freePanel = panels.FirstOrDefault(x => x.Text == "");
                     if (freePanel == null)
                         break;
 
@@ -199,7 +199,7 @@ namespace FuelConfigurator
         /// щойно він відомий</summary>
         private void writeCartData()
         {
-            foreach (CustomControl1 panel in unscaledCartPanels.Where(x => x.Text != "").ToArray())
+            foreach (DialGauge panel in unscaledCartPanels.Where(x => x.Text != "").ToArray())
             {
                 F2Device device = f2DevicesManager.Devices.FirstOrDefault(x => panel.Text == getPanelTextFor(x).TrimStart());
                 // no flow read yet (right after the scan): no closest row to scale around
@@ -222,7 +222,7 @@ namespace FuelConfigurator
                 HideChartPanel();
             }
 
-            foreach (CustomControl1 panel in CartPanels)
+            foreach (DialGauge panel in CartPanels)
             {
                 panel.Invalidate();
             }

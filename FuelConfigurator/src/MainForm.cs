@@ -214,14 +214,14 @@ namespace FuelConfigurator
         private Label label3;
         private Label labelUniqueID;
         private Button btChartPanelToggle;
-        private CustomControl1 customControl11;
-        private CustomControl1 customControl18;
-        private CustomControl1 customControl17;
-        private CustomControl1 customControl16;
-        private CustomControl1 customControl15;
-        private CustomControl1 customControl14;
-        private CustomControl1 customControl13;
-        private CustomControl1 customControl12;
+        private DialGauge customControl11;
+        private DialGauge customControl18;
+        private DialGauge customControl17;
+        private DialGauge customControl16;
+        private DialGauge customControl15;
+        private DialGauge customControl14;
+        private DialGauge customControl13;
+        private DialGauge customControl12;
         private CheckLabelBlock checkLabelBlockRfidDrpTest;
         private FrozenDictionary<byte, Action<F2Device>> commandHandlers;
 

@@ -598,7 +598,7 @@ namespace FuelConfigurator.Tests
             Assert.Equal(40f, p.SmoothedFlow, 2);
 
             // the gauge's needle at its minimum lies on the first tick (-50°), here with the default 0..100 by 10
-            using var gauge = new CustomControl1 { Text = "0", Size = new Size(200, 200) };
+            using var gauge = new DialGauge { Text = "0", Size = new Size(200, 200) };
             using var image = new Bitmap(200, 200);
             Ui.RunSta(() => gauge.DrawToBitmap(image, new Rectangle(0, 0, 200, 200)));
             Assert.Equal(Color.Black.ToArgb(), image.GetPixel(100 - 46, 161 - 39).ToArgb());   // 60 px out from the centre

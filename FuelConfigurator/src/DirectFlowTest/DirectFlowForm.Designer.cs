@@ -25,8 +25,8 @@ namespace FuelConfigurator.DirectFlowTest
     private void InitializeComponent()
     {
       this.components = new System.ComponentModel.Container();
-      this.gaugeMomentaryFlow = new FuelConfigurator.DirectFlowTest.CustomControl1();
-      this.scaleSmoothedFlow = new FuelConfigurator.DirectFlowTest.CustomControl2();
+      this.gaugeMomentaryFlow = new FuelConfigurator.DirectFlowTest.DialGauge();
+      this.scaleSmoothedFlow = new FuelConfigurator.DirectFlowTest.RotatingScale();
       this.lSmoothedFlow = new System.Windows.Forms.Label();
       this.ledHall1 = new FuelConfigurator.Controls.Led();
       this.ledHall2 = new FuelConfigurator.Controls.Led();
@@ -133,8 +133,8 @@ namespace FuelConfigurator.DirectFlowTest
 
     #endregion
 
-    private CustomControl1 gaugeMomentaryFlow;
-    private CustomControl2 scaleSmoothedFlow;
+    private DialGauge gaugeMomentaryFlow;
+    private RotatingScale scaleSmoothedFlow;
     private System.Windows.Forms.Label lSmoothedFlow;
     private FuelConfigurator.Controls.Led ledHall1;
     private FuelConfigurator.Controls.Led ledHall2;

@@ -1,6 +1,6 @@
 namespace FuelConfigurator.DirectFlowTest
 {
-  partial class CustomControl1
+  partial class RotatingScale
   {
     /// <summary> 
     /// Required designer variable.

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace FuelConfigurator.DirectFlowTest
 {
-  public partial class CustomControl1 : Control
+  public partial class DialGauge : Control
   {
     readonly StringFormat format = new StringFormat()
     {
@@ -36,7 +36,7 @@ namespace FuelConfigurator.DirectFlowTest
     public float Step { get; internal set; } = 10;
     public int Rounding { get; internal set; } = 0;
 
-    public CustomControl1()
+    public DialGauge()
     {
       InitializeComponent();
       DoubleBuffered = true;

@@ -1,6 +1,6 @@
 namespace FuelConfigurator.DirectFlowTest
 {
-  partial class CustomControl2
+  partial class DialGauge
   {
     /// <summary> 
     /// Required designer variable.

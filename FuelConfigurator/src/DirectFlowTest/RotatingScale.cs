@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace FuelConfigurator.DirectFlowTest
 {
-  public partial class CustomControl2 : Control
+  public partial class RotatingScale : Control
   {
     readonly StringFormat format = new StringFormat()
     {
@@ -27,7 +27,7 @@ namespace FuelConfigurator.DirectFlowTest
     public int Maximum { get; set; } = 1_000;
     public int Step { get; internal set; } = 10;
 
-    public CustomControl2()
+    public RotatingScale()
     {
       InitializeComponent();
       DoubleBuffered = true;
