@@ -354,7 +354,7 @@ namespace FuelConfigurator.Tests
                 pty.PeerWrite(bytes);
                 FcApp.WaitFor(() => ok == okExpected && fail >= failExpected, 3000, $"ok {okExpected}, fail {failExpected}");
                 Thread.Sleep(50);
-                handler.ClearMultyMessageBytes();
+                handler.ClearMultiMessageBytes();
             }
 
             // a response from an unknown address makes the device (that is how a scan finds it)

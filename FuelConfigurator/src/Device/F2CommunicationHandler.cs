@@ -119,7 +119,7 @@ namespace FuelConfigurator.Device {
             GenerateByteBuffer(length, device.Address, command, header);
         
         static byte[] GenerateByteBuffer(int length, int address, int command, int header = REQUEST_HEADER) {
-            if (length < 4 || length > CMD_WRITE_SERIAL)
+            if (length < 4 || length > 32)
                 throw new ArgumentOutOfRangeException(nameof(length), $"Array length must be between 4 and 32 (inclusive)\n(current={length})");
 
             var buffer = new byte[length];
@@ -364,7 +364,7 @@ namespace FuelConfigurator.Device {
         }
 
         public void SetSerialNumber(F2Device device, string new_serial) {
-            if (new_serial.Length < 5 || new_serial.Length > CMD_SWITCH_TO_CAN)
+            if (new_serial.Length < 5 || new_serial.Length > 15)
                 throw new ArgumentException($"Serial number - wrong len, must be between 5 and 15 chars\n(current - {new_serial.Length})", nameof(new_serial));
 
             var buffer = GenerateByteBuffer(0x14, device, CMD_WRITE_SERIAL);
@@ -416,8 +416,8 @@ namespace FuelConfigurator.Device {
         }
 
         public void SetAddressDirectionFlowmap(F2Device device, int new_address, sbyte direction, byte useFlowmap) {
-            if (new_address < 1 || new_address > CMD_RESET_FROMSTART) throw new ArgumentOutOfRangeException(nameof(new_address),
-                    $"Address must be between 1 and {CMD_RESET_FROMSTART} (inclusive)\n(current={new_address})");
+            if (new_address < 1 || new_address > 40) throw new ArgumentOutOfRangeException(nameof(new_address),
+                    $"Address must be between 1 and 40 (inclusive)\n(current={new_address})");
             var buffer = GenerateByteBuffer(0x06, device, CMD_WRITE_ADDRESS_FLAGS);
             buffer[3] = (byte)(new_address & 15);
             buffer[3] += (byte)(useFlowmap << 4);
@@ -429,8 +429,8 @@ namespace FuelConfigurator.Device {
         }
 
         public void SetAddressV2(F2Device device, int new_address) {
-            if (new_address < 1 || new_address > CMD_RESET_FROMSTART) throw new ArgumentOutOfRangeException(nameof(new_address),
-                    $"Address must be between 1 and {CMD_RESET_FROMSTART} (inclusive)\n(current={new_address})");
+            if (new_address < 1 || new_address > 40) throw new ArgumentOutOfRangeException(nameof(new_address),
+                    $"Address must be between 1 and 40 (inclusive)\n(current={new_address})");
             var buffer = GenerateByteBuffer(0x05, device, CMD_WRITE_ADDRESS_V2);
             buffer[3] = (byte)new_address;
             Send(buffer, MessagePriority.High);
@@ -456,13 +456,13 @@ namespace FuelConfigurator.Device {
             Send(buffer, MessagePriority.High);
         }
 
-        public void ClearMultyMessageBytes() {
+        public void ClearMultiMessageBytes() {
             if (multiMessageBytes.Count > 0)
                 Logging.Logger.Log("^ cleared");
             multiMessageBytes.Clear();
         }
 
-        void Serial_Tick(object o, EventArgs e) => ClearMultyMessageBytes();
+        void Serial_Tick(object o, EventArgs e) => ClearMultiMessageBytes();
 
         void Serial_DataReceived(object sender, BytesEventArgs e) {
             // realtimechart bytes handling
@@ -481,8 +481,8 @@ namespace FuelConfigurator.Device {
                     return;
                 }
 
-                if (TryParceBuffer(e.Buffer, device)) {
-                    ClearMultyMessageBytes();
+                if (TryParseBuffer(e.Buffer, device)) {
+                    ClearMultiMessageBytes();
                     ReceivedSuccess(this, e);
                 }
                 else {
@@ -505,8 +505,8 @@ namespace FuelConfigurator.Device {
                         return;
                     }
 
-                    if (TryParceBuffer(e.Buffer, device)) {
-                        ClearMultyMessageBytes();
+                    if (TryParseBuffer(e.Buffer, device)) {
+                        ClearMultiMessageBytes();
                         ReceivedSuccess(this, e);
                     }
                     else {
@@ -561,7 +561,7 @@ namespace FuelConfigurator.Device {
             if (device == null)
                 return null;
 
-            if (!(device.IsDisabledByFirmware) && device.IsLongTimeSinceLastUpdate) {
+            if (!device.IsDisabledByFirmware && device.IsLongTimeSinceLastUpdate) {
                 Logging.Logger.Log($"Rediscovered device on address {device.Address}");
                 GetSerialNumber(device, MessagePriority.Low);
             }
@@ -570,13 +570,13 @@ namespace FuelConfigurator.Device {
             return device;
         }
 
-        public static bool TryParceBufferStatic(byte[] buffer, F2Device device) {
+        public static bool TryParseBufferStatic(byte[] buffer, F2Device device) {
             if (Instance == null)
                 return false;
-            return Instance.TryParceBuffer(buffer, device);
+            return Instance.TryParseBuffer(buffer, device);
         }
 
-        public bool TryParceBuffer(byte[] buffer, F2Device device) {
+        public bool TryParseBuffer(byte[] buffer, F2Device device) {
             switch (buffer[2]) {
                 case CMD_GET_MIN_REQUIRED:  // DRP:  [HEADER][ADDR][0x01][u32 volume_total][u32 volume_fromstart][u24 worktime_total][u24 worktime_fromstart][s32 rpm][u8 hall_states]
                     if (buffer.Length == 23 || buffer.Length == 22) {
@@ -668,7 +668,7 @@ namespace FuelConfigurator.Device {
                         device.fwd_fuel_uL = ByteReader.GetUInt32(buffer, 3);
                         device.back_fuel_uL = ByteReader.GetUInt32(buffer, 7);
                         device.cam1_delta_ul = ByteReader.GetUInt32(buffer, 11);
-                        device.cam2_delta_ul = (uint)(buffer.Length == 20 ? ByteReader.GetUInt32(buffer, 15) : 0);
+                        device.cam2_delta_ul = buffer.Length == 20 ? ByteReader.GetUInt32(buffer, 15) : 0;
                         return true;
                     }
                     break;

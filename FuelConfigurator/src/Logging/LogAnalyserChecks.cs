@@ -664,7 +664,7 @@ namespace FuelConfigurator.Logging
                     if (ts.TotalMinutes <= 2 && line.Contains("< ") && LogAnalyserUtils.TryGetBytes(line, out byte[] data, out string message) && data.Length >= 4 && LlsCrcCalc.Check_LLS_CRC(data) && data[(int)HeaderBytes.H_PACKET_ID] == (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE && data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR] == address && data[(int)HeaderBytes.H_PACKET_COMMAND] == 0x01)
                     {
                         var device = new FuelConfigurator.Device.F2Device(address);
-                        if (FuelConfigurator.Device.F2CommunicationHandler.TryParceBufferStatic(data, device))
+                        if (FuelConfigurator.Device.F2CommunicationHandler.TryParseBufferStatic(data, device))
                         {
                             if (device.Flowrate > 0.001)
                             {
