@@ -212,7 +212,7 @@ namespace FuelConfigurator.Tests
             // a port closed again after a reconnection; a scan answered only by a too short reply (its comment is no byte)
             Assert.False(LogAnalyserChecks.CheckIfConnectedToCOM(new[] { "==== DISCONNECTED FROM a", "==== CONNECTING TO a", "==== DISCONNECTED FROM a" }, new StringBuilder()));
             var scanOf5 = new StringBuilder();
-            LogAnalyserChecks.CheckDeviceScanResponces(new[] { "12:00:00.000 >  3E 05 10 00 00", "12:00:00.050  < 23 05 <- too short message" }, scanOf5, -1, 2);
+            LogAnalyserChecks.CheckDeviceScanResponses(new[] { "12:00:00.000 >  3E 05 10 00 00", "12:00:00.050  < 23 05 <- too short message" }, scanOf5, -1, 2);
             Assert.Contains("адреси 5 отримано нерозпізнані уривки даних", scanOf5.ToString());
             Assert.Contains("не отримала жодної коректної відповіді на запити сканування", scanOf5.ToString());
         }

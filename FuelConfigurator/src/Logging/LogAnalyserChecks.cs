@@ -14,7 +14,7 @@ namespace FuelConfigurator.Logging
             int i = LogAnalyserUtils.FindLastLineWith("=== Serial ports refresh", log);
             int j = 0;
             if (i >= 0) // no refresh line (the log was cleared): as if no port was found
-                LogAnalyserUtils.TryFindNumder(log[i], "HH:mm:ss.fff ".Length, out j);
+                LogAnalyserUtils.TryFindNumber(log[i], "HH:mm:ss.fff ".Length, out j);
             if (j == 0)
             {
                 stringBuilder.AppendLine("На даний момент програмою не виявлено жодного COM-порта. Будь ласка, натисніть кнопку \"Оновити список COM\" зліва.");
@@ -51,10 +51,10 @@ namespace FuelConfigurator.Logging
             return true;
         }
 
-        public static bool CheckIfScan485Happened(string[] log, StringBuilder stringBuilder, out int lineInex)
+        public static bool CheckIfScan485Happened(string[] log, StringBuilder stringBuilder, out int lineIndex)
         {
-            lineInex = LogAnalyserUtils.FindLastLineWith("Scanning RS-485 network", log);
-            if (lineInex == -1)
+            lineIndex = LogAnalyserUtils.FindLastLineWith("Scanning RS-485 network", log);
+            if (lineIndex == -1)
             {
                 stringBuilder.AppendLine("Не виявлено жодного сканування мережі RS-485.  Будь ласка, натисніть кнопку \"Пересканувати\" вгорі");
                 return false;
@@ -62,7 +62,7 @@ namespace FuelConfigurator.Logging
             else
             {
                 DateTime dateTime;
-                if (LogAnalyserUtils.TryGetTimeOf(log[lineInex], out dateTime))
+                if (LogAnalyserUtils.TryGetTimeOf(log[lineIndex], out dateTime))
                 {
                     stringBuilder.AppendLine($"Останнє сканування RS-485 відбулося о {dateTime:T}");
                 }
@@ -101,7 +101,7 @@ namespace FuelConfigurator.Logging
             return true;
         }
 
-        public static void CheckDeviceScanResponces(string[] log, StringBuilder stringBuilder, int startLineIndex, int endLineIndex)
+        public static void CheckDeviceScanResponses(string[] log, StringBuilder stringBuilder, int startLineIndex, int endLineIndex)
         {
             var addrWithCorrectResponces = new List<int>();
             var corruptedResponsesAddress = new List<int>();
@@ -129,7 +129,7 @@ namespace FuelConfigurator.Logging
                         }
                         else
                         {
-                            throw new Exception("CheckDeviceScanResponces - line.Contains(\" > \") but bytes.Length < 4");
+                            throw new Exception("CheckDeviceScanResponses - line.Contains(\" > \") but bytes.Length < 4");
                         }
                     }
                 }
@@ -147,14 +147,14 @@ namespace FuelConfigurator.Logging
                     {
                         corruptedHeaderResponsesAddress.Add(currentAddr);
                     }
-                    else if (data[2] != 0x10)
+                    else if (data[2] != FuelConfigurator.Device.F2CommunicationHandler.CMD_READ_SERIAL)
                     {
                         newDeviceDataResponsesAddress.Add(data[1]);
                     }
                     else
                     {
                         int typicalLength = data[3] + 4;
-                        if ((typicalLength) != data.Length)
+                        if (typicalLength != data.Length)
                         {
                             wrongLengthResponsesAddress.Add(data[1]);
                         }
@@ -319,7 +319,7 @@ namespace FuelConfigurator.Logging
             }
         }
 
-        public static void CheckDevicesGetDataResponce(string[] log, StringBuilder stringBuilder, int startLineIndex, int endLineIndex)
+        public static void CheckDevicesGetDataResponse(string[] log, StringBuilder stringBuilder, int startLineIndex, int endLineIndex)
         {
             var addrWithErrorResponses = new List<int>();
             var corruptedResponsesAddress = new List<int>();
@@ -357,7 +357,7 @@ namespace FuelConfigurator.Logging
                         }
                         else
                         {
-                            throw new Exception("CheckDeviceScanResponces - line.Contains(\" > \") but bytes.Length < 4");
+                            throw new Exception("CheckDeviceScanResponses - line.Contains(\" > \") but bytes.Length < 4");
                         }
                     }
                 }
@@ -502,7 +502,7 @@ namespace FuelConfigurator.Logging
                                 }
                                 else
                                 {
-                                    throw new Exception("CheckDeviceScanResponces - line.Contains(\" > \") but bytes.Length < 4");
+                                    throw new Exception("CheckDeviceScanResponses - line.Contains(\" > \") but bytes.Length < 4");
                                 }
                             }
                         }
@@ -661,7 +661,7 @@ namespace FuelConfigurator.Logging
                 if (LogAnalyserUtils.TryGetTimeOf(line, out DateTime lineTime))
                 {
                     TimeSpan ts = now - lineTime;
-                    if (ts.TotalMinutes <= 2 && line.Contains("< ") && LogAnalyserUtils.TryGetBytes(line, out byte[] data, out string message) && data.Length >= 4 && LlsCrcCalc.Check_LLS_CRC(data) && data[(int)HeaderBytes.H_PACKET_ID] == (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE && data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR] == address && data[(int)HeaderBytes.H_PACKET_COMMAND] == 0x01)
+                    if (ts.TotalMinutes <= 2 && line.Contains("< ") && LogAnalyserUtils.TryGetBytes(line, out byte[] data, out string message) && data.Length >= 4 && LlsCrcCalc.Check_LLS_CRC(data) && data[(int)HeaderBytes.H_PACKET_ID] == (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE && data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR] == address && data[(int)HeaderBytes.H_PACKET_COMMAND] == FuelConfigurator.Device.F2CommunicationHandler.CMD_GET_MIN_REQUIRED)
                     {
                         var device = new FuelConfigurator.Device.F2Device(address);
                         if (FuelConfigurator.Device.F2CommunicationHandler.TryParseBufferStatic(data, device))

@@ -50,7 +50,7 @@ namespace FuelConfigurator.Logging
       const int step = 3;
       for (int j = step; j < line.Length; j += step)
       {
-        if (!TryFindHexNumder(line, j, out int number))
+        if (!TryFindHexNumber(line, j, out int number))
           break;
         byteList.Add((byte)number);
       }
@@ -67,7 +67,7 @@ namespace FuelConfigurator.Logging
       }
       return true;
     }
-    internal static bool TryFindNumder(string line, int startIndex, out int number)
+    internal static bool TryFindNumber(string line, int startIndex, out int number)
     {
       number = 0;
       var match = numberRegex.Match(line, startIndex);
@@ -76,7 +76,7 @@ namespace FuelConfigurator.Logging
 
       return int.TryParse(match.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out number);
     }
-    internal static bool TryFindHexNumder(string line, int startIndex, out int number)
+    internal static bool TryFindHexNumber(string line, int startIndex, out int number)
     {
       number = 0;
       var match = hexNumberRegex.Match(line, startIndex);

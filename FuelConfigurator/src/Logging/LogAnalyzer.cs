@@ -73,7 +73,7 @@ namespace FuelConfigurator.Logging
       if (!LogAnalyserChecks.CheckIfScan485Ended(log, stringBuilder, firstIndexOfScan, out int lastIndexOfScan))
         return;
 
-      LogAnalyserChecks.CheckDeviceScanResponces(log, stringBuilder, firstIndexOfScan, lastIndexOfScan);
+      LogAnalyserChecks.CheckDeviceScanResponses(log, stringBuilder, firstIndexOfScan, lastIndexOfScan);
     }
     private static void AnalyseLastDeviceDataRetrieval(string[] log, int address)
     {
@@ -89,7 +89,7 @@ namespace FuelConfigurator.Logging
       if (!LogAnalyserChecks.CheckIfDataReceivingEnded(log, stringBuilder, lastIndexOfScan, out int lastIndexOfReceiving))
         return;
 
-      LogAnalyserChecks.CheckDevicesGetDataResponce(log, stringBuilder, lastIndexOfScan, lastIndexOfReceiving);
+      LogAnalyserChecks.CheckDevicesGetDataResponse(log, stringBuilder, lastIndexOfScan, lastIndexOfReceiving);
     }
     private static void AnalyseDevicesConnectionStability(string[] log, int address)
     {
