@@ -61,7 +61,7 @@ namespace FuelConfigurator
 
             try
             {
-                if (device.HassFeatureNewAddressCommand)
+                if (device.HasFeatureNewAddressCommand)
                 {
                     this.f2CommunicationsHandler.SetAddressV2(device, new_address);
                 }

@@ -84,7 +84,7 @@ namespace FuelConfigurator
           userMessage = ("Функціонал пристрою невідомий, налаштування недоступні",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
-        else if (!f2DevicesManager.SelectedDevice.HasCamParamsData
+        else if (!f2DevicesManager.SelectedDevice.HasCanParamsData
                  || !f2DevicesManager.SelectedDevice.HasAlternateDrpOptions)
         {
           tabBlockBuilder = ("RS/CAN settings for device not received yet");

@@ -226,7 +226,7 @@ namespace FuelConfigurator
                 {
                     F2Device[] devices = f2DevicesManager.Devices
                         .Where(device => !device.IsDisabledByFirmware)
-                        .Where(x => !x.HasCamParamsData || !x.HasDcamModeData || !x.HasDcamVolumeCorrectionData).ToArray();
+                        .Where(x => !x.HasCanParamsData || !x.HasDcamModeData || !x.HasDcamVolumeCorrectionData).ToArray();
 
                     if (devices.Length == 0) break;
 
@@ -235,7 +235,7 @@ namespace FuelConfigurator
 
                     foreach (var device in devices)
                     {
-                        if (!device.HasCamParamsData)
+                        if (!device.HasCanParamsData)
                         {
                             f2CommunicationsHandler.GetCanParams(device);
                         }
@@ -311,7 +311,7 @@ namespace FuelConfigurator
                     {
                         Logger.Log($"- WRN: device {device} not received FirmwareVersion");
                     }
-                    if (!device.HasCamParamsData)
+                    if (!device.HasCanParamsData)
                     {
                         Logger.Log($"- WRN: device {device} not received HasCanParams");
                     }

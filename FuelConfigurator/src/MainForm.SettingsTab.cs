@@ -375,7 +375,7 @@ namespace FuelConfigurator
 
             try
             {
-                if (device.HassFeatureNewAddressCommand)
+                if (device.HasFeatureNewAddressCommand)
                 {
                     f2CommunicationsHandler.SetFlagsV2(device, legacy_direction, legacy_flowmap);
                 }

@@ -253,7 +253,7 @@ public partial class MainForm
         await serialPortHandler.WaitForEmptyQueues();
 
         var device = f2DevicesManager.Devices
-            .Where(x => !x.HasAllDAta)
+            .Where(x => !x.HasAllData)
             .ToArray()
             .RandomElement(Program.randomGenerator);
 
@@ -284,7 +284,7 @@ public partial class MainForm
         {
             f2CommunicationsHandler.GetFlowMap(device, 3);
         }
-        else if (!device.HasCamParamsData)
+        else if (!device.HasCanParamsData)
         {
             f2CommunicationsHandler.GetCanParams(device);
         }

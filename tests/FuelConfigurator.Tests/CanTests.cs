@@ -240,7 +240,7 @@ namespace FuelConfigurator.Tests
             Assert.True(app.Do(() => Ctl<Button>(app, "bCanSettingsWrite").Enabled));
 
             Assert.True(Tab(app, "tabPageConnection"));
-            Manager(app).SelectedDevice.HasCamParamsData = false;   // CAN/RS data not received (yet)
+            Manager(app).SelectedDevice.HasCanParamsData = false;   // CAN/RS data not received (yet)
             Assert.False(Tab(app, "tabPageCanRs"));
             Assert.Contains("Налаштування CAN/RS цього лічильника ще не отримані", Answer(app));
         }

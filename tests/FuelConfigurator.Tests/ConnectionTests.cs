@@ -148,7 +148,7 @@ namespace FuelConfigurator.Tests
                 var real = standIn.Device(device.Address);
                 Assert.Equal((string)real["serial"], device.SerialNumber);
                 Assert.Equal((string)real["firmware"], device.FirmwareString);
-                Assert.True(device.HasAllDAta, device + " lacks data");
+                Assert.True(device.HasAllData, device + " lacks data");
                 Assert.Equal((uint)real["config"]["pulse_volume_ul"], device.pulseVolume_ul);
                 Assert.Equal((uint)real["config"]["can_timeout_ms"], device.can_timeout_ms);
                 Assert.Equal(real["config"]["flowmap"].Select(x => (int)x), Enumerable.Range(0, 18).Select(i => device.flowmap[i]));
@@ -401,7 +401,7 @@ namespace FuelConfigurator.Tests
             Assert.Equal("RS0000301", Manager(app).FindByAddress(3).SerialNumber);
             Assert.Matches(@"^RS0000301_\d{3}$", Manager(app).FindByAddress(4).SerialNumber);
             Assert.False(Manager(app).IsDevicesWithSameSerialFound);
-            Assert.True(Manager(app).FindByAddress(4).HasAllDAta);
+            Assert.True(Manager(app).FindByAddress(4).HasAllData);
         }
     }
 }

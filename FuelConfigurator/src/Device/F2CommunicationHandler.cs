@@ -868,7 +868,7 @@ namespace FuelConfigurator.Device {
                     break;
                 case CMD_READ_CAN_PARAMS:
                     if (buffer.Length == 8 || buffer.Length == 9) {
-                        device.HasCamParamsData = true;
+                        device.HasCanParamsData = true;
                         device.can_timeout_ms = ByteReader.GetUInt32(buffer, 3);
                         return true;
                     }
@@ -948,7 +948,7 @@ namespace FuelConfigurator.Device {
                 case CMD_WRITE_CAN_PARAMS:  // [HEADER][ADDR][0x2A]
                     if (buffer.Length == 4) {
                         device.HasUnsavedChanges = true;
-                        device.HasCamParamsData = false;
+                        device.HasCanParamsData = false;
                         GetCanParams(device);
                         return true;
                     }

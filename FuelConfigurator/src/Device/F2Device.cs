@@ -91,7 +91,7 @@ namespace FuelConfigurator.Device
         public bool HasFlowmapPart2;
         public bool HasFlowmapPart3;
         public bool HasLimitSettingsData;
-        public bool HasCamParamsData;
+        public bool HasCanParamsData;
         public bool HasAlternateDrpOptions;
         public bool HasUniqueID;
 
@@ -126,9 +126,9 @@ namespace FuelConfigurator.Device
         /// Everything that is re-asked when missing (see AskOneDeviceWithMissingData) is present;
         /// for a device disabled by firmware nothing else is asked
         /// </summary>
-        public bool HasAllDAta => HasFirmwareVersion
+        public bool HasAllData => HasFirmwareVersion
             && (IsDisabledByFirmware
-                || (HasLimitSettingsData && HasFlowmapData && HasCamParamsData && HasUniqueID
+                || (HasLimitSettingsData && HasFlowmapData && HasCanParamsData && HasUniqueID
                     && HasDcamModeData && HasAlternateDrpOptions));
 
         public bool IsLongTimeSinceLastUpdate => timeSinceLastUpdate.ElapsedMilliseconds > LOST_DEVICE_TIMEOUT_MS;
@@ -159,10 +159,10 @@ namespace FuelConfigurator.Device
         public bool HasBugAddress157 => IsFirmwareType(nameof(FuelProduct.CAN)) && FirmwareVersion == VERSION_ADDRESS_BUG;
 
         /// <summary> CMD_WRITE_ADDRESS_V2 / CMD_WRITE_FLAGS_V2 from 1.5.8 </summary>
-        public bool HassFeatureNewAddressCommand => IsFirmwareFrom(VERSION_NEW_ADDRESS_COMMAND);
+        public bool HasFeatureNewAddressCommand => IsFirmwareFrom(VERSION_NEW_ADDRESS_COMMAND);
 
         /// <summary> Addresses above 15 need the whole byte of the new address command </summary>
-        public bool HasFeatureBigAddress => HassFeatureNewAddressCommand;
+        public bool HasFeatureBigAddress => HasFeatureNewAddressCommand;
 
         /// <summary> DRP simulation on RS-485 (and on a second address) for RS devices </summary>
         public bool HasFeatureDrpSimulation => IsFirmwareType(nameof(FuelProduct.RS));
@@ -340,7 +340,7 @@ namespace FuelConfigurator.Device
             GeneralDataPresent = false;
             HasFlowmapPart1 = HasFlowmapPart2 = HasFlowmapPart3 = false;
             HasLimitSettingsData = false;
-            HasCamParamsData = false;
+            HasCanParamsData = false;
             HasAlternateDrpOptions = false;
             HasUniqueID = false;
             _hasDcamModeData = false;

@@ -266,7 +266,7 @@ namespace FuelConfigurator.Device
         public int Address => device.Address;
 
         /// <summary> "!" marks a device with data still missing </summary>
-        public string SerialNumber => (device.HasAllDAta ? "" : "!") + device.SerialNumber;
+        public string SerialNumber => (device.HasAllData ? "" : "!") + device.SerialNumber;
 
         public string Firmware => device.FirmwareString ?? NO_DATA;
 
