@@ -26,7 +26,7 @@ namespace FuelConfigurator.Device
         /// <summary>
         /// Parent device application logic layer
         /// </summary>
-        private F2Device gc;
+        private F2Device _device;
 
         private readonly int[] _flowmap;
 
@@ -40,7 +40,7 @@ namespace FuelConfigurator.Device
         /// <param name="parentDevice"></param>
         public Flowmap(F2Device parentDevice)
         {
-            gc = parentDevice;
+            _device = parentDevice;
             _flowmap = new int[FLOWMAP_SIZE];
         }
 
@@ -111,12 +111,12 @@ namespace FuelConfigurator.Device
         /// <returns></returns>
         public float GetFlowInRow(int rowNumber)
         {
-            AssertDeviceValid(gc);
+            AssertDeviceValid(_device);
             AssertRowValid(rowNumber);
 
             int index = (rowNumber - 1) * FLOWMAP_PARTS_COUNT;
 
-            float flowL_min = gc.one_unit_time / (_flowmap[index] * gc.sensorCount);
+            float flowL_min = _device.one_unit_time / (_flowmap[index] * _device.sensorCount);
 
             return MathUtils.Round(flowL_min, 2, MidpointRounding.AwayFromZero);
         }
@@ -128,14 +128,13 @@ namespace FuelConfigurator.Device
         /// <param name="flowrate">Flow to set</param>
         public void SetFlowInRow(int rowNumber, float flowrate)
         {
-            AssertDeviceValid(gc);
+            AssertDeviceValid(_device);
             AssertRowValid(rowNumber);
 
             int firstIndex = (rowNumber - 1) * FLOWMAP_PARTS_COUNT;
 
-            float rm_i = MathUtils.Abs(flowrate);
-            double rs_i = gc.one_unit_time / rm_i;
-            _flowmap[firstIndex] = MathUtils.Round(rs_i / gc.sensorCount, MidpointRounding.AwayFromZero);
+            double rs_i = _device.one_unit_time / MathUtils.Abs(flowrate);
+            _flowmap[firstIndex] = MathUtils.Round(rs_i / _device.sensorCount, MidpointRounding.AwayFromZero);
         }
 
         /// <summary>
@@ -149,12 +148,12 @@ namespace FuelConfigurator.Device
         /// <returns></returns>
         public int GetCoeffInRow(int rowNumber, bool highColumn)
         {
-            AssertDeviceValid(gc);
+            AssertDeviceValid(_device);
             AssertRowValid(rowNumber);
 
             int index = (rowNumber - 1) * FLOWMAP_PARTS_COUNT + (highColumn ? 2 : 1);
 
-            return _flowmap[index] * gc.sensorCount;
+            return _flowmap[index] * _device.sensorCount;
         }
 
         /// <summary>
@@ -168,12 +167,12 @@ namespace FuelConfigurator.Device
         /// <param name="coeff">Coeff to set</param>
         public void SetCoeffInRow(int rowNumber, bool highColumn, uint coeff)
         {
-            AssertDeviceValid(gc);
+            AssertDeviceValid(_device);
             AssertRowValid(rowNumber);
 
             int index = (rowNumber - 1) * FLOWMAP_PARTS_COUNT + (highColumn ? 2 : 1);
             float rav = coeff;
-            _flowmap[index] = MathUtils.Round(rav / gc.sensorCount, MidpointRounding.AwayFromZero);
+            _flowmap[index] = MathUtils.Round(rav / _device.sensorCount, MidpointRounding.AwayFromZero);
         }
 
         #endregion
@@ -209,7 +208,7 @@ namespace FuelConfigurator.Device
             float flowCurrentRow = 0;
 
             //Check flow in flowMap is ascending
-            for (int rowNo = 1; rowNo <= 6; rowNo++)
+            for (int rowNo = 1; rowNo <= FLOWMAP_ROWS; rowNo++)
             {
                 flowPreviousRow = flowCurrentRow;
                 flowCurrentRow = flowmapObj.GetFlowInRow(rowNo);

@@ -25,7 +25,7 @@ namespace FuelConfigurator.Device
         /// <summary>
         /// F2Device, через который считывать данные
         /// </summary>
-        private F2Device gf;
+        private F2Device _device;
 
         public const int CORRECTION_ROWS = 6;
         public const int CORRECTION_SIZE = CORRECTION_ROWS;
@@ -38,7 +38,7 @@ namespace FuelConfigurator.Device
         public VolumeCorrection(
             F2Device f2Device)
         {
-            this.gf = f2Device;
+            this._device = f2Device;
             _table = new ushort[CORRECTION_SIZE];
         }
 
@@ -52,9 +52,8 @@ namespace FuelConfigurator.Device
                     nameof(bytes), 
                     @"Not enough space for data");
             }
-            int arrayStart = 0;
             Buffer.BlockCopy(
-                _table, arrayStart, 
+                _table, 0, 
                 bytes, startPos, PART_SIZE_BYTES);
         }
 
@@ -68,8 +67,7 @@ namespace FuelConfigurator.Device
                     nameof(bytes), 
                     "Not enough data to read");
             }
-            int arrayStart = 0;
-            Buffer.BlockCopy(bytes, startPos, _table, arrayStart, PART_SIZE_BYTES);
+            Buffer.BlockCopy(bytes, startPos, _table, 0, PART_SIZE_BYTES);
         }
 
         #region Get & Set methods
@@ -92,7 +90,7 @@ namespace FuelConfigurator.Device
         public float GetCoeffInRow(int rowNumber)
         {
             VolumeCorrection.AssertRowValid(rowNumber);
-            if (gf.HasFeatureDoubleVolumeCorrection == false)
+            if (_device.HasFeatureDoubleVolumeCorrection == false)
             {
                 return 1f;
             }
