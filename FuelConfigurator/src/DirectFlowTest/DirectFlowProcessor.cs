@@ -21,9 +21,9 @@ namespace FuelConfigurator.DirectFlowTest
     {
       void getHallStates(byte bt)
       {
-        Hall1.State = ((bt & 0b_0001_0000) > 0) ? 1 : 0;
-        Hall2.State = ((bt & 0b_0000_0001) > 0) ? 1 : 0;
-        Hall3.State = ((bt & 0b_0000_0010) > 0) ? 1 : 0;
+        Hall1.State = ((bt & (int)hall_dev.HALL_1_SENSOR) > 0) ? 1 : 0;
+        Hall2.State = ((bt & (int)hall_dev.HALL_2_SENSOR) > 0) ? 1 : 0;
+        Hall3.State = ((bt & (int)hall_dev.HALL_3_SENSOR) > 0) ? 1 : 0;
       }
 
       if (buffer.Length == 5)
@@ -55,16 +55,16 @@ namespace FuelConfigurator.DirectFlowTest
           lastImpTime = CurrentTime;
         }
 
-        uint PPUSumm = Hall1.ImpTime + Hall2.ImpTime + Hall3.ImpTime;
-        if (PPUSumm < 10)
+        uint impTimeSum = Hall1.ImpTime + Hall2.ImpTime + Hall3.ImpTime;
+        if (impTimeSum < 10)
           return;
         const float FlowCoeff = 36000f;
-        MomentaryFlow = FlowCoeff / PPUSumm;
+        MomentaryFlow = FlowCoeff / impTimeSum;
       }
 
       const int IntervalCount = 21;
-      float commonDelitel = MomentaryFlow / IntervalCount;
-      SmoothedFlow = (SmoothedFlow * commonDelitel + MomentaryFlow) / (commonDelitel + 1);
+      float smoothingWeight = MomentaryFlow / IntervalCount;
+      SmoothedFlow = (SmoothedFlow * smoothingWeight + MomentaryFlow) / (smoothingWeight + 1);
     }
   }
 }
