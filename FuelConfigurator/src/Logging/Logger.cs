@@ -36,17 +36,17 @@ namespace FuelConfigurator.Logging
     {
       Log(DateTime.Now, str);
     }
-    public static void LogMethod(string methodName, bool shiftBodifier = false)
+    public static void LogMethod(string methodName, bool shiftModifier = false)
     {
-      Log(DateTime.Now, $"== [{methodName}] {(shiftBodifier ? "+shift" : "")}");
+      Log(DateTime.Now, $"== [{methodName}] {(shiftModifier ? "+shift" : "")}");
     }
-    public static void LogMethod(string methodName, MouseButtons buttons, bool shiftBodifier = false)
+    public static void LogMethod(string methodName, MouseButtons buttons, bool shiftModifier = false)
     {
-      Log(DateTime.Now, $"== [{methodName}] key:{buttons} {(shiftBodifier ? "+shift" : "")}");
+      Log(DateTime.Now, $"== [{methodName}] key:{buttons} {(shiftModifier ? "+shift" : "")}");
     }
-    public static void LogMethod(string methodName, string additionalData, bool shiftBodifier = false)
+    public static void LogMethod(string methodName, string additionalData, bool shiftModifier = false)
     {
-      Log(DateTime.Now, $"== [{methodName}] {(shiftBodifier ? "+shift" : "")} - {additionalData}");
+      Log(DateTime.Now, $"== [{methodName}] {(shiftModifier ? "+shift" : "")} - {additionalData}");
     }
     public static void Log(DateTime time, string str)
     {
@@ -111,11 +111,11 @@ namespace FuelConfigurator.Logging
       }
 
       DateTime now = DateTime.Now;
-      IEnumerable<(string fileName, DateTime lastTime)> allElmFilesInfo = Directory
+      IEnumerable<(string fileName, DateTime lastTime)> logFilesInfo = Directory
         .EnumerateFiles(LOG_FOLDER_NAME)
         .Select(fileName => (fileName, File.GetCreationTime(fileName)));
 
-      foreach ((string fileName, DateTime lastTime) in allElmFilesInfo)
+      foreach ((string fileName, DateTime lastTime) in logFilesInfo)
       {
         TimeSpan elapsedTime = now - lastTime;
         double ago_days = Math.Round(elapsedTime.TotalDays);
