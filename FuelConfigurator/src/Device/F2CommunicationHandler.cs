@@ -780,29 +780,29 @@ namespace FuelConfigurator.Device {
                         }
 
                         // for everyone
-                        var serial2 = Encoding.ASCII.GetString(buffer, 4, buffer[3] - 1);
-                        if (device.SerialNumber.Length == serial2.Length + 4 && device.SerialNumber.StartsWith(serial2) && device.SerialNumber[serial2.Length] == '_') {
+                        var receivedSerial = Encoding.ASCII.GetString(buffer, 4, buffer[3] - 1);
+                        if (device.SerialNumber.Length == receivedSerial.Length + 4 && device.SerialNumber.StartsWith(receivedSerial) && device.SerialNumber[receivedSerial.Length] == '_') {
                             return true;
                         }
 
-                        if (device.HasSerialNumber && device.SerialNumber != serial2) {
-                            Logging.Logger.Log($"F2Handler: Device {device} serial changed to \"{serial2}\". Assuming new device");
+                        if (device.HasSerialNumber && device.SerialNumber != receivedSerial) {
+                            Logging.Logger.Log($"F2Handler: Device {device} serial changed to \"{receivedSerial}\". Assuming new device");
                             device.ForgetAll();
                         }
                         else
-                            Logging.Logger.Log($"F2Handler: Set serial \"{serial2}\" for {device.Address}");
+                            Logging.Logger.Log($"F2Handler: Set serial \"{receivedSerial}\" for {device.Address}");
 
-                        device.SerialNumber = serial2;
+                        device.SerialNumber = receivedSerial;
 
                         // if dublicate serial - JUST in case, BUT without dublicates this message is never triggered
                         if (_f2DevicesManager.IsDevicesWithSameSerialFound) {
                             var addSerial = $"_{Program.randomGenerator.Next(100, 999)}";
-                            Logging.Logger.Log($"F2Handler: Dublicate serial '{serial2}', adding '{addSerial}'");
+                            Logging.Logger.Log($"F2Handler: Dublicate serial '{receivedSerial}', adding '{addSerial}'");
                             device.SerialNumber += addSerial;
 
                             _serialPortHandler.Pause();
                             MessageBoxPresets.ShowWarning(
-                                "Виявлено лічильники з однаковим серійним номером (" + serial2 + ")."
+                                "Виявлено лічильники з однаковим серійним номером (" + receivedSerial + ")."
                                 + "\nЗа необхідності перескануйте мережу, інакше змініть серійний номер у налаштуваннях одного із них"
                                 + "\n\nДля запобігання плутанині серійний номер останнього пристрою тимчасово відображається із випадковим закінченням (" + addSerial + ")"
                                 , "Увага", MessageBoxButtons.OK);
