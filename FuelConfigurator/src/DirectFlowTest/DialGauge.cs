@@ -73,18 +73,18 @@ namespace FuelConfigurator.DirectFlowTest
       var centre = g.Save();
       g.RotateTransform(-50);
       var maximumPlusStep = Maximum + Step / 2;
-      var heightScaleBig = -Height * 0.55f;
-      var heightScale1 = -Height * 0.61f;
-      var heightScale2 = -Height * 0.74f;
+      var tickStartY = -Height * 0.55f;
+      var tickEndY = -Height * 0.61f;
+      var labelY = -Height * 0.74f;
       for (var i = Minimum; i <= maximumPlusStep; i += Step)
       {
-        g.DrawLine(Pens.DimGray, 0, heightScaleBig, 0, heightScale1);
+        g.DrawLine(Pens.DimGray, 0, tickStartY, 0, tickEndY);
         g.DrawString(
           s: (MathUtils.Round(i, Rounding)).ToString(),
           font: this.Font,
           brush: Brushes.Black,
           x: 0,
-          y: heightScale2,
+          y: labelY,
           format: format);
         g.RotateTransform(Step * scale);
       }
