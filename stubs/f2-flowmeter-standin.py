@@ -85,7 +85,7 @@ WRITE_CMDS = {10, 11, 13, 15, 31, 79, 32, 33, 34, 35, 36, 37, 38, 39, 40, 42, 44
 DOUBLE_ONLY_CMDS = {65, 66, 67, 68, 71, 73, 78, 79}
 
 CAM1_BITS = (0x10, 0x01, 0x02)   # hall sensors of camera F (hall_dev / DirectFlowProcessor)
-CAM2_BITS = (0x20, 0x04, 0x08)   # camera R of double-camera devices (MainForm_Utils hall states)
+CAM2_BITS = (0x20, 0x04, 0x08)   # camera R of double-camera devices (MainForm.InfoBlocks hall states)
 
 CHAMBER_UL = 10000.0              # physical volume of one rotation, uL
 REALTIME_SECONDS = 30.0
