@@ -125,7 +125,7 @@ namespace FuelConfigurator.Logging
                     {
                         if (data.Length >= 4)
                         {
-                            currentAddr = data[1];
+                            currentAddr = data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR];
                         }
                         else
                         {
@@ -143,24 +143,24 @@ namespace FuelConfigurator.Logging
                     {
                         corruptedResponsesAddress.Add(currentAddr);
                     }
-                    else if (data[0] != (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE)
+                    else if (data[(int)HeaderBytes.H_PACKET_ID] != (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE)
                     {
                         corruptedHeaderResponsesAddress.Add(currentAddr);
                     }
-                    else if (data[2] != FuelConfigurator.Device.F2CommunicationHandler.CMD_READ_SERIAL)
+                    else if (data[(int)HeaderBytes.H_PACKET_COMMAND] != FuelConfigurator.Device.F2CommunicationHandler.CMD_READ_SERIAL)
                     {
-                        newDeviceDataResponsesAddress.Add(data[1]);
+                        newDeviceDataResponsesAddress.Add(data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR]);
                     }
                     else
                     {
                         int typicalLength = data[3] + 4;
                         if (typicalLength != data.Length)
                         {
-                            wrongLengthResponsesAddress.Add(data[1]);
+                            wrongLengthResponsesAddress.Add(data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR]);
                         }
                         else
                         {
-                            addrWithCorrectResponces.Add(data[1]);
+                            addrWithCorrectResponces.Add(data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR]);
                         }
                     }
                 }   
@@ -353,7 +353,7 @@ namespace FuelConfigurator.Logging
                         live = true;
                         if (data.Length >= 4)
                         {
-                            currentAddr = data[1];
+                            currentAddr = data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR];
                         }
                         else
                         {
@@ -372,7 +372,7 @@ namespace FuelConfigurator.Logging
                     {
                         corruptedResponsesAddress.Add(currentAddr);
                     }
-                    else if (data[0] != (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE)
+                    else if (data[(int)HeaderBytes.H_PACKET_ID] != (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE)
                     {
                         corruptedHeaderResponsesAddress.Add(currentAddr);
                     }
@@ -498,7 +498,7 @@ namespace FuelConfigurator.Logging
                                 live = true;
                                 if (data.Length >= 4)
                                 {
-                                    currentAddr = data[1];
+                                    currentAddr = data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR];
                                 }
                                 else
                                 {
@@ -517,13 +517,13 @@ namespace FuelConfigurator.Logging
                             {
                                 corruptedResponsesAddress.Add(currentAddr);
                             }
-                            else if (data[0] != (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE)
+                            else if (data[(int)HeaderBytes.H_PACKET_ID] != (byte)F2_header_id.H_PACKET_DEVICE_RESPONSE)
                             {
                                 corruptedHeaderResponsesAddress.Add(currentAddr);
                             }
                             else
                             {
-                                addrWithCorrectResponces.Add(data[1]);
+                                addrWithCorrectResponces.Add(data[(int)HeaderBytes.H_PACKET_DEVICE_ADDR]);
                             }
                         }
                     }
