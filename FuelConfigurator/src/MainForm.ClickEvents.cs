@@ -618,9 +618,9 @@ namespace FuelConfigurator
             }
         }
 
-        private void button5_Click(object sender, EventArgs e)
+        private void btGetDoubleFlags_Click(object sender, EventArgs e)
         {
-            Logging.Logger.LogMethod("button5_Click", false);
+            Logging.Logger.LogMethod("btGetDoubleFlags_Click", false);
 
             if (!this.CheckDeviceReadySerialReady())
             {

@@ -199,12 +199,12 @@ namespace FuelConfigurator
       cbDcamMode.SelectedIndex = (int)device.dcam_mode;
 
       if (device.cam1_direction == 1) rbFlowDirection1Forward.Checked = true;
-      else rbFlowDirection1Reverce.Checked = true;
+      else rbFlowDirection1Reverse.Checked = true;
 
       if (device.cam2_direction == 1) rbFlowDirection2Forward.Checked = true;
-      else rbFlowDirection2Reverce.Checked = true;
+      else rbFlowDirection2Reverse.Checked = true;
 
-      groupRemoteDB_correction.Enabled = device.HasFeatureDoubleVolumeCorrection;
+      gbVolumeCorrection.Enabled = device.HasFeatureDoubleVolumeCorrection;
 
       NumberFormatter.SetFormat(tbDoubleCalibration11, device.flowmap.GetFlowInRow(1));
       NumberFormatter.SetFormat(tbDoubleCalibration21, device.flowmap.GetFlowInRow(2));

@@ -267,18 +267,18 @@ namespace FuelConfigurator
 
 
         
-        private void button14_Click(object sender, EventArgs e)
+        private void bVolumeCorrectionRead_Click(object sender, EventArgs e)
         {
-            Log("== [button14_Click]");
+            Log("== [bVolumeCorrectionRead_Click]");
 
             if (!CheckDeviceReadySerialReady()) { return; }
 
             f2CommunicationsHandler.GetDoubleVolumeCorrection(f2DevicesManager.SelectedDevice);
         }
 
-        private void button13_Click(object sender, EventArgs e)
+        private void bVolumeCorrectionWrite_Click(object sender, EventArgs e)
         {
-            Log("== [button13_Click]");
+            Log("== [bVolumeCorrectionWrite_Click]");
 
             if (!CheckDeviceReadySerialReady()) { return; }
             TextBox[] coeffBoxes = { tbDoubleCalibration12, tbDoubleCalibration22, tbDoubleCalibration32, tbDoubleCalibration42, tbDoubleCalibration52, tbDoubleCalibration62 };

@@ -143,21 +143,21 @@ namespace FuelConfigurator
             this.numSettings_AltDrpAddr = new System.Windows.Forms.NumericUpDown();
             this.bRsSettingsRead = new System.Windows.Forms.Button();
             this.bRsSettingsWrite = new System.Windows.Forms.Button();
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
+            this.gbDcamMode = new System.Windows.Forms.GroupBox();
             this.cbDcamMode = new System.Windows.Forms.ComboBox();
-            this.button4 = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
-            this.groupBox2 = new System.Windows.Forms.GroupBox();
-            this.groupBox4 = new System.Windows.Forms.GroupBox();
+            this.bGetDcamMode = new System.Windows.Forms.Button();
+            this.bApplyDcamMode = new System.Windows.Forms.Button();
+            this.gbDoubleFlowDirection = new System.Windows.Forms.GroupBox();
+            this.gbFlowDirection1 = new System.Windows.Forms.GroupBox();
             this.rbFlowDirection1Forward = new System.Windows.Forms.RadioButton();
-            this.rbFlowDirection1Reverce = new System.Windows.Forms.RadioButton();
-            this.groupBox3 = new System.Windows.Forms.GroupBox();
+            this.rbFlowDirection1Reverse = new System.Windows.Forms.RadioButton();
+            this.gbFlowDirection2 = new System.Windows.Forms.GroupBox();
             this.rbFlowDirection2Forward = new System.Windows.Forms.RadioButton();
-            this.rbFlowDirection2Reverce = new System.Windows.Forms.RadioButton();
-            this.button3 = new System.Windows.Forms.Button();
-            this.button5 = new System.Windows.Forms.Button();
-            this.groupRemoteDB_correction = new System.Windows.Forms.GroupBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.rbFlowDirection2Reverse = new System.Windows.Forms.RadioButton();
+            this.btSetDoubleFlags = new System.Windows.Forms.Button();
+            this.btGetDoubleFlags = new System.Windows.Forms.Button();
+            this.gbVolumeCorrection = new System.Windows.Forms.GroupBox();
+            this.labelVolumeCorrectionTitle = new System.Windows.Forms.Label();
             this.tbDoubleCalibration11 = new System.Windows.Forms.TextBox();
             this.tbDoubleCalibration12 = new System.Windows.Forms.TextBox();
             this.tbDoubleCalibration21 = new System.Windows.Forms.TextBox();
@@ -170,8 +170,8 @@ namespace FuelConfigurator
             this.tbDoubleCalibration52 = new System.Windows.Forms.TextBox();
             this.tbDoubleCalibration61 = new System.Windows.Forms.TextBox();
             this.tbDoubleCalibration62 = new System.Windows.Forms.TextBox();
-            this.button14 = new System.Windows.Forms.Button();
-            this.button13 = new System.Windows.Forms.Button();
+            this.bVolumeCorrectionRead = new System.Windows.Forms.Button();
+            this.bVolumeCorrectionWrite = new System.Windows.Forms.Button();
             this.btBase_dateTimePicker = new System.Windows.Forms.DateTimePicker();
             this.btBase_DateSearch = new System.Windows.Forms.Button();
             this.tbBase_searchPrompt = new System.Windows.Forms.TextBox();
@@ -209,11 +209,11 @@ namespace FuelConfigurator
             this.gbGeneralSettingsPressureMode.SuspendLayout();
             this.gbCanSettings.SuspendLayout();
             this.gbRsSettings.SuspendLayout();
-            this.groupBox1.SuspendLayout();
-            this.groupBox2.SuspendLayout();
-            this.groupBox4.SuspendLayout();
-            this.groupBox3.SuspendLayout();
-            this.groupRemoteDB_correction.SuspendLayout();
+            this.gbDcamMode.SuspendLayout();
+            this.gbDoubleFlowDirection.SuspendLayout();
+            this.gbFlowDirection1.SuspendLayout();
+            this.gbFlowDirection2.SuspendLayout();
+            this.gbVolumeCorrection.SuspendLayout();
             this.gbDatabaseNotes.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.dgvMeters)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numSettings_AltDrpAddr)).BeginInit();
@@ -308,9 +308,9 @@ namespace FuelConfigurator
             this.tabPageCanRs.Text = "CAN / RS";
 
             // tabPageDoubleCAN
-            this.tabPageDoubleCAN.Controls.Add(this.groupBox1);
-            this.tabPageDoubleCAN.Controls.Add(this.groupBox2);
-            this.tabPageDoubleCAN.Controls.Add(this.groupRemoteDB_correction);
+            this.tabPageDoubleCAN.Controls.Add(this.gbDcamMode);
+            this.tabPageDoubleCAN.Controls.Add(this.gbDoubleFlowDirection);
+            this.tabPageDoubleCAN.Controls.Add(this.gbVolumeCorrection);
             this.tabPageDoubleCAN.Padding = new System.Windows.Forms.Padding(3);
             this.tabPageDoubleCAN.UseVisualStyleBackColor = true;
             this.tabPageDoubleCAN.Location = new System.Drawing.Point(4, 22);
@@ -1499,15 +1499,15 @@ namespace FuelConfigurator
             this.bRsSettingsWrite.Text = "Записати";
             this.bRsSettingsWrite.Click += new System.EventHandler(this.button9_Click);
 
-            // groupBox1
-            this.groupBox1.Controls.Add(this.cbDcamMode);
-            this.groupBox1.Controls.Add(this.button4);
-            this.groupBox1.Controls.Add(this.button2);
-            this.groupBox1.Location = new System.Drawing.Point(6, 6);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new System.Drawing.Size(300, 110);
-            this.groupBox1.TabIndex = 0;
-            this.groupBox1.Text = "Режим роботи двох камер";
+            // gbDcamMode
+            this.gbDcamMode.Controls.Add(this.cbDcamMode);
+            this.gbDcamMode.Controls.Add(this.bGetDcamMode);
+            this.gbDcamMode.Controls.Add(this.bApplyDcamMode);
+            this.gbDcamMode.Location = new System.Drawing.Point(6, 6);
+            this.gbDcamMode.Name = "gbDcamMode";
+            this.gbDcamMode.Size = new System.Drawing.Size(300, 110);
+            this.gbDcamMode.TabIndex = 0;
+            this.gbDcamMode.Text = "Режим роботи двох камер";
 
             // cbDcamMode
             this.cbDcamMode.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
@@ -1518,43 +1518,43 @@ namespace FuelConfigurator
             this.cbDcamMode.Size = new System.Drawing.Size(280, 21);
             this.cbDcamMode.TabIndex = 0;
 
-            // button4
-            this.button4.BackColor = System.Drawing.Color.Gainsboro;
-            this.button4.Location = new System.Drawing.Point(10, 60);
-            this.button4.Name = "button4";
-            this.button4.Size = new System.Drawing.Size(135, 36);
-            this.button4.TabIndex = 1;
-            this.button4.Text = "Зчитати";
-            this.button4.Click += new System.EventHandler(this.bGetDcamMode_Click);
+            // bGetDcamMode
+            this.bGetDcamMode.BackColor = System.Drawing.Color.Gainsboro;
+            this.bGetDcamMode.Location = new System.Drawing.Point(10, 60);
+            this.bGetDcamMode.Name = "bGetDcamMode";
+            this.bGetDcamMode.Size = new System.Drawing.Size(135, 36);
+            this.bGetDcamMode.TabIndex = 1;
+            this.bGetDcamMode.Text = "Зчитати";
+            this.bGetDcamMode.Click += new System.EventHandler(this.bGetDcamMode_Click);
 
-            // button2
-            this.button2.BackColor = System.Drawing.Color.Gainsboro;
-            this.button2.Location = new System.Drawing.Point(155, 60);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(135, 36);
-            this.button2.TabIndex = 2;
-            this.button2.Text = "Застосувати";
-            this.button2.Click += new System.EventHandler(this.bApplyDcamMode_Click);
+            // bApplyDcamMode
+            this.bApplyDcamMode.BackColor = System.Drawing.Color.Gainsboro;
+            this.bApplyDcamMode.Location = new System.Drawing.Point(155, 60);
+            this.bApplyDcamMode.Name = "bApplyDcamMode";
+            this.bApplyDcamMode.Size = new System.Drawing.Size(135, 36);
+            this.bApplyDcamMode.TabIndex = 2;
+            this.bApplyDcamMode.Text = "Застосувати";
+            this.bApplyDcamMode.Click += new System.EventHandler(this.bApplyDcamMode_Click);
 
-            // groupBox2
-            this.groupBox2.Controls.Add(this.groupBox4);
-            this.groupBox2.Controls.Add(this.groupBox3);
-            this.groupBox2.Controls.Add(this.button3);
-            this.groupBox2.Controls.Add(this.button5);
-            this.groupBox2.Location = new System.Drawing.Point(6, 122);
-            this.groupBox2.Name = "groupBox2";
-            this.groupBox2.Size = new System.Drawing.Size(300, 200);
-            this.groupBox2.TabIndex = 1;
-            this.groupBox2.Text = "Напрямок потоку";
+            // gbDoubleFlowDirection
+            this.gbDoubleFlowDirection.Controls.Add(this.gbFlowDirection1);
+            this.gbDoubleFlowDirection.Controls.Add(this.gbFlowDirection2);
+            this.gbDoubleFlowDirection.Controls.Add(this.btSetDoubleFlags);
+            this.gbDoubleFlowDirection.Controls.Add(this.btGetDoubleFlags);
+            this.gbDoubleFlowDirection.Location = new System.Drawing.Point(6, 122);
+            this.gbDoubleFlowDirection.Name = "gbDoubleFlowDirection";
+            this.gbDoubleFlowDirection.Size = new System.Drawing.Size(300, 200);
+            this.gbDoubleFlowDirection.TabIndex = 1;
+            this.gbDoubleFlowDirection.Text = "Напрямок потоку";
 
-            // groupBox4
-            this.groupBox4.Controls.Add(this.rbFlowDirection1Forward);
-            this.groupBox4.Controls.Add(this.rbFlowDirection1Reverce);
-            this.groupBox4.Location = new System.Drawing.Point(10, 20);
-            this.groupBox4.Name = "groupBox4";
-            this.groupBox4.Size = new System.Drawing.Size(135, 80);
-            this.groupBox4.TabIndex = 0;
-            this.groupBox4.Text = "Камера F";
+            // gbFlowDirection1
+            this.gbFlowDirection1.Controls.Add(this.rbFlowDirection1Forward);
+            this.gbFlowDirection1.Controls.Add(this.rbFlowDirection1Reverse);
+            this.gbFlowDirection1.Location = new System.Drawing.Point(10, 20);
+            this.gbFlowDirection1.Name = "gbFlowDirection1";
+            this.gbFlowDirection1.Size = new System.Drawing.Size(135, 80);
+            this.gbFlowDirection1.TabIndex = 0;
+            this.gbFlowDirection1.Text = "Камера F";
 
             // rbFlowDirection1Forward
             this.rbFlowDirection1Forward.AutoSize = true;
@@ -1565,21 +1565,21 @@ namespace FuelConfigurator
             this.rbFlowDirection1Forward.Text = "Прямий";
             this.rbFlowDirection1Forward.Checked = true;
 
-            // rbFlowDirection1Reverce
-            this.rbFlowDirection1Reverce.AutoSize = true;
-            this.rbFlowDirection1Reverce.Location = new System.Drawing.Point(10, 48);
-            this.rbFlowDirection1Reverce.Name = "rbFlowDirection1Reverce";
-            this.rbFlowDirection1Reverce.TabIndex = 1;
-            this.rbFlowDirection1Reverce.Text = "Зворотній";
+            // rbFlowDirection1Reverse
+            this.rbFlowDirection1Reverse.AutoSize = true;
+            this.rbFlowDirection1Reverse.Location = new System.Drawing.Point(10, 48);
+            this.rbFlowDirection1Reverse.Name = "rbFlowDirection1Reverse";
+            this.rbFlowDirection1Reverse.TabIndex = 1;
+            this.rbFlowDirection1Reverse.Text = "Зворотній";
 
-            // groupBox3
-            this.groupBox3.Controls.Add(this.rbFlowDirection2Forward);
-            this.groupBox3.Controls.Add(this.rbFlowDirection2Reverce);
-            this.groupBox3.Location = new System.Drawing.Point(155, 20);
-            this.groupBox3.Name = "groupBox3";
-            this.groupBox3.Size = new System.Drawing.Size(135, 80);
-            this.groupBox3.TabIndex = 1;
-            this.groupBox3.Text = "Камера R";
+            // gbFlowDirection2
+            this.gbFlowDirection2.Controls.Add(this.rbFlowDirection2Forward);
+            this.gbFlowDirection2.Controls.Add(this.rbFlowDirection2Reverse);
+            this.gbFlowDirection2.Location = new System.Drawing.Point(155, 20);
+            this.gbFlowDirection2.Name = "gbFlowDirection2";
+            this.gbFlowDirection2.Size = new System.Drawing.Size(135, 80);
+            this.gbFlowDirection2.TabIndex = 1;
+            this.gbFlowDirection2.Text = "Камера R";
 
             // rbFlowDirection2Forward
             this.rbFlowDirection2Forward.AutoSize = true;
@@ -1590,59 +1590,59 @@ namespace FuelConfigurator
             this.rbFlowDirection2Forward.Text = "Прямий";
             this.rbFlowDirection2Forward.Checked = true;
 
-            // rbFlowDirection2Reverce
-            this.rbFlowDirection2Reverce.AutoSize = true;
-            this.rbFlowDirection2Reverce.Location = new System.Drawing.Point(10, 48);
-            this.rbFlowDirection2Reverce.Name = "rbFlowDirection2Reverce";
-            this.rbFlowDirection2Reverce.TabIndex = 1;
-            this.rbFlowDirection2Reverce.Text = "Зворотній";
+            // rbFlowDirection2Reverse
+            this.rbFlowDirection2Reverse.AutoSize = true;
+            this.rbFlowDirection2Reverse.Location = new System.Drawing.Point(10, 48);
+            this.rbFlowDirection2Reverse.Name = "rbFlowDirection2Reverse";
+            this.rbFlowDirection2Reverse.TabIndex = 1;
+            this.rbFlowDirection2Reverse.Text = "Зворотній";
 
-            // button3
-            this.button3.BackColor = System.Drawing.Color.Gainsboro;
-            this.button3.Location = new System.Drawing.Point(10, 108);
-            this.button3.Name = "button3";
-            this.button3.Size = new System.Drawing.Size(280, 36);
-            this.button3.TabIndex = 2;
-            this.button3.Text = "Записати напрямки";
-            this.button3.Click += new System.EventHandler(this.btSetDoubleFlags_Click);
+            // btSetDoubleFlags
+            this.btSetDoubleFlags.BackColor = System.Drawing.Color.Gainsboro;
+            this.btSetDoubleFlags.Location = new System.Drawing.Point(10, 108);
+            this.btSetDoubleFlags.Name = "btSetDoubleFlags";
+            this.btSetDoubleFlags.Size = new System.Drawing.Size(280, 36);
+            this.btSetDoubleFlags.TabIndex = 2;
+            this.btSetDoubleFlags.Text = "Записати напрямки";
+            this.btSetDoubleFlags.Click += new System.EventHandler(this.btSetDoubleFlags_Click);
 
-            // button5
-            this.button5.BackColor = System.Drawing.Color.Gainsboro;
-            this.button5.Location = new System.Drawing.Point(10, 150);
-            this.button5.Name = "button5";
-            this.button5.Size = new System.Drawing.Size(280, 36);
-            this.button5.TabIndex = 3;
-            this.button5.Text = "Зчитати з лічильника";
-            this.button5.Click += new System.EventHandler(this.button5_Click);
+            // btGetDoubleFlags
+            this.btGetDoubleFlags.BackColor = System.Drawing.Color.Gainsboro;
+            this.btGetDoubleFlags.Location = new System.Drawing.Point(10, 150);
+            this.btGetDoubleFlags.Name = "btGetDoubleFlags";
+            this.btGetDoubleFlags.Size = new System.Drawing.Size(280, 36);
+            this.btGetDoubleFlags.TabIndex = 3;
+            this.btGetDoubleFlags.Text = "Зчитати з лічильника";
+            this.btGetDoubleFlags.Click += new System.EventHandler(this.btGetDoubleFlags_Click);
 
-            // groupRemoteDB_correction
-            this.groupRemoteDB_correction.Controls.Add(this.label1);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration11);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration12);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration21);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration22);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration31);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration32);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration41);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration42);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration51);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration52);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration61);
-            this.groupRemoteDB_correction.Controls.Add(this.tbDoubleCalibration62);
-            this.groupRemoteDB_correction.Controls.Add(this.button14);
-            this.groupRemoteDB_correction.Controls.Add(this.button13);
-            this.groupRemoteDB_correction.Location = new System.Drawing.Point(320, 6);
-            this.groupRemoteDB_correction.Name = "groupRemoteDB_correction";
-            this.groupRemoteDB_correction.Size = new System.Drawing.Size(250, 316);
-            this.groupRemoteDB_correction.TabIndex = 2;
-            this.groupRemoteDB_correction.Text = "Корекція об'єму";
+            // gbVolumeCorrection
+            this.gbVolumeCorrection.Controls.Add(this.labelVolumeCorrectionTitle);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration11);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration12);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration21);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration22);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration31);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration32);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration41);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration42);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration51);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration52);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration61);
+            this.gbVolumeCorrection.Controls.Add(this.tbDoubleCalibration62);
+            this.gbVolumeCorrection.Controls.Add(this.bVolumeCorrectionRead);
+            this.gbVolumeCorrection.Controls.Add(this.bVolumeCorrectionWrite);
+            this.gbVolumeCorrection.Location = new System.Drawing.Point(320, 6);
+            this.gbVolumeCorrection.Name = "gbVolumeCorrection";
+            this.gbVolumeCorrection.Size = new System.Drawing.Size(250, 316);
+            this.gbVolumeCorrection.TabIndex = 2;
+            this.gbVolumeCorrection.Text = "Корекція об'єму";
 
-            // label1
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(8, 22);
-            this.label1.Name = "label1";
-            this.label1.TabIndex = 0;
-            this.label1.Text = "Потік, л/год        Корекція";
+            // labelVolumeCorrectionTitle
+            this.labelVolumeCorrectionTitle.AutoSize = true;
+            this.labelVolumeCorrectionTitle.Location = new System.Drawing.Point(8, 22);
+            this.labelVolumeCorrectionTitle.Name = "labelVolumeCorrectionTitle";
+            this.labelVolumeCorrectionTitle.TabIndex = 0;
+            this.labelVolumeCorrectionTitle.Text = "Потік, л/год        Корекція";
 
             // tbDoubleCalibration11
             this.tbDoubleCalibration11.ReadOnly = true;
@@ -1746,23 +1746,23 @@ namespace FuelConfigurator
             this.tbDoubleCalibration62.TextChanged += new System.EventHandler(this.tb_float_TextChanged);
             this.tbDoubleCalibration62.Leave += new System.EventHandler(this.textBox_float_Leave);
 
-            // button14
-            this.button14.BackColor = System.Drawing.Color.Gainsboro;
-            this.button14.Location = new System.Drawing.Point(10, 264);
-            this.button14.Name = "button14";
-            this.button14.Size = new System.Drawing.Size(110, 36);
-            this.button14.TabIndex = 13;
-            this.button14.Text = "Зчитати";
-            this.button14.Click += new System.EventHandler(this.button14_Click);
+            // bVolumeCorrectionRead
+            this.bVolumeCorrectionRead.BackColor = System.Drawing.Color.Gainsboro;
+            this.bVolumeCorrectionRead.Location = new System.Drawing.Point(10, 264);
+            this.bVolumeCorrectionRead.Name = "bVolumeCorrectionRead";
+            this.bVolumeCorrectionRead.Size = new System.Drawing.Size(110, 36);
+            this.bVolumeCorrectionRead.TabIndex = 13;
+            this.bVolumeCorrectionRead.Text = "Зчитати";
+            this.bVolumeCorrectionRead.Click += new System.EventHandler(this.bVolumeCorrectionRead_Click);
 
-            // button13
-            this.button13.BackColor = System.Drawing.Color.Gainsboro;
-            this.button13.Location = new System.Drawing.Point(130, 264);
-            this.button13.Name = "button13";
-            this.button13.Size = new System.Drawing.Size(110, 36);
-            this.button13.TabIndex = 14;
-            this.button13.Text = "Записати";
-            this.button13.Click += new System.EventHandler(this.button13_Click);
+            // bVolumeCorrectionWrite
+            this.bVolumeCorrectionWrite.BackColor = System.Drawing.Color.Gainsboro;
+            this.bVolumeCorrectionWrite.Location = new System.Drawing.Point(130, 264);
+            this.bVolumeCorrectionWrite.Name = "bVolumeCorrectionWrite";
+            this.bVolumeCorrectionWrite.Size = new System.Drawing.Size(110, 36);
+            this.bVolumeCorrectionWrite.TabIndex = 14;
+            this.bVolumeCorrectionWrite.Text = "Записати";
+            this.bVolumeCorrectionWrite.Click += new System.EventHandler(this.bVolumeCorrectionWrite_Click);
 
             // btBase_dateTimePicker
             this.btBase_dateTimePicker.Format = System.Windows.Forms.DateTimePickerFormat.Short;
@@ -1964,16 +1964,16 @@ namespace FuelConfigurator
             this.gbCanSettings.PerformLayout();
             this.gbRsSettings.ResumeLayout(false);
             this.gbRsSettings.PerformLayout();
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
-            this.groupBox2.ResumeLayout(false);
-            this.groupBox2.PerformLayout();
-            this.groupBox4.ResumeLayout(false);
-            this.groupBox4.PerformLayout();
-            this.groupBox3.ResumeLayout(false);
-            this.groupBox3.PerformLayout();
-            this.groupRemoteDB_correction.ResumeLayout(false);
-            this.groupRemoteDB_correction.PerformLayout();
+            this.gbDcamMode.ResumeLayout(false);
+            this.gbDcamMode.PerformLayout();
+            this.gbDoubleFlowDirection.ResumeLayout(false);
+            this.gbDoubleFlowDirection.PerformLayout();
+            this.gbFlowDirection1.ResumeLayout(false);
+            this.gbFlowDirection1.PerformLayout();
+            this.gbFlowDirection2.ResumeLayout(false);
+            this.gbFlowDirection2.PerformLayout();
+            this.gbVolumeCorrection.ResumeLayout(false);
+            this.gbVolumeCorrection.PerformLayout();
             this.gbDatabaseNotes.ResumeLayout(false);
             this.gbDatabaseNotes.PerformLayout();
             this.ResumeLayout(false);

@@ -153,14 +153,14 @@ namespace FuelConfigurator.Tests
             Assert.Equal("NONE", Text(app, "cbDcamMode"));
 
             app.Do(() => Ctl<ComboBox>(app, "cbDcamMode").SelectedIndex = (int)DCAM_MODE.SUM);
-            app.ClickAndWait("button2");
+            app.ClickAndWait("bApplyDcamMode");
             FcApp.WaitFor(() => (int)Config(standIn, 7, "dcam_mode") == (int)DCAM_MODE.SUM, 5000, "mode SUM");
 
             int asked = Requests(standIn, 7, "CMD_DCAM_WORK_MODE");
-            AssertNothingWritten(app, standIn, 7, "button2");   // the same mode again
+            AssertNothingWritten(app, standIn, 7, "bApplyDcamMode");   // the same mode again
 
             app.Do(() => Ctl<ComboBox>(app, "cbDcamMode").SelectedIndex = (int)DCAM_MODE.SEPARATE);
-            app.ClickAndWait("button4");
+            app.ClickAndWait("bGetDcamMode");
             FcApp.WaitFor(() => Text(app, "cbDcamMode") == "SUM", 5000, "mode read back");
             FcApp.WaitFor(() => Requests(standIn, 7, "CMD_DCAM_WORK_MODE") == asked + 1, 3000, "one request: the read");
         }
@@ -172,18 +172,18 @@ namespace FuelConfigurator.Tests
             using var app = Start(standIn, 1, 7);
             Assert.True(Tab(app, "tabPageDoubleCAN"));
 
-            AssertNothingWritten(app, standIn, 7, "button3");   // unchanged directions
+            AssertNothingWritten(app, standIn, 7, "btSetDoubleFlags");   // unchanged directions
 
-            app.Do(() => { Ctl<RadioButton>(app, "rbFlowDirection1Reverce").Checked = true; Ctl<RadioButton>(app, "rbFlowDirection2Reverce").Checked = true; });
-            app.ClickAndWait("button3");
+            app.Do(() => { Ctl<RadioButton>(app, "rbFlowDirection1Reverse").Checked = true; Ctl<RadioButton>(app, "rbFlowDirection2Reverse").Checked = true; });
+            app.ClickAndWait("btSetDoubleFlags");
             FcApp.WaitFor(() => (int)Config(standIn, 7, "cam1_direction") == -1 && (int)Config(standIn, 7, "cam2_direction") == -1, 5000, "directions");
             var device = Manager(app).SelectedDevice;   // part 3 is read again after the write
             FcApp.WaitFor(() => device.HasFlowmapPart3 && device.cam1_direction == -1 && device.cam2_direction == -1, 5000, "part 3 after the write");
 
             app.Do(() => { Ctl<RadioButton>(app, "rbFlowDirection1Forward").Checked = true; Ctl<RadioButton>(app, "rbFlowDirection2Forward").Checked = true; });
             int asked = Requests(standIn, 7, "CMD_READ_FLOWMAP3");
-            app.ClickAndWait("button5");
-            FcApp.WaitFor(() => app.Do(() => Ctl<RadioButton>(app, "rbFlowDirection1Reverce").Checked && Ctl<RadioButton>(app, "rbFlowDirection2Reverce").Checked),
+            app.ClickAndWait("btGetDoubleFlags");
+            FcApp.WaitFor(() => app.Do(() => Ctl<RadioButton>(app, "rbFlowDirection1Reverse").Checked && Ctl<RadioButton>(app, "rbFlowDirection2Reverse").Checked),
                 5000, "directions read back");
             FcApp.WaitFor(() => Requests(standIn, 7, "CMD_READ_FLOWMAP3") > asked, 3000, "part 3 asked");
         }
@@ -203,7 +203,7 @@ namespace FuelConfigurator.Tests
                 Ctl<TextBox>(app, "tbDoubleCalibration32").Text = "0,3";   // clamped to 0.5
                 Ctl<TextBox>(app, "tbDoubleCalibration42").Text = "abc";   // not a number: the row keeps its value
             });
-            app.ClickAndWait("button13");
+            app.ClickAndWait("bVolumeCorrectionWrite");
             FcApp.WaitFor(() => standIn.Device(7)["config"]["volume_correction"].Select(v => (int)v).SequenceEqual(new[] { 1200, 1500, 500, 1000, 1000, 1000 }),
                 5000, "correction written");
             FcApp.WaitFor(() => Text(app, "tbDoubleCalibration22") == "1.500" && Text(app, "tbDoubleCalibration32") == "0.500"
@@ -213,7 +213,7 @@ namespace FuelConfigurator.Tests
             Assert.True(Tab(app, "tabPageDoubleCAN"));   // the data was read again after the write
 
             app.Do(() => Ctl<TextBox>(app, "tbDoubleCalibration12").Text = "1.4");
-            app.ClickAndWait("button14");
+            app.ClickAndWait("bVolumeCorrectionRead");
             FcApp.WaitFor(() => Text(app, "tbDoubleCalibration12") == "1.200", 5000, "correction read");
         }
 
