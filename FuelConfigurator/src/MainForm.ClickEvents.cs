@@ -126,7 +126,7 @@ namespace FuelConfigurator
             }
         }
 
-        private void button12_Click(object sender, EventArgs e)
+        private void btClearLog_Click(object sender, EventArgs e)
         {
             if (MessageBoxPresets.ShowWarning("Ви дійсно хочете очистити лог?", MessageBoxButtons.OKCancel) != DialogResult.OK)
             {
@@ -223,7 +223,7 @@ namespace FuelConfigurator
             Logging.Logger.LogMethod("bHallBeep_Click", false);
 
             this.hall_need_beep = !this.hall_need_beep;
-            this.button1.Text = this.hall_need_beep ? "Beep\n(on)" : "Beep\n(off)";
+            this.bHallBeep.Text = this.hall_need_beep ? "Beep\n(on)" : "Beep\n(off)";
         }
 
         private void bCorrectCoefficient_Click(object sender, EventArgs e)

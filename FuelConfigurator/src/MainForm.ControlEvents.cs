@@ -164,7 +164,7 @@ namespace FuelConfigurator
             ShowChartClickInfo(clickArgs);
         }
 
-        private void button8_Click(object sender, EventArgs e)
+        private void btChartSave_Click(object sender, EventArgs e)
         {
             contextMenuStrip.Items.Clear();
             ToolStripItem saveAsImage = new ToolStripMenuItem("Зберегти як зображення", null, (_, _) => chart_saveAsImage());
@@ -258,7 +258,7 @@ namespace FuelConfigurator
 
 
 
-        private void bRemoteDB_uploadLoccal_Click(object sender, EventArgs e)
+        private void bRemoteDB_uploadLocal_Click(object sender, EventArgs e)
         {
             MessageBoxPresets.ShowInfo("Функціонал вивантаження не готовий", MessageBoxButtons.OK);
         }
@@ -307,9 +307,9 @@ namespace FuelConfigurator
             bCanSettingsWrite.BackColor = Color.Gainsboro;
         }
 
-        private async void button9_Click(object sender, EventArgs e)
+        private async void bRsSettingsWrite_Click(object sender, EventArgs e)
         {
-            LogMethod(nameof(button9_Click), false);
+            LogMethod(nameof(bRsSettingsWrite_Click), false);
 
             if (!CheckDeviceReadySerialReady()) { return; }
 
@@ -363,9 +363,9 @@ namespace FuelConfigurator
         }
 
 
-        private void button12_Click_1(object sender, EventArgs e)
+        private void bRsSettingsRead_Click(object sender, EventArgs e)
         {
-            LogMethod(nameof(button12_Click_1), false);
+            LogMethod(nameof(bRsSettingsRead_Click), false);
 
             if (!CheckDeviceReadySerialReady()) { return; }
 
@@ -456,7 +456,7 @@ namespace FuelConfigurator
 
         }
 
-        private void btDevicesCleatFromStart_MouseDown(object sender, MouseEventArgs e)
+        private void btDevicesClearFromStart_MouseDown(object sender, MouseEventArgs e)
         {
             btDevicesClearFromStart_Click(sender, e);
         }
@@ -487,7 +487,7 @@ namespace FuelConfigurator
 
         }
 
-        private void toolTip1_Popup(object sender, PopupEventArgs e)
+        private void _toolTip_Popup(object sender, PopupEventArgs e)
         {
             
         }

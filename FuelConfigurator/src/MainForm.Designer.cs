@@ -50,7 +50,7 @@ namespace FuelConfigurator
             this.panelChartButtons = new System.Windows.Forms.Panel();
             this.cbAssumedFlowrate = new System.Windows.Forms.CheckBox();
             this.btChartClear = new System.Windows.Forms.Button();
-            this.button8 = new System.Windows.Forms.Button();
+            this.btChartSave = new System.Windows.Forms.Button();
             this.btChartPanelToggle = new System.Windows.Forms.Button();
             this.cbTargetVolumeRemind = new System.Windows.Forms.CheckBox();
             this.tbTargetVolume = new System.Windows.Forms.TextBox();
@@ -115,7 +115,7 @@ namespace FuelConfigurator
             this.bGeneralSettingsWrite = new System.Windows.Forms.Button();
             this.checkLabelCalibratedFlow = new FuelConfigurator.Controls.CheckLabelBlock();
             this.checkLabelHallStates = new FuelConfigurator.Controls.CheckLabelBlock();
-            this.button1 = new System.Windows.Forms.Button();
+            this.bHallBeep = new System.Windows.Forms.Button();
             this.checkLabelTotal = new FuelConfigurator.Controls.CheckLabelBlock();
             this.checkLabelFromStart = new FuelConfigurator.Controls.CheckLabelBlock();
             this.checkLabelBlockRfidDrpTest = new FuelConfigurator.Controls.CheckLabelBlock();
@@ -136,7 +136,7 @@ namespace FuelConfigurator
             this.bCanSettingsWrite = new System.Windows.Forms.Button();
             this.bSwitchToCanMode = new System.Windows.Forms.Button();
             this.gbRsSettings = new System.Windows.Forms.GroupBox();
-            this.label3 = new System.Windows.Forms.Label();
+            this.labelRsSettingsBaudrate = new System.Windows.Forms.Label();
             this.cbRsSettingsBaudrate = new System.Windows.Forms.ComboBox();
             this.cbCommunication_simulateDRP = new System.Windows.Forms.CheckBox();
             this.cbCommunication_simulateAltDrp = new System.Windows.Forms.CheckBox();
@@ -186,7 +186,7 @@ namespace FuelConfigurator
             this.bRemoteDB_login = new System.Windows.Forms.Button();
             this.bRemoteDB_createNew = new System.Windows.Forms.Button();
             this.bRemoteDB_search = new System.Windows.Forms.Button();
-            this.bRemoteDB_uploadLoccal = new System.Windows.Forms.Button();
+            this.bRemoteDB_uploadLocal = new System.Windows.Forms.Button();
             this.contextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
             this._toolTip = new System.Windows.Forms.ToolTip(this.components);
             this.timerAutoUpdate = new System.Windows.Forms.Timer(this.components);
@@ -276,7 +276,7 @@ namespace FuelConfigurator
             this.tabPageSettings.Controls.Add(this.gbGeneralSettings);
             this.tabPageSettings.Controls.Add(this.checkLabelCalibratedFlow);
             this.tabPageSettings.Controls.Add(this.checkLabelHallStates);
-            this.tabPageSettings.Controls.Add(this.button1);
+            this.tabPageSettings.Controls.Add(this.bHallBeep);
             this.tabPageSettings.Controls.Add(this.checkLabelTotal);
             this.tabPageSettings.Controls.Add(this.checkLabelFromStart);
             this.tabPageSettings.Controls.Add(this.checkLabelBlockRfidDrpTest);
@@ -341,7 +341,7 @@ namespace FuelConfigurator
             this.tabPageRemoteDB.Controls.Add(this.bRemoteDB_login);
             this.tabPageRemoteDB.Controls.Add(this.bRemoteDB_createNew);
             this.tabPageRemoteDB.Controls.Add(this.bRemoteDB_search);
-            this.tabPageRemoteDB.Controls.Add(this.bRemoteDB_uploadLoccal);
+            this.tabPageRemoteDB.Controls.Add(this.bRemoteDB_uploadLocal);
             this.tabPageRemoteDB.Padding = new System.Windows.Forms.Padding(3);
             this.tabPageRemoteDB.UseVisualStyleBackColor = true;
             this.tabPageRemoteDB.Location = new System.Drawing.Point(4, 22);
@@ -387,7 +387,7 @@ namespace FuelConfigurator
             this.btDevicesClearFromStart.Size = new System.Drawing.Size(150, 40);
             this.btDevicesClearFromStart.TabIndex = 3;
             this.btDevicesClearFromStart.Text = "Стерти об'єм\nвід запуску";
-            this.btDevicesClearFromStart.MouseDown += new System.Windows.Forms.MouseEventHandler(this.btDevicesCleatFromStart_MouseDown);
+            this.btDevicesClearFromStart.MouseDown += new System.Windows.Forms.MouseEventHandler(this.btDevicesClearFromStart_MouseDown);
 
             // labelAvailableDevices
             this.labelAvailableDevices.AutoSize = true;
@@ -609,7 +609,7 @@ namespace FuelConfigurator
             btClearLog.Size = new System.Drawing.Size(122, 30);
             btClearLog.TabIndex = 10;
             btClearLog.Text = "Очистити лог";
-            btClearLog.Click += new System.EventHandler(this.button12_Click);
+            btClearLog.Click += new System.EventHandler(this.btClearLog_Click);
 
             // checkAutoUpdate
             this.checkAutoUpdate.AutoSize = true;
@@ -624,7 +624,7 @@ namespace FuelConfigurator
             // panelChartButtons
             this.panelChartButtons.Controls.Add(this.cbAssumedFlowrate);
             this.panelChartButtons.Controls.Add(this.btChartClear);
-            this.panelChartButtons.Controls.Add(this.button8);
+            this.panelChartButtons.Controls.Add(this.btChartSave);
             this.panelChartButtons.Controls.Add(this.btChartPanelToggle);
             this.panelChartButtons.Controls.Add(this.cbTargetVolumeRemind);
             this.panelChartButtons.Controls.Add(this.tbTargetVolume);
@@ -659,14 +659,14 @@ namespace FuelConfigurator
             this.btChartClear.Text = "Очистити графік";
             this.btChartClear.Click += new System.EventHandler(this.btChartClear_Click);
 
-            // button8
-            this.button8.BackColor = System.Drawing.Color.Gainsboro;
-            this.button8.Location = new System.Drawing.Point(129, 42);
-            this.button8.Name = "button8";
-            this.button8.Size = new System.Drawing.Size(122, 34);
-            this.button8.TabIndex = 2;
-            this.button8.Text = "Зберегти графік...";
-            this.button8.Click += new System.EventHandler(this.button8_Click);
+            // btChartSave
+            this.btChartSave.BackColor = System.Drawing.Color.Gainsboro;
+            this.btChartSave.Location = new System.Drawing.Point(129, 42);
+            this.btChartSave.Name = "btChartSave";
+            this.btChartSave.Size = new System.Drawing.Size(122, 34);
+            this.btChartSave.TabIndex = 2;
+            this.btChartSave.Text = "Зберегти графік...";
+            this.btChartSave.Click += new System.EventHandler(this.btChartSave_Click);
 
             // btChartPanelToggle
             this.btChartPanelToggle.BackColor = System.Drawing.Color.Gainsboro;
@@ -1255,14 +1255,14 @@ namespace FuelConfigurator
             this.checkLabelHallStates.Checked = true;
             this.checkLabelHallStates.Readonly = true;
 
-            // button1
-            this.button1.BackColor = System.Drawing.Color.Gainsboro;
-            this.button1.Location = new System.Drawing.Point(886, 58);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(64, 44);
-            this.button1.TabIndex = 11;
-            this.button1.Text = "Beep\n(off)";
-            this.button1.Click += new System.EventHandler(this.bHallBeep_Click);
+            // bHallBeep
+            this.bHallBeep.BackColor = System.Drawing.Color.Gainsboro;
+            this.bHallBeep.Location = new System.Drawing.Point(886, 58);
+            this.bHallBeep.Name = "bHallBeep";
+            this.bHallBeep.Size = new System.Drawing.Size(64, 44);
+            this.bHallBeep.TabIndex = 11;
+            this.bHallBeep.Text = "Beep\n(off)";
+            this.bHallBeep.Click += new System.EventHandler(this.bHallBeep_Click);
 
             // checkLabelTotal
             this.checkLabelTotal.Location = new System.Drawing.Point(650, 108);
@@ -1423,7 +1423,7 @@ namespace FuelConfigurator
             this.bSwitchToCanMode.Click += new System.EventHandler(this.bSwitchToCanMode_Click);
 
             // gbRsSettings
-            this.gbRsSettings.Controls.Add(this.label3);
+            this.gbRsSettings.Controls.Add(this.labelRsSettingsBaudrate);
             this.gbRsSettings.Controls.Add(this.cbRsSettingsBaudrate);
             this.gbRsSettings.Controls.Add(this.cbCommunication_simulateDRP);
             this.gbRsSettings.Controls.Add(this.cbCommunication_simulateAltDrp);
@@ -1436,12 +1436,12 @@ namespace FuelConfigurator
             this.gbRsSettings.TabIndex = 1;
             this.gbRsSettings.Text = "Налаштування RS-485";
 
-            // label3
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(8, 26);
-            this.label3.Name = "label3";
-            this.label3.TabIndex = 0;
-            this.label3.Text = "Швидкість мережі RS-485, бод";
+            // labelRsSettingsBaudrate
+            this.labelRsSettingsBaudrate.AutoSize = true;
+            this.labelRsSettingsBaudrate.Location = new System.Drawing.Point(8, 26);
+            this.labelRsSettingsBaudrate.Name = "labelRsSettingsBaudrate";
+            this.labelRsSettingsBaudrate.TabIndex = 0;
+            this.labelRsSettingsBaudrate.Text = "Швидкість мережі RS-485, бод";
 
             // cbRsSettingsBaudrate
             this.cbRsSettingsBaudrate.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
@@ -1488,7 +1488,7 @@ namespace FuelConfigurator
             this.bRsSettingsRead.Size = new System.Drawing.Size(195, 40);
             this.bRsSettingsRead.TabIndex = 5;
             this.bRsSettingsRead.Text = "Зчитати";
-            this.bRsSettingsRead.Click += new System.EventHandler(this.button12_Click_1);
+            this.bRsSettingsRead.Click += new System.EventHandler(this.bRsSettingsRead_Click);
 
             // bRsSettingsWrite
             this.bRsSettingsWrite.BackColor = System.Drawing.Color.Gainsboro;
@@ -1497,7 +1497,7 @@ namespace FuelConfigurator
             this.bRsSettingsWrite.Size = new System.Drawing.Size(195, 40);
             this.bRsSettingsWrite.TabIndex = 6;
             this.bRsSettingsWrite.Text = "Записати";
-            this.bRsSettingsWrite.Click += new System.EventHandler(this.button9_Click);
+            this.bRsSettingsWrite.Click += new System.EventHandler(this.bRsSettingsWrite_Click);
 
             // gbDcamMode
             this.gbDcamMode.Controls.Add(this.cbDcamMode);
@@ -1886,14 +1886,14 @@ namespace FuelConfigurator
             this.bRemoteDB_search.Text = "Пошук лічильника";
             this.bRemoteDB_search.Click += new System.EventHandler(this.bRemoteDB_search_Click);
 
-            // bRemoteDB_uploadLoccal
-            this.bRemoteDB_uploadLoccal.BackColor = System.Drawing.Color.Gainsboro;
-            this.bRemoteDB_uploadLoccal.Location = new System.Drawing.Point(6, 186);
-            this.bRemoteDB_uploadLoccal.Name = "bRemoteDB_uploadLoccal";
-            this.bRemoteDB_uploadLoccal.Size = new System.Drawing.Size(220, 36);
-            this.bRemoteDB_uploadLoccal.TabIndex = 4;
-            this.bRemoteDB_uploadLoccal.Text = "Вивантажити локальні дані";
-            this.bRemoteDB_uploadLoccal.Click += new System.EventHandler(this.bRemoteDB_uploadLoccal_Click);
+            // bRemoteDB_uploadLocal
+            this.bRemoteDB_uploadLocal.BackColor = System.Drawing.Color.Gainsboro;
+            this.bRemoteDB_uploadLocal.Location = new System.Drawing.Point(6, 186);
+            this.bRemoteDB_uploadLocal.Name = "bRemoteDB_uploadLocal";
+            this.bRemoteDB_uploadLocal.Size = new System.Drawing.Size(220, 36);
+            this.bRemoteDB_uploadLocal.TabIndex = 4;
+            this.bRemoteDB_uploadLocal.Text = "Вивантажити локальні дані";
+            this.bRemoteDB_uploadLocal.Click += new System.EventHandler(this.bRemoteDB_uploadLocal_Click);
 
             // contextMenuStrip (filled on demand: chart save menu, About menu, gauge panel menu)
             this.contextMenuStrip.Name = "contextMenuStrip";
@@ -1907,7 +1907,7 @@ namespace FuelConfigurator
             this.timerFlowTypeReturn.Tick += new System.EventHandler(this.timerFlowTypeReturn_Tick);
 
             // _toolTip
-            this._toolTip.Popup += new System.Windows.Forms.PopupEventHandler(this.toolTip1_Popup);
+            this._toolTip.Popup += new System.Windows.Forms.PopupEventHandler(this._toolTip_Popup);
             this._toolTip.SetToolTip(this.btScan485, "Shift - сканувати адреси 1..255");
             this._toolTip.SetToolTip(this.btTestPulse, "Shift - безперервні імпульси");
             this._toolTip.SetToolTip(this.btDevicesClearFromStart, "Shift або права кнопка миші - для всіх показаних на графіку");

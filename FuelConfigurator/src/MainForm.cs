@@ -154,7 +154,7 @@ namespace FuelConfigurator
         private CheckLabelBlock checkLabelFromStart;
         private CheckLabelBlock checkLabelTotal;
         private CheckLabelBlock checkLabelDebugRotations;
-        private Button button1;
+        private Button bHallBeep;
         internal Button bCorrectCoefficient;
         private Button bAnalyseLog;
         private CheckLabelBlock checkLabelCam2DebugRotations;
@@ -176,7 +176,7 @@ namespace FuelConfigurator
         private Button btGetDoubleFlags;
         private CheckLabelBlock checkLabelDoubleForward;
         internal Button bFlowCorrection;
-        private Button button8;
+        private Button btChartSave;
         private TabPage tabPageRemoteDB;
         private Label label_remoteDb_accountName;
         internal Button bRemoteDB_login;
@@ -201,7 +201,7 @@ namespace FuelConfigurator
         internal Button button11;
         internal Button button10;
         private Label label2;
-        internal Button bRemoteDB_uploadLoccal;
+        internal Button bRemoteDB_uploadLocal;
         private TextBox textBox1;
         private GroupBox gbRsSettings;
         private NumericUpDown numSettings_AltDrpAddr;
@@ -211,7 +211,7 @@ namespace FuelConfigurator
         private Button bRsSettingsWrite;
         private Button bRsSettingsRead;
         private ComboBox cbRsSettingsBaudrate;
-        private Label label3;
+        private Label labelRsSettingsBaudrate;
         private Label labelUniqueID;
         private Button btChartPanelToggle;
         private DialGauge customControl11;

@@ -75,7 +75,7 @@ namespace FuelConfigurator.Tests
         /// <summary>Saves the chart through the "save" button's menu item and the save dialog.</summary>
         private static void SaveChart(FcApp app, int item, string path)
         {
-            app.ClickAndWait("button8");
+            app.ClickAndWait("btChartSave");
             app.Post(() => app.Get<ContextMenuStrip>("contextMenuStrip").Items[item].PerformClick());
             var dialog = app.WaitDialog();
             FcApp.WaitFor(() => app.Do(() => Ui.All(dialog).OfType<ComboBox>().Any(c => c.Text.StartsWith("F2_Chart"))), 5000, "file name box");

@@ -152,7 +152,7 @@ namespace FuelConfigurator.Tests
                 Answer(app, d => { Boxes(d)[0].Text = "op@m2m.ua"; Boxes(d)[1].Text = "secret1"; Ui.Click(d, "OK"); });
                 Assert.Contains("RemoteDbAddress", Ok(app));
                 Assert.False(app.Get<RemoteDB.RemoteDBHandler>("remoteDBHandler").HasApiKey);
-                foreach (var (button, what) in new[] { ("bRemoteDB_createNew", "створення"), ("bRemoteDB_search", "пошуку"), ("bRemoteDB_uploadLoccal", "вивантаження") })
+                foreach (var (button, what) in new[] { ("bRemoteDB_createNew", "створення"), ("bRemoteDB_search", "пошуку"), ("bRemoteDB_uploadLocal", "вивантаження") })
                 {
                     app.Click(button);
                     Assert.Contains($"Функціонал {what}", Ok(app));

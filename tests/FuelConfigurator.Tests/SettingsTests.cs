@@ -199,10 +199,10 @@ namespace FuelConfigurator.Tests
             foreach (var (name, pattern) in expected)
                 FcApp.WaitFor(() => Regex.IsMatch(Text(app, name), pattern), 10000, name + " ~ " + pattern);
 
-            app.ClickAndWait("button1");
-            Assert.Equal("Beep\n(on)", Text(app, "button1"));
-            app.ClickAndWait("button1");
-            Assert.Equal("Beep\n(off)", Text(app, "button1"));
+            app.ClickAndWait("bHallBeep");
+            Assert.Equal("Beep\n(on)", Text(app, "bHallBeep"));
+            app.ClickAndWait("bHallBeep");
+            Assert.Equal("Beep\n(off)", Text(app, "bHallBeep"));
 
             Select(app, 7);
             Assert.True(Tab(app, "tabPageSettings"));
