@@ -117,7 +117,7 @@ namespace FuelConfigurator
                     device.HasUnsavedChanges = true;
 
                     //активуємо потрібну область зовнішнього вигляду
-                    IEnumerable<DialGauge> references = FindCustomControlsFor(device.SerialNumber);
+                    IEnumerable<DialGauge> references = FindChartPanelsFor(device.SerialNumber);
 
                     //оновлюємо області зовнішнього вигляду
                     foreach (DialGauge cc in references)
@@ -134,23 +134,23 @@ namespace FuelConfigurator
 
         }
 
-        private IEnumerable<DialGauge> FindCustomControlsFor(string serialNumber)
+        private IEnumerable<DialGauge> FindChartPanelsFor(string serialNumber)
         {
-            if (customControl11.Text.Contains(serialNumber)) { yield return customControl11; }
+            if (chartPanel1.Text.Contains(serialNumber)) { yield return chartPanel1; }
 
-            if (customControl12.Text.Contains(serialNumber)) { yield return customControl12; }
+            if (chartPanel2.Text.Contains(serialNumber)) { yield return chartPanel2; }
 
-            if (customControl13.Text.Contains(serialNumber)) { yield return customControl13; }
+            if (chartPanel3.Text.Contains(serialNumber)) { yield return chartPanel3; }
 
-            if (customControl14.Text.Contains(serialNumber)) { yield return customControl14; }
+            if (chartPanel4.Text.Contains(serialNumber)) { yield return chartPanel4; }
 
-            if (customControl15.Text.Contains(serialNumber)) { yield return customControl15; }
+            if (chartPanel5.Text.Contains(serialNumber)) { yield return chartPanel5; }
 
-            if (customControl16.Text.Contains(serialNumber)) { yield return customControl16; }
+            if (chartPanel6.Text.Contains(serialNumber)) { yield return chartPanel6; }
 
-            if (customControl17.Text.Contains(serialNumber)) { yield return customControl17; }
+            if (chartPanel7.Text.Contains(serialNumber)) { yield return chartPanel7; }
 
-            if (customControl18.Text.Contains(serialNumber)) { yield return customControl18; }
+            if (chartPanel8.Text.Contains(serialNumber)) { yield return chartPanel8; }
         }
 
 
@@ -553,14 +553,14 @@ namespace FuelConfigurator
 
         private void HideChartPanel()
         {
-            customControl11.Visible = false;
-            customControl12.Visible = false;
-            customControl13.Visible = false;
-            customControl14.Visible = false;
-            customControl15.Visible = false;
-            customControl16.Visible = false;
-            customControl17.Visible = false;
-            customControl18.Visible = false;
+            chartPanel1.Visible = false;
+            chartPanel2.Visible = false;
+            chartPanel3.Visible = false;
+            chartPanel4.Visible = false;
+            chartPanel5.Visible = false;
+            chartPanel6.Visible = false;
+            chartPanel7.Visible = false;
+            chartPanel8.Visible = false;
 
             btChartPanelToggle.Text = "[Графік] <> Панель";
             chartFlow.Visible = true;
@@ -573,18 +573,18 @@ namespace FuelConfigurator
             lChart_coordinate.Visible = false;
 
             btChartPanelToggle.Text = "Графік <> [Панель]";
-            customControl11.Visible = true;
-            customControl14.Visible = true;
-            customControl12.Visible = true;
-            customControl13.Visible = true;
-            customControl15.Visible = true;
-            customControl16.Visible = true;
-            customControl17.Visible = true;
-            customControl18.Visible = true;
+            chartPanel1.Visible = true;
+            chartPanel4.Visible = true;
+            chartPanel2.Visible = true;
+            chartPanel3.Visible = true;
+            chartPanel5.Visible = true;
+            chartPanel6.Visible = true;
+            chartPanel7.Visible = true;
+            chartPanel8.Visible = true;
             return;
         }
 
-        private void customControl_MouseDown(object sender, MouseEventArgs me)
+        private void chartPanel_MouseDown(object sender, MouseEventArgs me)
         {
             if (me.Button != MouseButtons.Right) { return; }
 
@@ -603,16 +603,16 @@ namespace FuelConfigurator
             }
 
 
-            DialGauge customControl1 = sender as DialGauge;
+            DialGauge panel = sender as DialGauge;
 
 
             ToolStripMenuItem deleteMenuItem = new ToolStripMenuItem("      - Видалити елемент -", null,
                 (object o, EventArgs e) =>
                 {
-                    customControl1.Text = "";
+                    panel.Text = "";
                 })
             {
-                Enabled = customControl1.Text != ""
+                Enabled = panel.Text != ""
             };
 
             contextMenuStrip.Items.Add(deleteMenuItem);
@@ -626,10 +626,10 @@ namespace FuelConfigurator
                 ToolStripMenuItem newToolStripMenuItem = new ToolStripMenuItem($"{getPanelTextFor(currDevice)} - #{iRow}  ({rowFlow} л/год)", null,
                     (object o, EventArgs e) =>
                     {
-                        ApplyDeviceToPanel(currDevice, rowFlow, customControl1);
+                        ApplyDeviceToPanel(currDevice, rowFlow, panel);
                     })
                 {
-                    Checked = (customControl1.Text.Length > 5 && customControl1.Text == getPanelTextFor(currDevice).TrimStart())
+                    Checked = (panel.Text.Length > 5 && panel.Text == getPanelTextFor(currDevice).TrimStart())
                 };
 
 
@@ -654,7 +654,7 @@ namespace FuelConfigurator
         private void ApplyDeviceToPanel(F2Device device, float targetFlow, DialGauge control)
         {
             control.Text = getPanelTextFor(device).TrimStart();
-            unscaledCartPanels.Remove(control);
+            unscaledChartPanels.Remove(control);
 
             float deviated = MathUtils.Sqrt(MathUtils.Abs((float)device.cam1_AssumedFlowrate) + 4) / 11;
             control.Minimum = targetFlow - deviated;

@@ -26,14 +26,14 @@ namespace FuelConfigurator
             this.labelAvailableDevices = new System.Windows.Forms.Label();
             this.dgvMeters = new FuelConfigurator.Controls.DataGridViewDoubleBuffered();
             this.chartFlow = new FuelConfigurator.Controls.ChartDoubleBuffered();
-            this.customControl11 = new FuelConfigurator.DirectFlowTest.DialGauge();
-            this.customControl12 = new FuelConfigurator.DirectFlowTest.DialGauge();
-            this.customControl13 = new FuelConfigurator.DirectFlowTest.DialGauge();
-            this.customControl14 = new FuelConfigurator.DirectFlowTest.DialGauge();
-            this.customControl15 = new FuelConfigurator.DirectFlowTest.DialGauge();
-            this.customControl16 = new FuelConfigurator.DirectFlowTest.DialGauge();
-            this.customControl17 = new FuelConfigurator.DirectFlowTest.DialGauge();
-            this.customControl18 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel1 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel2 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel3 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel4 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel5 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel6 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel7 = new FuelConfigurator.DirectFlowTest.DialGauge();
+            this.chartPanel8 = new FuelConfigurator.DirectFlowTest.DialGauge();
             this.panelCOMButtons = new System.Windows.Forms.Panel();
             this.labelComAvailable = new System.Windows.Forms.Label();
             this.cmbComList = new System.Windows.Forms.ComboBox();
@@ -246,14 +246,14 @@ namespace FuelConfigurator
             this.tabPageConnection.Controls.Add(this.labelAvailableDevices);
             this.tabPageConnection.Controls.Add(this.dgvMeters);
             this.tabPageConnection.Controls.Add(this.chartFlow);
-            this.tabPageConnection.Controls.Add(this.customControl11);
-            this.tabPageConnection.Controls.Add(this.customControl12);
-            this.tabPageConnection.Controls.Add(this.customControl13);
-            this.tabPageConnection.Controls.Add(this.customControl14);
-            this.tabPageConnection.Controls.Add(this.customControl15);
-            this.tabPageConnection.Controls.Add(this.customControl16);
-            this.tabPageConnection.Controls.Add(this.customControl17);
-            this.tabPageConnection.Controls.Add(this.customControl18);
+            this.tabPageConnection.Controls.Add(this.chartPanel1);
+            this.tabPageConnection.Controls.Add(this.chartPanel2);
+            this.tabPageConnection.Controls.Add(this.chartPanel3);
+            this.tabPageConnection.Controls.Add(this.chartPanel4);
+            this.tabPageConnection.Controls.Add(this.chartPanel5);
+            this.tabPageConnection.Controls.Add(this.chartPanel6);
+            this.tabPageConnection.Controls.Add(this.chartPanel7);
+            this.tabPageConnection.Controls.Add(this.chartPanel8);
             this.tabPageConnection.Controls.Add(this.panelCOMButtons);
             this.tabPageConnection.Controls.Add(this.panelChartButtons);
             this.tabPageConnection.Padding = new System.Windows.Forms.Padding(3);
@@ -430,77 +430,77 @@ namespace FuelConfigurator
             this.chartFlow.TabIndex = 6;
             this.chartFlow.Click += new System.EventHandler(this.chartFlow_Click);
 
-            // customControl11
-            this.customControl11.Visible = false;
-            this.customControl11.Location = new System.Drawing.Point(6, 198);
-            this.customControl11.Name = "customControl11";
-            this.customControl11.Size = new System.Drawing.Size(245, 268);
-            this.customControl11.TabIndex = 7;
-            this.customControl11.Text = "";
-            this.customControl11.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel1
+            this.chartPanel1.Visible = false;
+            this.chartPanel1.Location = new System.Drawing.Point(6, 198);
+            this.chartPanel1.Name = "chartPanel1";
+            this.chartPanel1.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel1.TabIndex = 7;
+            this.chartPanel1.Text = "";
+            this.chartPanel1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
-            // customControl12
-            this.customControl12.Visible = false;
-            this.customControl12.Location = new System.Drawing.Point(257, 198);
-            this.customControl12.Name = "customControl12";
-            this.customControl12.Size = new System.Drawing.Size(245, 268);
-            this.customControl12.TabIndex = 8;
-            this.customControl12.Text = "";
-            this.customControl12.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel2
+            this.chartPanel2.Visible = false;
+            this.chartPanel2.Location = new System.Drawing.Point(257, 198);
+            this.chartPanel2.Name = "chartPanel2";
+            this.chartPanel2.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel2.TabIndex = 8;
+            this.chartPanel2.Text = "";
+            this.chartPanel2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
-            // customControl13
-            this.customControl13.Visible = false;
-            this.customControl13.Location = new System.Drawing.Point(508, 198);
-            this.customControl13.Name = "customControl13";
-            this.customControl13.Size = new System.Drawing.Size(245, 268);
-            this.customControl13.TabIndex = 9;
-            this.customControl13.Text = "";
-            this.customControl13.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel3
+            this.chartPanel3.Visible = false;
+            this.chartPanel3.Location = new System.Drawing.Point(508, 198);
+            this.chartPanel3.Name = "chartPanel3";
+            this.chartPanel3.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel3.TabIndex = 9;
+            this.chartPanel3.Text = "";
+            this.chartPanel3.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
-            // customControl14
-            this.customControl14.Visible = false;
-            this.customControl14.Location = new System.Drawing.Point(759, 198);
-            this.customControl14.Name = "customControl14";
-            this.customControl14.Size = new System.Drawing.Size(245, 268);
-            this.customControl14.TabIndex = 10;
-            this.customControl14.Text = "";
-            this.customControl14.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel4
+            this.chartPanel4.Visible = false;
+            this.chartPanel4.Location = new System.Drawing.Point(759, 198);
+            this.chartPanel4.Name = "chartPanel4";
+            this.chartPanel4.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel4.TabIndex = 10;
+            this.chartPanel4.Text = "";
+            this.chartPanel4.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
-            // customControl15
-            this.customControl15.Visible = false;
-            this.customControl15.Location = new System.Drawing.Point(6, 471);
-            this.customControl15.Name = "customControl15";
-            this.customControl15.Size = new System.Drawing.Size(245, 268);
-            this.customControl15.TabIndex = 11;
-            this.customControl15.Text = "";
-            this.customControl15.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel5
+            this.chartPanel5.Visible = false;
+            this.chartPanel5.Location = new System.Drawing.Point(6, 471);
+            this.chartPanel5.Name = "chartPanel5";
+            this.chartPanel5.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel5.TabIndex = 11;
+            this.chartPanel5.Text = "";
+            this.chartPanel5.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
-            // customControl16
-            this.customControl16.Visible = false;
-            this.customControl16.Location = new System.Drawing.Point(257, 471);
-            this.customControl16.Name = "customControl16";
-            this.customControl16.Size = new System.Drawing.Size(245, 268);
-            this.customControl16.TabIndex = 12;
-            this.customControl16.Text = "";
-            this.customControl16.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel6
+            this.chartPanel6.Visible = false;
+            this.chartPanel6.Location = new System.Drawing.Point(257, 471);
+            this.chartPanel6.Name = "chartPanel6";
+            this.chartPanel6.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel6.TabIndex = 12;
+            this.chartPanel6.Text = "";
+            this.chartPanel6.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
-            // customControl17
-            this.customControl17.Visible = false;
-            this.customControl17.Location = new System.Drawing.Point(508, 471);
-            this.customControl17.Name = "customControl17";
-            this.customControl17.Size = new System.Drawing.Size(245, 268);
-            this.customControl17.TabIndex = 13;
-            this.customControl17.Text = "";
-            this.customControl17.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel7
+            this.chartPanel7.Visible = false;
+            this.chartPanel7.Location = new System.Drawing.Point(508, 471);
+            this.chartPanel7.Name = "chartPanel7";
+            this.chartPanel7.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel7.TabIndex = 13;
+            this.chartPanel7.Text = "";
+            this.chartPanel7.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
-            // customControl18
-            this.customControl18.Visible = false;
-            this.customControl18.Location = new System.Drawing.Point(759, 471);
-            this.customControl18.Name = "customControl18";
-            this.customControl18.Size = new System.Drawing.Size(245, 268);
-            this.customControl18.TabIndex = 14;
-            this.customControl18.Text = "";
-            this.customControl18.MouseDown += new System.Windows.Forms.MouseEventHandler(this.customControl_MouseDown);
+            // chartPanel8
+            this.chartPanel8.Visible = false;
+            this.chartPanel8.Location = new System.Drawing.Point(759, 471);
+            this.chartPanel8.Name = "chartPanel8";
+            this.chartPanel8.Size = new System.Drawing.Size(245, 268);
+            this.chartPanel8.TabIndex = 14;
+            this.chartPanel8.Text = "";
+            this.chartPanel8.MouseDown += new System.Windows.Forms.MouseEventHandler(this.chartPanel_MouseDown);
 
             // panelCOMButtons
             this.panelCOMButtons.Controls.Add(this.labelComAvailable);

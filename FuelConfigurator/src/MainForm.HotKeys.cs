@@ -193,7 +193,7 @@ namespace FuelConfigurator
         var f2Device = deviceWrapper.GetUnderlyingDevice();
         Logger.Log($"Changed group to {newValue} for {f2Device}");
 
-        var foundPanels = FindCustomControlsFor(f2Device.SerialNumber);
+        var foundPanels = FindChartPanelsFor(f2Device.SerialNumber);
         foreach (var panel in foundPanels)
         {
           panel.Text = getPanelTextFor(f2Device);

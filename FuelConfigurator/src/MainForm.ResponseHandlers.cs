@@ -289,7 +289,7 @@ namespace FuelConfigurator
                 if (F2Device.UseAssumedFlowrate)
                     AddFlowOnChart(device, FlowChartType.AssumedForward);
 
-                writeCartData();
+                writeChartPanelData();
                 if (tabControl1.SelectedTab.Equals(tabPageConnection))
                     ShowAssumedFlowOnPanels(device.SerialNumber, (float)device.cam1_AssumedFlowrate);
 
@@ -306,7 +306,7 @@ namespace FuelConfigurator
             if (!ChartPanelVisible)
                 return;
 
-            var controls = FindCustomControlsFor(serialNumber);
+            var controls = FindChartPanelsFor(serialNumber);
             foreach (var control in controls)
             {
                 control.Value = value;

@@ -135,7 +135,7 @@ namespace FuelConfigurator
                 }
 
                 Invoke((MethodInvoker)(() => f2DevicesManager.UpdateRecentSerialsContextMenu()));
-                Task.Run(cart_set_devices, cancellationTokenSource.Token);
+                Task.Run(chartPanel_set_devices, cancellationTokenSource.Token);
                 tabControl1.Enabled = true;
 
                 #region Block 1, get serial no + version
@@ -338,8 +338,8 @@ namespace FuelConfigurator
                 SafeBeginInvoke((MethodInvoker)(() =>
                 {
                     RecalcChartControlsScale();
-                    writeCartData();
-                    writeCartUI();
+                    writeChartPanelData();
+                    writeChartPanelUI();
 
                     writeDeviceSummary();
                     UpdateSettingsPage(f2DevicesManager.SelectedDevice);
@@ -368,8 +368,8 @@ namespace FuelConfigurator
             int CONSTANT_TOP = dgvMeters.Bottom + 6;
             int AVAIL_SIZE = this.Height - 60;
             
-            customControl11.Top = customControl12.Top = customControl13.Top = customControl14.Top = chartFlow.Top = CONSTANT_TOP;
-            customControl15.Top = customControl16.Top = customControl17.Top = customControl18.Top = chartFlow.Top + customControl15.Height + 5;
+            chartPanel1.Top = chartPanel2.Top = chartPanel3.Top = chartPanel4.Top = chartFlow.Top = CONSTANT_TOP;
+            chartPanel5.Top = chartPanel6.Top = chartPanel7.Top = chartPanel8.Top = chartFlow.Top + chartPanel5.Height + 5;
             chartFlow.Height = AVAIL_SIZE - CONSTANT_TOP;
             panelChartButtons.Top = Fenvato.MathUtils.MathUtils.Min(CONSTANT_TOP, 260);
             this.ResumeLayout(false);

@@ -151,24 +151,24 @@ namespace FuelConfigurator
             checkLabelBlockRfidDrpTest.Text = text;
         }
 
-        #region Панель стрілкових індикаторів ("cart") на вкладці графіка
+        #region Панель стрілкових індикаторів на вкладці графіка
 
-        private DialGauge[] CartPanels => new[]
+        private DialGauge[] ChartPanels => new[]
         {
-            customControl11, customControl12, customControl13, customControl14,
-            customControl15, customControl16, customControl17, customControl18
+            chartPanel1, chartPanel2, chartPanel3, chartPanel4,
+            chartPanel5, chartPanel6, chartPanel7, chartPanel8
         };
 
         /// <summary>Панелі, заповнені скануванням, шкала яких ще не встановлена (потік лічильника ще не відомий)</summary>
-        private readonly HashSet<DialGauge> unscaledCartPanels = new HashSet<DialGauge>();
+        private readonly HashSet<DialGauge> unscaledChartPanels = new HashSet<DialGauge>();
 
         /// <summary>Після сканування: панелі з лічильниками, яких вже немає, звільняються,
         /// вільні панелі отримують ще не показані лічильники (по порядку)</summary>
-        private void cart_set_devices()
+        private void chartPanel_set_devices()
         {
             SafeInvoke(new MethodInvoker(() =>
             {
-                DialGauge[] panels = CartPanels;
+                DialGauge[] panels = ChartPanels;
                 F2Device[] devices = f2DevicesManager.Devices.Where(x => !string.IsNullOrEmpty(x.SerialNumber)).ToArray();
 
                 foreach (DialGauge panel in panels)
@@ -190,16 +190,16 @@ namespace FuelConfigurator
                         break;
 
                     freePanel.Text = panelText;
-                    unscaledCartPanels.Add(freePanel);
+                    unscaledChartPanels.Add(freePanel);
                 }
             }));
         }
 
         /// <summary>Шкала кожної заповненої скануванням панелі - навколо найближчого рядка калібровки до потоку,
         /// щойно він відомий</summary>
-        private void writeCartData()
+        private void writeChartPanelData()
         {
-            foreach (DialGauge panel in unscaledCartPanels.Where(x => x.Text != "").ToArray())
+            foreach (DialGauge panel in unscaledChartPanels.Where(x => x.Text != "").ToArray())
             {
                 F2Device device = f2DevicesManager.Devices.FirstOrDefault(x => panel.Text == getPanelTextFor(x).TrimStart());
                 // no flow read yet (right after the scan): no closest row to scale around
@@ -211,7 +211,7 @@ namespace FuelConfigurator
             }
         }
 
-        private void writeCartUI()
+        private void writeChartPanelUI()
         {
             if (ChartPanelVisible)
             {
@@ -222,7 +222,7 @@ namespace FuelConfigurator
                 HideChartPanel();
             }
 
-            foreach (DialGauge panel in CartPanels)
+            foreach (DialGauge panel in ChartPanels)
             {
                 panel.Invalidate();
             }

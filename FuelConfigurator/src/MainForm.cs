@@ -214,14 +214,14 @@ namespace FuelConfigurator
         private Label labelRsSettingsBaudrate;
         private Label labelUniqueID;
         private Button btChartPanelToggle;
-        private DialGauge customControl11;
-        private DialGauge customControl18;
-        private DialGauge customControl17;
-        private DialGauge customControl16;
-        private DialGauge customControl15;
-        private DialGauge customControl14;
-        private DialGauge customControl13;
-        private DialGauge customControl12;
+        private DialGauge chartPanel1;
+        private DialGauge chartPanel8;
+        private DialGauge chartPanel7;
+        private DialGauge chartPanel6;
+        private DialGauge chartPanel5;
+        private DialGauge chartPanel4;
+        private DialGauge chartPanel3;
+        private DialGauge chartPanel2;
         private CheckLabelBlock checkLabelBlockRfidDrpTest;
         private FrozenDictionary<byte, Action<F2Device>> commandHandlers;
 

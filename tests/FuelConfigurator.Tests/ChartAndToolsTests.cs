@@ -122,9 +122,9 @@ namespace FuelConfigurator.Tests
             // gauge panels (Alt pressed and released), a device assigned by a right click, its scale around the closest row
             Key(app, Keys.Menu | Keys.Alt);
             Key(app, Keys.Menu | Keys.Alt, up: true);
-            var panel = Ctl<DialGauge>(app, "customControl14");
+            var panel = Ctl<DialGauge>(app, "chartPanel4");
             Assert.True(app.Do(() => panel.Visible && !chart.Visible));
-            var filled = Ctl<DialGauge>(app, "customControl11");   // filled by the scan: scaled once the flow is known
+            var filled = Ctl<DialGauge>(app, "chartPanel1");   // filled by the scan: scaled once the flow is known
             Assert.True(app.Do(() => filled.Text == "RS0000301" && filled.Minimum > 49 && filled.Maximum < 51), app.Do(() => $"{filled.Text} {filled.Minimum}..{filled.Maximum}"));
             Mouse(app, panel, new Point(20, 20), MouseButtons.Right);
             var menu = app.Get<ContextMenuStrip>("contextMenuStrip");
