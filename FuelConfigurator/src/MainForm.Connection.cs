@@ -384,11 +384,11 @@ namespace FuelConfigurator
       await Scan485(1, 40);
     }
 
-    private void AddAdressWithSerialError(int address)
+    private void AddAddressWithSerialError(int address)
     {
       if (address <= 0 || address > 40) return;
-      if (adressesWithSerialError.Contains(address)) return;
-      adressesWithSerialError.Add(address);
+      if (addressesWithSerialError.Contains(address)) return;
+      addressesWithSerialError.Add(address);
     }
   }
 }

@@ -227,7 +227,7 @@ namespace FuelConfigurator
             UpdateCheckLabelDebugWorktimeMs(device);
             UpdateCheckLabelDebugRotations(device);
             UpdateCheckLabelDebugCam2Rotations(device);
-            UpdateChecedDoubleFoward(device);
+            UpdateCheckLabelDoubleForward(device);
         }
         internal static TimeSpan DurationByLevel(LocalLoginManager.AccessLevel accessLevel) => accessLevel switch
         {

@@ -414,7 +414,7 @@ namespace FuelConfigurator
 
             SafeBeginInvoke(new MethodInvoker(() =>
             {
-                UpdateChecedDoubleFoward(device);
+                UpdateCheckLabelDoubleForward(device);
             }));
         }
 

@@ -59,7 +59,7 @@ namespace FuelConfigurator
             for (int scanTry = 1; scanTry <= 10; scanTry++)
             {
                 // reset "servicing" data
-                adressesWithSerialError.Clear();
+                addressesWithSerialError.Clear();
 
                 if (addressesToScan.Length == 0)
                 {
@@ -82,7 +82,7 @@ namespace FuelConfigurator
                         segmentedProgressWindow[colorCell] = Color.Bisque;
                     }
 
-                    foreach (var address in adressesWithSerialError)
+                    foreach (var address in addressesWithSerialError)
                     {
                         segmentedProgressWindow[address - min_address] = Color.Red;
                     }
@@ -91,20 +91,20 @@ namespace FuelConfigurator
                 await serialPortHandler.WaitForEmptyQueues();
 
                 Logger.Log($"Scan iteration {scanTry} done, found {f2DevicesManager.Count} device" + (f2DevicesManager.Count == 1 ? "" : "s") +
-                    (adressesWithSerialError.Count == 0 ? "" : $", errors may hide {adressesWithSerialError.Count} more"));
+                    (addressesWithSerialError.Count == 0 ? "" : $", errors may hide {addressesWithSerialError.Count} more"));
 
                 if (scanTry == 1 && min_address == 1)
                 {
                     for (int i = 1, end2 = Fenvato.MathUtils.MathUtils.Min(max_address, 15); i <= end2; i++)
                     {
-                        if (!adressesWithSerialError.Contains(i) && f2DevicesManager.FindByAddress(i) == null)
+                        if (!addressesWithSerialError.Contains(i) && f2DevicesManager.FindByAddress(i) == null)
                         {
-                            adressesWithSerialError.Add(i);
+                            addressesWithSerialError.Add(i);
                         }
                     }
                 }
 
-                addressesToScan = adressesWithSerialError.ToArray();
+                addressesToScan = addressesWithSerialError.ToArray();
             }
 
             serialPortHandler.MinMessagePriority = Fenvato.SerialPortHandler.MessagePriority.Low;

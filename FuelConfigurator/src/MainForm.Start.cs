@@ -27,7 +27,7 @@ namespace FuelConfigurator
         private ContextMenuStrip contextMenuStrip;
 
         // адреси, на яких під час сканування були помилки прийому (їх опитують повторно)
-        private readonly List<int> adressesWithSerialError = new List<int>();
+        private readonly List<int> addressesWithSerialError = new List<int>();
 
         // час графіка потоку: іде від під'єднання до COM-порта
         private readonly Stopwatch chartTimePassedStopwatch = new Stopwatch();
@@ -109,7 +109,7 @@ namespace FuelConfigurator
             Logger.Log($"Flowrate on chart: {(useAssumedFlowrate ? "assumed" : "calibrated")}");
         }
 
-        private void UpdateChecedDoubleFoward(F2Device device)
+        private void UpdateCheckLabelDoubleForward(F2Device device)
         {
             if (device == null || !tabControl1.SelectedTab.Equals(tabPageSettings))
                 return;

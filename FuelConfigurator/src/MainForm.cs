@@ -595,12 +595,12 @@ namespace FuelConfigurator
             byte address = last_sent_buffer[1];
             if (f2DevicesManager.FindByAddress(address - 1) == null)
             {
-                AddAdressWithSerialError(address - 1);
+                AddAddressWithSerialError(address - 1);
             }
-            AddAdressWithSerialError(address);
+            AddAddressWithSerialError(address);
             if (f2DevicesManager.FindByAddress(address + 1) == null)
             {
-                AddAdressWithSerialError(address + 1);
+                AddAddressWithSerialError(address + 1);
             }
         }
 
