@@ -322,7 +322,7 @@ namespace FuelConfigurator
 
             void Handle1camDevice(double targetVolume, Device.F2Device device, int row)
             {
-                double currentVolume = device.VolumeFromStart + (float)device.fwd_fuel_uL / 1e6f;
+                double currentVolume = device.VolumeFromStart + device.fwd_fuel_uL / 1e6f;
 
                 if (currentVolume < 0.4)
                 {

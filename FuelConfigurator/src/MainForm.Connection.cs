@@ -159,11 +159,11 @@ namespace FuelConfigurator
       if (forceSwitch)
       {
         if (tabBlockBuilder.Equals(string.Empty)) tabBlockBuilder = "(no blocks)";
-        else SafeBeginInvoke((MethodInvoker)(() =>
+        else SafeBeginInvoke(() =>
         {
           MessageBoxPresets.ShowError($"{userMessage.popUpMessage}\nТаб буде відкрито за допомогою Shift, але може виникнути помилка",
                                       userMessage.popUpCaption, MessageBoxButtons.OK);
-        }), false);
+        }, false);
 
         Logger.Log($"[OnTabSwitch] Force tab change to {e.TabPage.Name} - {tabBlockBuilder}");
       }
@@ -173,10 +173,10 @@ namespace FuelConfigurator
         e.Cancel = true;
         Logger.Log($"[OnTabSwitch] Change to {e.TabPage.Name} cancelled - {tabBlockBuilder}");
 
-        SafeBeginInvoke((MethodInvoker)(() =>
+        SafeBeginInvoke(() =>
         {
           MessageBoxPresets.ShowWarning(userMessage.popUpMessage, userMessage.popUpCaption, MessageBoxButtons.OK);
-        }), false);
+        }, false);
       }
     }
 

@@ -65,7 +65,7 @@ namespace FuelConfigurator
                 ""
             );
             InputBoxData[] inputBoxDatas =
-                inputBoxDatas = deviceFlowPairs
+                deviceFlowPairs
                     .Select(pair => new BooleanInputBoxData($"{pair.device} - {pair.currFlow:F2} л/год", pair.currFlow > 0.5 && pair.device.IsShownInChart))
                     .Cast<InputBoxData>()
                     .Prepend(listInputBoxData)

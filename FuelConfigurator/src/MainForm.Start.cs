@@ -134,13 +134,13 @@ namespace FuelConfigurator
             string drpText(uint value) =>
                 $"рівень {Format(value & 0xFFFF, checkLabelBlockRfidDrpTest.Checked)}, t {(sbyte)(value >> 16)} °C";
 
-            string text = $"Тест RFID:  {Format((uint)device.singleParamRfid, checkLabelBlockRfidDrpTest.Checked)}";
+            string text = $"Тест RFID:  {Format(device.singleParamRfid, checkLabelBlockRfidDrpTest.Checked)}";
             if (device.HasFeatureDrpSimulation)
             {
-                text += $"\nТест ДРП (адреса {device.Address}):  {drpText((uint)device.singleParamDrp)}";
+                text += $"\nТест ДРП (адреса {device.Address}):  {drpText(device.singleParamDrp)}";
                 if (device.second_drp_addr != 0)
                 {
-                    text += $"\nТест ДРП (адреса {device.second_drp_addr}):  {drpText((uint)device.singleParamDrp2)}";
+                    text += $"\nТест ДРП (адреса {device.second_drp_addr}):  {drpText(device.singleParamDrp2)}";
                 }
             }
             else

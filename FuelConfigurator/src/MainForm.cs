@@ -281,8 +281,8 @@ namespace FuelConfigurator
                 bCalibrateInternalTimer.BackColor = Color.Gainsboro;
             }
             NumberFormatter.SetFormat(tbLimitSettingsInactiveTime, device.max_time_inactive_ms);
-            NumberFormatter.SetFormat(tbThresholdFlow, (float)device.thresholdFlow / 1000f);
-            NumberFormatter.SetFormat(tbLimitSettingsPulseVolume, (float)device.pulseVolume_ul / 1000f);
+            NumberFormatter.SetFormat(tbThresholdFlow, device.thresholdFlow / 1000f);
+            NumberFormatter.SetFormat(tbLimitSettingsPulseVolume, device.pulseVolume_ul / 1000f);
         }
 
         private void writeSerialToForm(F2Device device)
