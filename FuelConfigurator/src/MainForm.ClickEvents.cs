@@ -12,7 +12,7 @@ namespace FuelConfigurator
     {
         private async void btChangeAddress_Click(object sender, EventArgs e)
         {
-            Logging.Logger.LogMethod("btTestPulse_Click", this.IsShiftPressed);
+            Logging.Logger.LogMethod("btChangeAddress_Click", this.IsShiftPressed);
 
             if (!this.CheckDeviceReadySerialReady())
             {

@@ -170,8 +170,8 @@ namespace FuelConfigurator
             ToolStripItem saveAsImage = new ToolStripMenuItem("Зберегти як зображення", null, (_, _) => chart_saveAsImage());
             contextMenuStrip.Items.Add(saveAsImage);
 
-            ToolStripItem saveAsExcel = new ToolStripMenuItem("Експортувати в .csv", null, (_, _) => chart_saveAsCSV());
-            contextMenuStrip.Items.Add(saveAsExcel);
+            ToolStripItem saveAsCsv = new ToolStripMenuItem("Експортувати в .csv", null, (_, _) => chart_saveAsCSV());
+            contextMenuStrip.Items.Add(saveAsCsv);
 
             contextMenuStrip.Show(MousePosition);
         }
@@ -386,9 +386,9 @@ namespace FuelConfigurator
 
             if (f2DevicesManager.SelectedDevice == null) { return; }
 
-            int currentAdrd = cbCommunication_simulateAltDrp.Checked ? (int)numSettings_AltDrpAddr.Value : 0;
+            int currentAddr = cbCommunication_simulateAltDrp.Checked ? (int)numSettings_AltDrpAddr.Value : 0;
 
-            bRsSettingsWrite.BackColor = f2DevicesManager.SelectedDevice.second_drp_addr != currentAdrd
+            bRsSettingsWrite.BackColor = f2DevicesManager.SelectedDevice.second_drp_addr != currentAddr
                                             ? BUTTON_GREEN_HIGHLIGHT_COLOR
                                             : Color.Gainsboro;
         }
@@ -416,9 +416,9 @@ namespace FuelConfigurator
         {
             if (f2DevicesManager.SelectedDevice == null) { return; }
 
-            int currentAdrd = cbCommunication_simulateAltDrp.Checked ? (int)numSettings_AltDrpAddr.Value : 0;
+            int currentAddr = cbCommunication_simulateAltDrp.Checked ? (int)numSettings_AltDrpAddr.Value : 0;
 
-            bRsSettingsWrite.BackColor = f2DevicesManager.SelectedDevice.second_drp_addr != currentAdrd
+            bRsSettingsWrite.BackColor = f2DevicesManager.SelectedDevice.second_drp_addr != currentAddr
                                             ? BUTTON_GREEN_HIGHLIGHT_COLOR
                                             : Color.Gainsboro;
         }
