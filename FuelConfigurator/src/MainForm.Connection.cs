@@ -16,7 +16,7 @@ namespace FuelConfigurator
       var isTabSwitchAllowed = false;
 
       var forceSwitch = (ModifierKeys == Keys.Shift);
-      var tabBlockBuilder = string.Empty;
+      var tabBlockReason = string.Empty;
       (string popUpMessage, string popUpCaption) userMessage = (string.Empty, string.Empty);
       if (e.TabPage == tabPageConnection)
       {
@@ -26,23 +26,23 @@ namespace FuelConfigurator
       {
         if (!f2DevicesManager.IsDeviceSelected)
         {
-          tabBlockBuilder = "no selected device";
+          tabBlockReason = "no selected device";
           userMessage = ("Пристрій не вибрано", "Помилка відображення вкладки");
         }
         else if (!btScan485.Enabled)
         {
-          tabBlockBuilder = "scan in progress";
+          tabBlockReason = "scan in progress";
           userMessage = ("Пристрій не вибрано", "Помилка відображення вкладки");
         }
         else if (f2DevicesManager.SelectedDevice.IsDisabledByFirmware)
         {
-          tabBlockBuilder = "device disabled by firmware";
+          tabBlockReason = "device disabled by firmware";
           userMessage = ("Функціонал пристрою невідомий, налаштування недоступні",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
         else if (f2DevicesManager.SelectedDevice.IsLongTimeSinceLastUpdate)
         {
-          tabBlockBuilder = "device not responding";
+          tabBlockReason = "device not responding";
           userMessage = ("Зв'язок із пристроєм відсутній. Перевірте підключення",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
@@ -70,30 +70,30 @@ namespace FuelConfigurator
       {
         if (!f2DevicesManager.IsDeviceSelected)
         {
-          tabBlockBuilder = "no selected device";
+          tabBlockReason = "no selected device";
           userMessage = ("Пристрій не вибрано", "Помилка відображення вкладки");
         }
         else if (!btScan485.Enabled)
         {
-          tabBlockBuilder = "scan in progress";
+          tabBlockReason = "scan in progress";
           userMessage = ("Пристрій не вибрано", "Помилка відображення вкладки");
         }
         else if (f2DevicesManager.SelectedDevice.IsDisabledByFirmware)
         {
-          tabBlockBuilder = "device disabled by firmware";
+          tabBlockReason = "device disabled by firmware";
           userMessage = ("Функціонал пристрою невідомий, налаштування недоступні",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
         else if (!f2DevicesManager.SelectedDevice.HasCanParamsData
                  || !f2DevicesManager.SelectedDevice.HasAlternateDrpOptions)
         {
-          tabBlockBuilder = ("RS/CAN settings for device not received yet");
+          tabBlockReason = ("RS/CAN settings for device not received yet");
           userMessage = ("Налаштування CAN/RS цього лічильника ще не отримані\n\nВкладка недоступна",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
         else if (f2DevicesManager.SelectedDevice.IsLongTimeSinceLastUpdate)
         {
-          tabBlockBuilder = "device not responding";
+          tabBlockReason = "device not responding";
           userMessage = ("Зв'язок із пристроєм відсутній. Перевірте підключення",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
@@ -107,36 +107,36 @@ namespace FuelConfigurator
       {
         if (!f2DevicesManager.IsDeviceSelected)
         {
-          tabBlockBuilder = "no selected device";
+          tabBlockReason = "no selected device";
           userMessage = ("Пристрій не вибрано", "Помилка відображення вкладки");
         }
         else if (!btScan485.Enabled)
         {
-          tabBlockBuilder = "scan in progress";
+          tabBlockReason = "scan in progress";
           userMessage = ("Пристрій не вибрано", "Помилка відображення вкладки");
         }
         else if (f2DevicesManager.SelectedDevice.IsDisabledByFirmware)
         {
-          tabBlockBuilder = "device disabled by firmware";
+          tabBlockReason = "device disabled by firmware";
           userMessage = ("Функціонал пристрою невідомий, налаштування недоступні",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
         else if (!f2DevicesManager.SelectedDevice.IsDoubleCamDevice)
         {
-          tabBlockBuilder = "no available DoubleCAN settings for device";
+          tabBlockReason = "no available DoubleCAN settings for device";
           userMessage = ("Ці налаштування доступні лише для лічильників з двома камерами",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
         else if (!f2DevicesManager.SelectedDevice.HasDcamModeData
                  || !f2DevicesManager.SelectedDevice.HasDcamVolumeCorrectionData)
         {
-          tabBlockBuilder = ("DoubleCAN settings for device not received yet");
+          tabBlockReason = ("DoubleCAN settings for device not received yet");
           userMessage = ("Налаштування роботи двох камер цього лічильника ще не отримані\n\nВкладка недоступна",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
         else if (f2DevicesManager.SelectedDevice.IsLongTimeSinceLastUpdate)
         {
-          tabBlockBuilder = "device not responding";
+          tabBlockReason = "device not responding";
           userMessage = ("Зв'язок із пристроєм відсутній. Перевірте підключення",
                          $"Помилка відображення вкладки для {f2DevicesManager.SelectedDevice}");
         }
@@ -158,20 +158,20 @@ namespace FuelConfigurator
 
       if (forceSwitch)
       {
-        if (tabBlockBuilder.Equals(string.Empty)) tabBlockBuilder = "(no blocks)";
+        if (tabBlockReason.Equals(string.Empty)) tabBlockReason = "(no blocks)";
         else SafeBeginInvoke(() =>
         {
           MessageBoxPresets.ShowError($"{userMessage.popUpMessage}\nТаб буде відкрито за допомогою Shift, але може виникнути помилка",
                                       userMessage.popUpCaption, MessageBoxButtons.OK);
         }, false);
 
-        Logger.Log($"[OnTabSwitch] Force tab change to {e.TabPage.Name} - {tabBlockBuilder}");
+        Logger.Log($"[OnTabSwitch] Force tab change to {e.TabPage.Name} - {tabBlockReason}");
       }
       else if (isTabSwitchAllowed) Logger.Log($"[OnTabSwitch] Tab changed to {e.TabPage.Name}");
       else
       {
         e.Cancel = true;
-        Logger.Log($"[OnTabSwitch] Change to {e.TabPage.Name} cancelled - {tabBlockBuilder}");
+        Logger.Log($"[OnTabSwitch] Change to {e.TabPage.Name} cancelled - {tabBlockReason}");
 
         SafeBeginInvoke(() =>
         {

@@ -172,7 +172,7 @@ namespace FuelConfigurator
             this.tbDoubleCalibration62 = new System.Windows.Forms.TextBox();
             this.bVolumeCorrectionRead = new System.Windows.Forms.Button();
             this.bVolumeCorrectionWrite = new System.Windows.Forms.Button();
-            this.btBase_dateTimePicker = new System.Windows.Forms.DateTimePicker();
+            this.dtpBase_date = new System.Windows.Forms.DateTimePicker();
             this.btBase_DateSearch = new System.Windows.Forms.Button();
             this.tbBase_searchPrompt = new System.Windows.Forms.TextBox();
             this.btBase_TextSearch = new System.Windows.Forms.Button();
@@ -320,7 +320,7 @@ namespace FuelConfigurator
             this.tabPageDoubleCAN.Text = "Дві камери";
 
             // tabPageLocalDB
-            this.tabPageLocalDB.Controls.Add(this.btBase_dateTimePicker);
+            this.tabPageLocalDB.Controls.Add(this.dtpBase_date);
             this.tabPageLocalDB.Controls.Add(this.btBase_DateSearch);
             this.tabPageLocalDB.Controls.Add(this.tbBase_searchPrompt);
             this.tabPageLocalDB.Controls.Add(this.btBase_TextSearch);
@@ -1764,12 +1764,12 @@ namespace FuelConfigurator
             this.bVolumeCorrectionWrite.Text = "Записати";
             this.bVolumeCorrectionWrite.Click += new System.EventHandler(this.bVolumeCorrectionWrite_Click);
 
-            // btBase_dateTimePicker
-            this.btBase_dateTimePicker.Format = System.Windows.Forms.DateTimePickerFormat.Short;
-            this.btBase_dateTimePicker.Location = new System.Drawing.Point(6, 12);
-            this.btBase_dateTimePicker.Name = "btBase_dateTimePicker";
-            this.btBase_dateTimePicker.Size = new System.Drawing.Size(200, 20);
-            this.btBase_dateTimePicker.TabIndex = 0;
+            // dtpBase_date
+            this.dtpBase_date.Format = System.Windows.Forms.DateTimePickerFormat.Short;
+            this.dtpBase_date.Location = new System.Drawing.Point(6, 12);
+            this.dtpBase_date.Name = "dtpBase_date";
+            this.dtpBase_date.Size = new System.Drawing.Size(200, 20);
+            this.dtpBase_date.TabIndex = 0;
 
             // btBase_DateSearch
             this.btBase_DateSearch.BackColor = System.Drawing.Color.Gainsboro;

@@ -91,7 +91,7 @@ public partial class MainForm
 
     private void btBase_DateSearch_Click(object sender, EventArgs e)
     {
-        var timestring = btBase_dateTimePicker.Value.ToString("d");
+        var timestring = dtpBase_date.Value.ToString("d");
         Logging.Logger.LogMethod(nameof(btBase_DateSearch_Click), $"\"{timestring}\"");
 
         tbBase_searchResult.Text = databaseManager.SearchForString(timestring, false);

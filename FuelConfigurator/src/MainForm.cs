@@ -88,7 +88,7 @@ namespace FuelConfigurator
         private DataGridViewDoubleBuffered dgvMeters;
         private Button bCalibrateInternalTimer;
         private TabPage tabPageLocalDB;
-        private DateTimePicker btBase_dateTimePicker;
+        private DateTimePicker dtpBase_date;
         internal Button btBase_DateSearch;
         internal Button btBase_TextSearch;
         private TextBox tbBase_searchPrompt;

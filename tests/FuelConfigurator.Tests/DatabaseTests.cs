@@ -49,7 +49,7 @@ namespace FuelConfigurator.Tests
             app.Do(() =>
             {
                 if (text != null) app.Get<TextBox>("tbBase_searchPrompt").Text = text;
-                if (date != null) app.Get<DateTimePicker>("btBase_dateTimePicker").Value = date.Value;
+                if (date != null) app.Get<DateTimePicker>("dtpBase_date").Value = date.Value;
                 app.Get<CheckBox>("cbDatabase_useRegex").Checked = regex;
             });
             app.ClickAndWait(button);
