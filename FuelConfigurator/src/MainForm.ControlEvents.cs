@@ -497,7 +497,7 @@ namespace FuelConfigurator
             if (e.KeyCode == Keys.Return)
             {
                 cbTargetVolumeRemind.Focus();
-                if (double.TryParse(NumberFormatter.NormalizeNumberText(tbTargetVolume.Text), out cbChartRemindVolume))
+                if (double.TryParse(NumberFormatter.NormalizeNumberText(tbTargetVolume.Text), out chartRemindVolume))
                 {
                     cbTargetVolumeRemind.Checked = true;
                 }

@@ -32,11 +32,11 @@ namespace FuelConfigurator
 		private void PlaySoundIfNeeded(F2Device device)
         {
             if (cbTargetVolumeRemind.Checked
-                && cbChartRemindLastPlayed.ElapsedMilliseconds > timerAutoUpdate.Interval * 0.8
-                && device.VolumeFromStart < cbChartRemindVolume * 1.1
-                && device.VolumeFromStart > cbChartRemindVolume * 0.92)
+                && chartRemindLastPlayed.ElapsedMilliseconds > timerAutoUpdate.Interval * 0.8
+                && device.VolumeFromStart < chartRemindVolume * 1.1
+                && device.VolumeFromStart > chartRemindVolume * 0.92)
             {
-                cbChartRemindLastPlayed.Restart();
+                chartRemindLastPlayed.Restart();
                 SystemSounds.Hand.Play();
                 cbTargetVolumeRemind.BackColor =
                     cbTargetVolumeRemind.BackColor == Color.Red

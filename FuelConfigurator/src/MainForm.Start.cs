@@ -32,7 +32,7 @@ namespace FuelConfigurator
         // час графіка потоку: іде від під'єднання до COM-порта
         private readonly Stopwatch chartTimePassedStopwatch = new Stopwatch();
         private readonly Stopwatch chart_rescale_stopwatch = Stopwatch.StartNew();
-        private readonly Stopwatch cbChartRemindLastPlayed = Stopwatch.StartNew();
+        private readonly Stopwatch chartRemindLastPlayed = Stopwatch.StartNew();
 
         // останній надісланий запит (його адресу позначає FailedToReceive)
         private byte[] last_sent_buffer = Array.Empty<byte>();

@@ -187,15 +187,15 @@ public partial class MainForm
             return;
         }
 
-        if (double.TryParse(NumberFormatter.NormalizeNumberText(tbTargetVolume.Text), out cbChartRemindVolume))
+        if (double.TryParse(NumberFormatter.NormalizeNumberText(tbTargetVolume.Text), out chartRemindVolume))
         {
-            Logging.Logger.Log($"VolumeReminder set to {cbChartRemindVolume:F2}");
+            Logging.Logger.Log($"VolumeReminder set to {chartRemindVolume:F2}");
             cbTargetVolumeRemind.BackColor = BUTTON_GREEN_HIGHLIGHT_COLOR;
         }
         else
         {
             Logging.Logger.Log($"VolumeReminder set failed with '{tbTargetVolume.Text}'");
-            cbChartRemindVolume = -1;
+            chartRemindVolume = -1;
             cbTargetVolumeRemind.Checked = false;
             cbTargetVolumeRemind.BackColor = Color.Gainsboro;
         }

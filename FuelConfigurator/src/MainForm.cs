@@ -36,7 +36,7 @@ namespace FuelConfigurator
         private bool sendTestPulseForSelected;
         private int randomAddress;
         private FormChart chartForm;
-        private double cbChartRemindVolume;
+        private double chartRemindVolume;
         private bool dgvMeters_EditableColumnsAchieved;
         private bool _alt_pressed;
         private bool rbFlowPressureHigh_HasAddress157BugApplied_show;
